@@ -200,6 +200,7 @@ namespace Models
                 var immutableLabel = new Label
                 {
                     LabelId = Convert.ToInt32(record[cmapHeaderIndex.SiteID]),
+                    MapId = cmapId,
                     Channel = Convert.ToInt32(record[cmapHeaderIndex.LabelChannel]),
                     RelPosition = Convert.ToDouble(record[cmapHeaderIndex.Position]),
                     Stdev =

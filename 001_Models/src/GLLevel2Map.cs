@@ -25,8 +25,8 @@ namespace Models
 		{
 			var hashMd5Filename = Crypto.GetMD5HashFromFile(xmap);
 
-			var stretchMatchesAppend = (stretchMatches == StretchMatches.False) ? "_sm_" : "";
-			var stretchMatchGroupsAppend = (stretchMatchgroups == StretchMatchgroups.False) ? "_smg" : "";
+			var stretchMatchesAppend = (stretchMatches == StretchMatches.Off) ? "_sm_" : "";
+			var stretchMatchGroupsAppend = (stretchMatchgroups == StretchMatchgroups.Off) ? "_smg" : "";
 
 			var json_MatchGroups_Flow_Java = Path.Combine(jsonDir, hashMd5Filename + stretchMatchesAppend + stretchMatchGroupsAppend + "_" + MapType.Anchor + anchorId + "_" + MapType.Query + qryId + ".json");
 

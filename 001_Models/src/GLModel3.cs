@@ -53,9 +53,9 @@ namespace Models
 		{
 			map.GlobalId = ++_mapGlobalId;
 			track.GLQueries.Add(map);
-			// Takes the maximum over this track's queries only, replacing any larger value set by
-			// anchors or other tracks.
-			MaxLengthInBases = track.GLQueries.Max(item => item.LengthInBases);
+			// Raised to this query's length when longer; a larger value set by anchors or other
+			// tracks is kept.
+			MaxLengthInBases = Math.Max(MaxLengthInBases, map.LengthInBases);
 		}
 
 		public int GetNextSvGlobalId()

@@ -18,6 +18,7 @@ namespace Models
         public int Channel;
         public float Coverage;
         public int LabelId;
+        public long MapId;
         public string MatchType;
         public float Occurence;
         public List<MatchGroup> ParentMatchgroups = new List<MatchGroup>();

@@ -414,11 +414,9 @@ namespace Models
                                     // been added.
                                     mg.Allele = headerIndex.headerIndices.ContainsKey("ALLELE") ? short.Parse(lineParts[headerIndex.Allele]) : (short)1;
                                     mg.QryLen = headerIndex.headerIndices.ContainsKey("QRYLEN") ? double.Parse(lineParts[headerIndex.QryLen]) : 0;
-                                    // These three lines all assign QryLen, so the LABELCHANNEL
-                                    // line decides the final value: its column when present,
-                                    // otherwise 1.
-                                    mg.QryLen = headerIndex.headerIndices.ContainsKey("REFLEN") ? double.Parse(lineParts[headerIndex.RefLen]) : 0;
-                                    mg.QryLen = headerIndex.headerIndices.ContainsKey("LABELCHANNEL") ? float.Parse(lineParts[headerIndex.LabelChannel]) : 1;
+                                    // RefLen defaults to 0 and LabelChannel to 1 when absent.
+                                    mg.RefLen = headerIndex.headerIndices.ContainsKey("REFLEN") ? double.Parse(lineParts[headerIndex.RefLen]) : 0;
+                                    mg.LabelChannel = headerIndex.headerIndices.ContainsKey("LABELCHANNEL") ? int.Parse(lineParts[headerIndex.LabelChannel]) : 1;
                                     mg.Alignment = headerIndex.headerIndices.ContainsKey("ALIGNMENT") ? lineParts[headerIndex.Alignment] : "";
                                 }
                             }
@@ -567,12 +565,14 @@ namespace Models
         /// <summary>
         /// Writes Comments followed by UnFilteredMatchGroups in ten columns. Query positions are
         /// put back in descending order for "-" entries. Optional columns such as Allele and
-        /// Alignment are not written, and neither are any edits made to MatchGroups.
+        /// Alignment are not written, and neither are any edits made to MatchGroups; the "#h"
+        /// line is written for those ten columns and the "#f" line is left out.
         /// </summary>
         public void WriteXmap(string outFile)
         {
             StringBuilder sb = new StringBuilder();
-            sb.Append(Comments);
+            foreach (var line in Comments.ToString().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).Where(l => !l.StartsWith("#f")))
+                sb.AppendLine(line.StartsWith("#h") ? "#h XmapEntryID\tQryContigID\tRefContigID\tQryStartPos\tQryEndPos\tRefStartPos\tRefEndPos\tOrientation\tConfidence\tHitEnum" : line);
             foreach (MatchGroup mg in UnFilteredMatchGroups)
             {
                 var qryStartPos = (mg.Orientation == "+") ? mg.QryStartPos.ToString() : mg.QryEndPos.ToString();
