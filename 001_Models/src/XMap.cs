@@ -583,6 +583,78 @@ namespace Models
             FileHelper.WriteStringToFile(sb.ToString(), outFile);
         }
 
+        /// <summary>
+        /// The match groups of each id (a query or reference id, by key), restricted to refId when
+        /// one is given, in reference position order.
+        /// </summary>
+        public Dictionary<long, List<MatchGroup>> SortedMatchgroups(IEnumerable<long> ids, Func<MatchGroup, long> key, long? refId = null)
+        {
+            return ids.ToDictionary(id => id, id => MatchGroups.Where(mg => key(mg) == id && (refId == null || mg.RefMapId == refId))
+                .OrderBy(mg => mg.RefStartPos).ThenBy(mg => mg.RefEndPos).ToList());
+        }
+
+        /// <summary>
+        /// Walks each group's HitEnum over its maps' labels of the group's channel: the reference
+        /// from RefStartPos upward, the query from QryStartPos ("+") or down from QryEndPos ("-").
+        /// M pairs the two labels and moves both on, I moves the query on, D the reference. The
+        /// labels passed are marked "M", "I" (query) or "D" (reference); each group's Matches are
+        /// rebuilt and all matches are returned.
+        /// </summary>
+        public static List<Match> FindHitPairs(CMap qryCMap, CMap refCMap, IEnumerable<MatchGroup> matchGroups)
+        {
+            var matches = new List<Match>();
+            foreach (var mg in matchGroups)
+            {
+                mg.Matches = new List<Match>();
+                Map qryMap, refMap;
+                if (!qryCMap.MapsDictionary.TryGetValue(mg.QryMapId, out qryMap) || !refCMap.MapsDictionary.TryGetValue(mg.RefMapId, out refMap))
+                    continue;
+                var qryLabels = qryMap.ImmutableLabels.Where(l => l.Channel == mg.LabelChannel).OrderBy(l => l.RelPosition).ToList();
+                var refLabels = refMap.ImmutableLabels.Where(l => l.Channel == mg.LabelChannel).OrderBy(l => l.RelPosition).ToList();
+                var step = mg.Orientation == "-" ? -1 : 1;
+                var q = step > 0 ? qryLabels.FindIndex(l => l.RelPosition >= mg.QryStartPos) : qryLabels.FindLastIndex(l => l.RelPosition <= mg.QryEndPos);
+                var r = refLabels.FindIndex(l => l.RelPosition >= mg.RefStartPos);
+                foreach (var hit in mg.MatchEnums)
+                {
+                    if (q < 0 || q >= qryLabels.Count || r < 0 || r >= refLabels.Count)
+                        break;
+                    if (hit == "M")
+                    {
+                        var match = new Match
+                        {
+                            MatchId = matches.Count + 1, XMapId = mg.XMapId, QryMapId = mg.QryMapId, RefMapId = mg.RefMapId,
+                            QryLabelId = qryLabels[q].LabelId, RefLabelId = refLabels[r].LabelId,
+                            QryLabelPosition = qryLabels[q].RelPosition, RefLabelPosition = refLabels[r].RelPosition,
+                            Orientation = mg.Orientation
+                        };
+                        mg.Matches.Add(match);
+                        matches.Add(match);
+                    }
+                    if (hit != "D")
+                        MarkLabel(qryMap, qryLabels[q], hit == "M" ? "M" : "I");
+                    if (hit != "I")
+                        MarkLabel(refMap, refLabels[r], hit == "M" ? "M" : "D");
+                    if (hit != "D") q += step;
+                    if (hit != "I") r++;
+                }
+            }
+            return matches;
+        }
+
+        /// <summary>
+        /// A label stands in three lists of its map (the immutable, the position-keyed and the
+        /// mutable copies): all get the mark.
+        /// </summary>
+        private static void MarkLabel(Map map, Label label, string matchType)
+        {
+            label.MatchType = matchType;
+            Label copy;
+            if (map.Labels2.TryGetValue(label.RelPosition, out copy) && copy.LabelId == label.LabelId)
+                copy.MatchType = matchType;
+            foreach (var mutable in map.MutableLabels.Where(l => l.LabelId == label.LabelId && l.Channel == label.Channel))
+                mutable.MatchType = matchType;
+        }
+
         public override string ToString()
         {
             StringBuilder sb = new StringBuilder();

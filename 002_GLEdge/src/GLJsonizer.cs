@@ -94,7 +94,7 @@ namespace GLEdge
         {
             // A quiet first load supplies the chromosome ids. Per-anchor files are written only if
             // that load succeeds.
-            var loaded = _glViewModel.LoadXmap1(options.Xmap1, options.CurrentAnchorId, options.Confidence, options.SampleId, ReloadXmap1.FROM_FIRST_LOAD_QUIET);
+            var loaded = _glViewModel.LoadXmap1(options.Xmap1, options.CurrentAnchorId, options.Confidence, options.SampleId, ReloadXmap1.True);
             if (loaded)
             {
                 _glViewModel.WriteXmapJson(options.SampleId, options.Json1Dir);
@@ -140,7 +140,7 @@ namespace GLEdge
             foreach (var anchorId in anchorIds)
             {
                 options.CurrentAnchorId = anchorId;
-                _glViewModel.LoadXmap1(options.Xmap1, options.CurrentAnchorId, options.Confidence, options.SampleId, ReloadXmap1.FROM_MENU_QUIET);
+                _glViewModel.LoadXmap1(options.Xmap1, options.CurrentAnchorId, options.Confidence, options.SampleId, ReloadXmap1.False);
                 if (!glModels.Keys.Contains(options.CurrentAnchorId))
                 {
                     glModels.Add(options.CurrentAnchorId, _glViewModel.Model);
@@ -177,9 +177,9 @@ namespace GLEdge
                         }).ToList(), xMap2s, queryIds, 
                         new Config()
                         {
-                            StretchMatches = StretchMatches.CHANGE_AND_APPLY_VISUALIZE,
-                            StretchMatchgroups = StretchMatchgroups.CHANGE_AND_APPLY_VISUALIZE,
-                            MoleculeAlignment = MoleculeAlignment.BY_MAPPING, 
+                            StretchMatches = StretchMatches.Off,
+                            StretchMatchgroups = StretchMatchgroups.Off,
+                            MoleculeAlignment = MoleculeAlignment.Pack, 
                             SortMolsConfidence = true, 
                             TestMode = false
                         });

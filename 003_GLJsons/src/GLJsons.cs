@@ -57,7 +57,7 @@ namespace GLJsons
 			_glViewModel = new GLViewer3.GLViewModel();
 			_currentAnchorId = 1;
 			// Runs a full load first; the anchor loop only starts if it succeeds.
-			var isSuccess = _glViewModel.LoadXmap1(xmap1, _currentAnchorId, confidence, sampleId, Models.ReloadXmap1.Process);
+			var isSuccess = _glViewModel.LoadXmap1(xmap1, _currentAnchorId, confidence, sampleId, Models.ReloadXmap1.True);
 			if (isSuccess)
 			{
 				computeAnchorQueriesJsons(xmap1);
@@ -133,7 +133,7 @@ namespace GLJsons
 				_currentAnchorId = chromosomeIds[i];
 				// Reloads the model for each anchor; the model is only added to glModels the first
 				// time its id is seen.
-				_glViewModel.LoadXmap1(xmap1, _currentAnchorId, confidence, sampleId, Models.ReloadXmap1.UpdateUntaggedMolecules);
+				_glViewModel.LoadXmap1(xmap1, _currentAnchorId, confidence, sampleId, Models.ReloadXmap1.False);
 				if (!glModels.Keys.Contains(_currentAnchorId))
 				{
 					glModels.Add(_currentAnchorId, _glViewModel.Model);
@@ -165,18 +165,18 @@ namespace GLJsons
 					computeQryJsons(_currentAnchorId, glMaps, xmap2s, queryIds,
 						new Models.Config
 						{
-							StretchMatches = Models.StretchMatches.MaxStretch,
-							StretchMatchgroups = Models.StretchMatchgroups.MaxStretch,
-							MoleculeAlignment = Models.MoleculeAlignment.Average,
+							StretchMatches = Models.StretchMatches.On,
+							StretchMatchgroups = Models.StretchMatchgroups.On,
+							MoleculeAlignment = Models.MoleculeAlignment.Pack,
 							SortMolsConfidence = true,
 							TestMode = false
 						});
 					computeQryJsons(_currentAnchorId, glMaps, xmap2s, queryIds, 
 						new Models.Config
 						{
-							StretchMatches = Models.StretchMatches.MaxStretch,
-							StretchMatchgroups = Models.StretchMatchgroups.NoStretch,
-							MoleculeAlignment = Models.MoleculeAlignment.Average,
+							StretchMatches = Models.StretchMatches.On,
+							StretchMatchgroups = Models.StretchMatchgroups.Off,
+							MoleculeAlignment = Models.MoleculeAlignment.Pack,
 							SortMolsConfidence = true,
 							TestMode = false
 						});

@@ -85,21 +85,21 @@ namespace ViewModels
             // value leaves the previous flags in place and only updates SortConfidence.
             switch (moleculeAlignment)
             {
-                case MoleculeAlignment.mol:
-                    alignMapperVerticesModel.StretchMatches = stretchMatches == StretchMatches.discreteSubmatches;
-                    alignMapperVerticesModel.StretchMatchgroup = stretchMatchgroups == StretchMatchgroups.discrete;
+                case MoleculeAlignment.Pack:
+                    alignMapperVerticesModel.StretchMatches = stretchMatches == StretchMatches.On;
+                    alignMapperVerticesModel.StretchMatchgroup = stretchMatchgroups == StretchMatchgroups.On;
                     alignMapperVerticesModel.AlignMatchgroupStart = false;
                     alignMapperVerticesModel.AlignMatchgroupEnd = false;
                     break;
-                case MoleculeAlignment.crudeAlign:
-                    alignMapperVerticesModel.StretchMatches = stretchMatches == StretchMatches.discreteSubmatches;
-                    alignMapperVerticesModel.StretchMatchgroup = stretchMatchgroups == StretchMatchgroups.discrete;
+                case MoleculeAlignment.Left:
+                    alignMapperVerticesModel.StretchMatches = stretchMatches == StretchMatches.On;
+                    alignMapperVerticesModel.StretchMatchgroup = stretchMatchgroups == StretchMatchgroups.On;
                     alignMapperVerticesModel.AlignMatchgroupStart = true;
                     alignMapperVerticesModel.AlignMatchgroupEnd = false;
                     break;
-                case MoleculeAlignment.fineAlign:
-                    alignMapperVerticesModel.StretchMatches = stretchMatches == StretchMatches.discreteSubmatches;
-                    alignMapperVerticesModel.StretchMatchgroup = stretchMatchgroups == StretchMatchgroups.discrete;
+                case MoleculeAlignment.Right:
+                    alignMapperVerticesModel.StretchMatches = stretchMatches == StretchMatches.On;
+                    alignMapperVerticesModel.StretchMatchgroup = stretchMatchgroups == StretchMatchgroups.On;
                     alignMapperVerticesModel.AlignMatchgroupStart = false;
                     alignMapperVerticesModel.AlignMatchgroupEnd = true;
                     break;

@@ -324,11 +324,11 @@ namespace ViewModels {
 					DrawRefMaps (dc);
 					if (qryIds.Count != 0) {
 						if (AlignMatchgroupStart)
-							DrawQryMapsStart (dc);
+							DrawQryMapsStartLayout (dc);
 						else if (AlignMatchgroupEnd)
-							DrawQryMapsEnd (dc);
+							DrawQryMapsEndLayout (dc);
 						else
-							DrawQryMaps (dc);
+							DrawQryMapsLayout (dc);
 					}
 					SetBedVMs ();
 					DrawBackgroundRectangle (dc);
@@ -416,6 +416,301 @@ namespace ViewModels {
 				}
 			}
 			return dw;
+		}
+	
+
+		// 24-09-2016 renderer is supposed to read & act on AllMapViewModels information
+		protected void DrawQryMapsLayout(DrawingContext dc = null)
+		{
+			var yShift = qYShift;
+			// yShift is clamped so query rows never start above minQYShift.
+			if (qYShift < minQYShift) yShift = minQYShift;
+			int nextRow = 0;
+			RowLengths.Clear();
+			Map qry;
+			MatchGroup mg;
+			Pair mp;
+			double nextY;
+			foreach (var refId in sameQryMatchGroupsByRefId.Keys)
+			{
+				// At this stage, reference map coordinates for Start or End positions of matched qry maps are unknown,
+				// so is known the global supremum of qry maps coordinates, which we need to determine the coordinates for the starting point
+				// Need to maintain correspondence between the (global)MatchGroup and its mapviewmodel(particular maps, on qry and ref canvases) coordinates for ttr.mouseover to work properly
+				// Hence AllMapViewModels record param must contain reference cmap id as well
+
+				MapViewModel refMapM = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Reference && v.Map.CMapId == refId);
+				// Set start position coordinates of qry maps - The following case is most complex since HorizontalShift needs to be applied
+				foreach (var qId in sameQryMatchGroupsByRefId[refId].Keys)
+				{
+					qry = QryCMap.MapsDictionary[qId];
+					mg = sameQryMatchGroups[qId][0];
+					// Element [0] is the first match group in reference order. Its first match
+					// position anchors the query.
+					if (mg == null) continue;
+					mp = mg.MatchPositions.FirstOrDefault();
+
+					// This is the pixel x of the anchoring match on the reference.
+					double xpos = refMapM.XDisplayPosition + mp.RefPosition * PixelsPerBase;
+					// Distance from qry end
+					var unmatchedLength = qry.Length - mp.QryPosition;
+					// The query start is found by stepping back from the anchor. On "+" strands
+					// the step is the query offset of the match; on "-" strands it is the
+					// remaining length, because the query is drawn mirrored. For example, an
+					// anchor at 500 px, a query offset of 20,000 bp at 0.01 px/bp and a "+" strand
+					// place the start at 300 px.
+					var XRend = mg.Orientation == "+"
+									? xpos - mp.QryPosition * PixelsPerBase
+									: xpos - unmatchedLength * PixelsPerBase;
+					// Used later to adjust canvas width
+					StickedOutQryLeftEdge = Math.Min(StickedOutQryLeftEdge, XRend);
+					// Make qry maps closer to each other
+					XRend *= HorizontalMapMargin;
+
+					// tentative
+					nextRow = GetNextRow(nextRow, XRend, qry);
+					nextY = yShift + nextRow * ctrToCtrQrySpacing;
+					DrawQryMapLayout(dc, qry.CMapId, XRend, nextY, mg.Orientation, nextRow);
+					// Reset
+					nextRow = 0;
+
+				}
+			}
+
+			var maxQryMapWidth = RowLengths.Count > 0 ? RowLengths.Values.Max(l => l) : 0;
+			var refs = Xmap.MatchGroups.Select(m => m.RefMapId).Distinct().ToList();
+			var totalRefLength = RefCMap.Maps.Where(r => refs.Contains(r.CMapId)).Sum(c => c.Length);
+			// Due to taking into account of reference length, ActualWidth will be greater than canvasWidth
+			// However, when there is only one map at the top canvas, below formula is not enough, how?
+			ActualWidth = Math.Max(ActualWidth, Math.Max(maxQryMapWidth, totalRefLength * PixelsPerBase + (refs.Count - 1) * RefLeftMargin));
+			// StickedOutQryLeftEdge is usually zero or negative, so subtracting it widens the
+			// canvas to fit queries hanging past the left edge.
+			ActualWidth -= StickedOutQryLeftEdge;
+
+			// RefLeftMargin is not a margin for guide purposes, but to view maps more clearly. since refs would collide without a shift
+			ActualWidth += 2 * RefLeftMargin;
+
+			// Height grows by one row spacing for each row beyond the first. It is added to the
+			// existing ActualHeight rather than assigned.
+			ActualHeight += yShift + (RowLengths.Count - 1) * ctrToCtrQrySpacing;
+
+		}
+
+		protected void DrawQryMapsStartLayout(DrawingContext dc = null)
+		{
+			var yShift = qYShift;
+			var nextRow = 0;
+			if (qYShift < minQYShift) yShift = minQYShift;
+			RowLengths.Clear();
+			// Collect those query- and reference maps which have a match, preserving order
+			Dictionary<long, Pair> sStartsToDisplayForQrys = new Dictionary<long, Pair>();
+			
+		
+			// Used to recompute verticalOrderedQryMaps
+			verticallySortedQmaps = new Dictionary<long, IEnumerable<KeyValuePair<long, Pair>>>();
+			foreach (var refId in sameQryMatchGroupsByRefId.Keys)
+			{
+				// At this stage, reference map coordinates for Start or End positions of matched qry maps are unknown
+				// Also the global supremum of qry maps coordinates, which we need to determine the coordinates for the starting point
+				// Need to maintain correspondence between the (global)MatchGroup and its mapviewmodel(particular maps, on qry and ref canvases) coordinates for ttr.mouseover to work properly
+				// Hence AllMapViewModels record param must contain reference cmap id as well
+
+				MapViewModel refMapVM = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Reference && v.Map.CMapId == refId);
+				// Set start position coordinates of qry maps - The following case is most complex since HorizontalShift needs to be applied
+				foreach (var qId in sameQryMatchGroupsByRefId[refId].Keys)
+				{
+					var qry = QryCMap.MapsDictionary[qId];
+					var mg = sameQryMatchGroups[qId][0];
+					if (mg != null)
+					{
+						var mp = mg.MatchPositions.FirstOrDefault();
+						var unmatchedLength = qry.Length - mp.QryPosition;
+						var xpos = refMapVM.XDisplayPosition + mp.RefPosition * PixelsPerBase;
+						var XRend = mg.Orientation == "+"
+										? xpos - mp.QryPosition * PixelsPerBase
+										: xpos - unmatchedLength * PixelsPerBase;
+						StickedOutQryLeftEdge = Math.Min(StickedOutQryLeftEdge, XRend);
+
+						XRend *= HorizontalMapMargin;
+
+						if (!sStartsToDisplayForQrys.ContainsKey(qry.CMapId))
+						{
+							// In this layout a Pair holds the query start x in QryPosition and the
+							// allele in RefPosition.
+							sStartsToDisplayForQrys.Add(qry.CMapId, new Pair(XRend, mg.Allele));
+						}
+
+					}
+				}
+				
+				// To get qry maps sorted(qrystartpos)	
+				if (GroupByGenotype)
+				{
+					// When grouping by genotype with a hapsite chosen, only queries whose allele
+					// equals Hapsite are kept, ordered by start x. Without a hapsite, the genotype
+					// group order is used.
+					verticallySortedQmaps.Add(refId, Hapsite != 0
+						? sStartsToDisplayForQrys.Where(m => m.Value.RefPosition == Hapsite).OrderBy(m => m.Value.QryPosition).Select(
+							m => m)
+						: orderedGenotypeGroups(sStartsToDisplayForQrys) );
+				}
+				else
+				{
+					// Each reference's list is a deferred query over the shared dictionary. It is
+					// evaluated in the loop below and sees the entries added so far.
+					verticallySortedQmaps.Add(refId, sStartsToDisplayForQrys.OrderBy(m => m.Value.QryPosition).Select(m => m));
+				}
+		
+
+				foreach (var entry in verticallySortedQmaps[refId])
+				{
+					var qry = QryCMap.MapsDictionary[entry.Key];
+					var mg = sameQryMatchGroups[entry.Key][0];
+					nextRow = GetNextRow(nextRow, entry.Value.QryPosition, qry);
+					// The stored allele is passed on as a short. It is not used for x or y.
+					DrawQryMapLayout(dc, qry.CMapId, entry.Value.QryPosition, yShift + nextRow * ctrToCtrQrySpacing, mg.Orientation, nextRow, (short)entry.Value.RefPosition);
+				}
+			}
+			
+			var maxQryMapWidth = RowLengths.Count > 0 ? RowLengths.Values.Max(l => l) : 0;
+			var refs = Xmap.MatchGroups.Select(m => m.RefMapId).Distinct().ToList();
+			var totalRefLength = RefCMap.Maps.Where(r => refs.Contains(r.CMapId)).Sum(c => c.Length);
+
+			// Due to taking into account of reference length, ActualWidth will be greater than canvasWidth
+			ActualWidth = Math.Max(ActualWidth, Math.Max(maxQryMapWidth, totalRefLength * PixelsPerBase + (refs.Count - 1) * RefLeftMargin));
+			ActualWidth -= StickedOutQryLeftEdge;
+
+			// RefLeftMargin is not a margin for guide purposes, but to view maps more clearly. since refs would collide without a shift
+			ActualWidth += 2 * RefLeftMargin;
+			// Unlike the other layouts, height here follows the last row reached, not the number
+			// of rows.
+			ActualHeight += yShift + (nextRow - 1) * ctrToCtrQrySpacing;
+		}
+
+		protected void DrawQryMapsEndLayout(DrawingContext dc = null)
+		{
+			var yShift = qYShift;
+			var nextRow = 0;
+			if (qYShift < minQYShift) yShift = minQYShift;
+			RowLengths.Clear();
+			Dictionary<long, Pair> sStartsToDisplayForQrys = new Dictionary<long, Pair>();
+
+			// Used to recompute verticalOrderedQryMaps
+			verticallySortedQmaps = new Dictionary<long, IEnumerable<KeyValuePair<long, Pair>>>();
+			foreach (var refId in sameQryMatchGroupsByRefId.Keys)
+			{
+				// At this stage, reference map coordinates for Start or End positions of matched qry maps are unknown
+				// Also the global supremum of qry maps coordinates, which we need to determine the coordinates for the starting point
+				// Need to maintain correspondence between the (global)MatchGroup and its mapviewmodel(particular maps, on qry and ref canvases) coordinates for ttr.mouseover to work properly
+				// Hence AllMapViewModels record param must contain reference cmap id as well
+
+				MapViewModel refMapVM = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Reference && v.Map.CMapId == refId);
+				// Set start position coordinates of qry maps - The following case is most complex since HorizontalShift needs to be applied
+				foreach (var qId in sameQryMatchGroupsByRefId[refId].Keys)
+				{
+					var qry = QryCMap.MapsDictionary[qId];
+					var stMg = sameQryMatchGroups[qId][0];
+					// The last match group gives the right end of the query, and the first gives
+					// the left end.
+					var endMg = sameQryMatchGroups[qId].LastOrDefault();
+					if (stMg != null)
+					{
+						var stMp = stMg.MatchPositions.FirstOrDefault();
+						var unmatchedLength = qry.Length - stMp.QryPosition;
+						var xpos = refMapVM.XDisplayPosition + stMp.RefPosition * PixelsPerBase;
+						var XRend = stMg.Orientation == "+"
+										? xpos - stMp.QryPosition * PixelsPerBase
+										: xpos - unmatchedLength * PixelsPerBase;
+						StickedOutQryLeftEdge = Math.Min(StickedOutQryLeftEdge, XRend);
+
+						XRend *= HorizontalMapMargin;
+
+
+						// The end x is found by stepping forward from the last match. The step is
+						// the unmatched tail on "+" strands and the query offset on "-" strands.
+						var qEp = endMg.MatchPositions.LastOrDefault();
+						unmatchedLength = qry.Length - qEp.QryPosition;
+						var xEpos = refMapVM.XDisplayPosition + qEp.RefPosition * PixelsPerBase;
+						var XRendEnd = endMg.Orientation == "+"
+										? xEpos + unmatchedLength * PixelsPerBase
+										: xEpos + qEp.QryPosition * PixelsPerBase;
+
+						// MaxQmapXShift records the rightmost scaled start among queries.
+						MaxQmapXShift = Math.Max(MaxQmapXShift, XRend);
+						XRendEnd *= HorizontalMapMargin;
+
+						if (!sStartsToDisplayForQrys.ContainsKey(qry.CMapId))
+						{
+							// In this layout a Pair holds the start x in QryPosition and the end x
+							// in RefPosition.
+							sStartsToDisplayForQrys.Add(qry.CMapId, new Pair(XRend, XRendEnd));
+						}
+
+					}
+
+				}
+
+
+				// Queries are stacked by end x. Row packing below also uses the end x, but
+				// placement uses the start x.
+				verticallySortedQmaps.Add(refId, sStartsToDisplayForQrys.OrderBy(m => m.Value.RefPosition).Select(m => m));
+
+
+				foreach (var entry in verticallySortedQmaps[refId])
+				{
+					var qry = QryCMap.MapsDictionary[entry.Key];
+					var mg = sameQryMatchGroups[entry.Key][0];
+					nextRow = GetNextRow(nextRow, entry.Value.RefPosition, qry);
+					DrawQryMapLayout(dc, qry.CMapId, entry.Value.QryPosition, yShift + nextRow * ctrToCtrQrySpacing, mg.Orientation, nextRow);
+				}
+			}
+
+			var maxQryMapWidth = RowLengths.Count > 0 ? RowLengths.Values.Max(l => l) : 0;
+			var refs = Xmap.MatchGroups.Select(m => m.RefMapId).Distinct().ToList();
+			var totalRefLength = RefCMap.Maps.Where(r => refs.Contains(r.CMapId)).Sum(c => c.Length);
+
+			// Due to taking into account of reference length, ActualWidth will be greater than canvasWidth
+			ActualWidth = Math.Max(ActualWidth, Math.Max(maxQryMapWidth, totalRefLength * PixelsPerBase + (refs.Count - 1) * RefLeftMargin));
+			ActualWidth -= StickedOutQryLeftEdge;
+
+			// RefLeftMargin is not a margin for guide purposes, but to view maps more clearly. since refs would collide without a shift
+			ActualWidth += 2 * RefLeftMargin;
+			ActualHeight += yShift + (RowLengths.Count - 1) * ctrToCtrQrySpacing;
+		}
+	
+		// 26-09-2016 Same as GetQryMapVM method in GLMap, except the scaling factor 'mv.Map.Length * PixelsPerBase'
+		// 10-03-2016 'orientation', 'xShift' & 'yShift' set here
+		/// <summary>
+		/// Set query position and specs (length, orientation etc) globally - Doesn't set position for rendering
+		/// </summary>
+		/// <param name="dc">where the query's body is drawn; null for the layout alone</param>
+		/// <param name="qryCMapId"></param>
+		/// <param name="xShift">represents drawn along x-axis, ie regular distance from left hand edge</param>
+		/// <param name="yShift">represents drawn along y-axis, ie regular distance from top edge</param>
+		/// <param name="orientation"></param>
+		/// <param name="row"></param>
+		/// <param name="allele"></param>
+		private void DrawQryMapLayout(DrawingContext dc, long qryCMapId, double xShift, double yShift, string orientation, int row, short allele = 1)
+		{
+			var qry = QryCMap.MapsDictionary[qryCMapId];
+			// The current length is copied into ImmutableLength each time a query view model is
+			// prepared.
+			qry.ImmutableLength = qry.Length;
+			var v = new MapViewModel(qry) { QryRefType = QueryReferenceType.Query, Orientation = orientation, XDisplayPosition = xShift, YDisplayPosition = yShift, Row = row, XScaleFactor = PixelsPerBase};
+			// Only the first view model per query id is kept, so a later call with a new position
+			// is ignored while the earlier one exists.
+			if (!AllMapViewModels.Exists(vM => vM.QryRefType == QueryReferenceType.Query && vM.Map.CMapId == qryCMapId))
+				AllMapViewModels.Add(v);
+			// The layout alone is wanted where no drawing context is given.
+			if (dc != null)
+				DrawMapBody(dc, v, allele);
+		}
+
+		/// <summary>
+		/// Orders the query start positions by allele, then by start x.
+		/// </summary>
+		private static IEnumerable<KeyValuePair<long, Pair>> orderedGenotypeGroups(Dictionary<long, Pair> startsAndAlleles)
+		{
+			return startsAndAlleles.OrderBy(m => m.Value.RefPosition).ThenBy(m => m.Value.QryPosition);
 		}
 	}
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using Models;
-using Constant = GlobalData.Constant;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
@@ -34,7 +33,7 @@ namespace ViewModels
                         qryMap = QryCMap.MapsDictionary[si.Key];
                         if (!sameQryMatchGroupsByRefId[refId].ContainsKey(qryMap.CMapId))
                             continue;
-                        rowCount = GetNextRowAlignMatchgroupEdges(rowCount, si.Value.QryPosition, qryMap);
+                        rowCount = GetNextRow(rowCount, si.Value.QryPosition, qryMap);
                         // Each row is ctrToCtrQrySpacing below the previous one, counted from
                         // rowY.
                         yShift = rowY + rowCount * ctrToCtrQrySpacing;
@@ -60,7 +59,7 @@ namespace ViewModels
                 MatchGroup matchGroup;
                 foreach (var refId in sameQryMatchGroupsByRefId.Keys)
                 {
-                    mapViewModel = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Ref && v.Map.CMapId == refId);
+                    mapViewModel = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Reference && v.Map.CMapId == refId);
                     foreach (var coordinate in sameQryMatchGroupsByRefId[refId].Keys)
                     {
                         qryMap = QryCMap.MapsDictionary[coordinate];
@@ -112,7 +111,7 @@ namespace ViewModels
                             continue;
                         // Rows are assigned from the pre-sorted query position, so maps are
                         // stacked in the vertical order given by verticallySortedQmaps.
-                        rowCount = GetNextRowAlignMatchgroupEdges(rowCount, si.Value.QryPosition, qryMap);
+                        rowCount = GetNextRow(rowCount, si.Value.QryPosition, qryMap);
                         yShift = rowY + rowCount * ctrToCtrQrySpacing;
                         if (!StretchMatches)
                             DrawMatchEdges(dc, qryMap, sameQryMatchGroupsByRefId[refId][qryMap.CMapId], si.Value.QryPosition, yShift);
@@ -130,7 +129,7 @@ namespace ViewModels
             {
                 foreach (var rMapId in distinctRefMapIds)
                 {
-                    var mapViewModel = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Ref && v.Map.CMapId == rMapId);
+                    var mapViewModel = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Reference && v.Map.CMapId == rMapId);
                     DrawMapIds(dc, mapViewModel);
                 }
             }
@@ -145,12 +144,12 @@ namespace ViewModels
             {
                 foreach (var rMapId in refMapIds)
                 {
-                    var mapViewModel = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Ref && v.Map.CMapId == rMapId);
+                    var mapViewModel = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Reference && v.Map.CMapId == rMapId);
                     DrawLabels(dc, mapViewModel, channel);
                 }
                 foreach (var qMapId in distinctQryMapIds)
                 {
-                    var mapViewModel = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Qry && v.Map.CMapId == qMapId);
+                    var mapViewModel = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Query && v.Map.CMapId == qMapId);
                     DrawLabels(dc, mapViewModel, channel);
                 }
             }
@@ -165,7 +164,7 @@ namespace ViewModels
 
                 foreach (var rMapId in refMapIds)
                 {
-                    var mapViewModel = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Ref && v.Map.CMapId == rMapId);
+                    var mapViewModel = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Reference && v.Map.CMapId == rMapId);
                     DrawLabels(dc, mapViewModel, channel);
                 }
 
@@ -185,7 +184,7 @@ namespace ViewModels
             {
                 foreach (var rMapId in refMapIds)
                 {
-                    var mapViewModel = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Ref && v.Map.CMapId == rMapId);
+                    var mapViewModel = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Reference && v.Map.CMapId == rMapId);
                     DrawRulerTickAndText(dc, mapViewModel, pen);
                 }
             }
@@ -200,7 +199,7 @@ namespace ViewModels
             {
                 foreach (var rMapId in distinctRefMapIds)
                 {
-                    var mapViewModel = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Ref && v.Map.CMapId == rMapId);
+                    var mapViewModel = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Reference && v.Map.CMapId == rMapId);
                     DrawBedNames(dc, mapViewModel);
                 }
             }
@@ -277,10 +276,10 @@ namespace ViewModels
         {
             Map qryMap = QryCMap.MapsDictionary[qryCMapId];
             double refx = RefLeftMargin;
-            MapViewModel mapViewModel = new MapViewModel(qryMap) { QryRefType = QueryReferenceType.Qry, Orientation = "+", XDisplayPosition = refx, YDisplayPosition = yShift, XScaleFactor = PixelsPerBase };
+            MapViewModel mapViewModel = new MapViewModel(qryMap) { QryRefType = QueryReferenceType.Query, Orientation = "+", XDisplayPosition = refx, YDisplayPosition = yShift, XScaleFactor = PixelsPerBase };
             // Only the first view model per query id is kept for later lookups. The new one is
             // still used for this draw.
-            if (!AllMapViewModels.Exists(vM => vM.QryRefType == QueryReferenceType.Qry && vM.Map.CMapId == qryCMapId))
+            if (!AllMapViewModels.Exists(vM => vM.QryRefType == QueryReferenceType.Query && vM.Map.CMapId == qryCMapId))
                 AllMapViewModels.Add(mapViewModel);
             DrawMapBody(dc, mapViewModel);
         }
@@ -322,10 +321,10 @@ namespace ViewModels
         private void DrawRefMap(DrawingContext dc, long refCMapId, double xShift, double yShift)
         {
             Map refMap = RefCMap.MapsDictionary[refCMapId];
-            MapViewModel mapViewModel = new MapViewModel(refMap) { QryRefType = QueryReferenceType.Ref, Orientation = "+", XDisplayPosition = xShift, YDisplayPosition = yShift, XScaleFactor = PixelsPerBase };
+            MapViewModel mapViewModel = new MapViewModel(refMap) { QryRefType = QueryReferenceType.Reference, Orientation = "+", XDisplayPosition = xShift, YDisplayPosition = yShift, XScaleFactor = PixelsPerBase };
             // Only the first view model per ref id is stored. Later lookups by id return that
             // stored position, even if the map is drawn again elsewhere.
-            if (!AllMapViewModels.Exists(v => v.QryRefType == QueryReferenceType.Ref && v.Map.CMapId == refCMapId))
+            if (!AllMapViewModels.Exists(v => v.QryRefType == QueryReferenceType.Reference && v.Map.CMapId == refCMapId))
                 AllMapViewModels.Add(mapViewModel);
             DrawMapBody(dc, mapViewModel);
         }
@@ -346,14 +345,14 @@ namespace ViewModels
                 // just this one.
                 if (matchGroup.MatchPositions.FirstOrDefault() == null)
                     return;
-                var refMapViewModel = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Ref && v.Map.CMapId == matchGroup.RefMapId);
+                var refMapViewModel = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Reference && v.Map.CMapId == matchGroup.RefMapId);
                 var coordinates = matchGroup.MatchPositions.Where(p => p.RefPosition >= startRefPosition && p.RefPosition <= endRefPosition);
                 // When the lines are too dense for the ref width in pixels, only every
                 // samplingRate-th position is kept. With rate 3 these are indices 2, 5, 8 and so
                 // on.
                 int samplingRate = Map.SamplingRate(coordinates.Count(), matchGroup.RefSize * PixelsPerBase, TextXScale);
                 if (samplingRate > 1)
-                    coordinates = matchGroup.MatchPositions.Where((coordinate, index) => (index + 1) % samplingRate == 0).ToList();
+                    coordinates = coordinates.Where((coordinate, index) => (index + 1) % samplingRate == 0).ToList();
                 foreach (var c in coordinates)
                 {
                     rx = c.RefPosition * PixelsPerBase + refMapViewModel.XDisplayPosition;
@@ -378,7 +377,7 @@ namespace ViewModels
             {
                 if (matchGroup.MatchPositions.FirstOrDefault() == null)
                     return;
-                refMapViewModel = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Ref && v.Map.CMapId == matchGroup.RefMapId);
+                refMapViewModel = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Reference && v.Map.CMapId == matchGroup.RefMapId);
                 leftRefX = matchGroup.MatchPositions.FirstOrDefault().RefPosition * PixelsPerBase + refMapViewModel.XDisplayPosition;
                 // The first group's left end is placed at the ref x scaled by HorizontalMapMargin.
                 // This matches how qx was scaled when the row was chosen.

@@ -8,7 +8,6 @@ using System.Windows.Media;
 using System.IO;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.TextFormatting;
-using Models.DataConversion;
 
 namespace ViewModels
 {

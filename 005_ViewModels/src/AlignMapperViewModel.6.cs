@@ -55,15 +55,15 @@ namespace ViewModels
                             case "+":
                                 // Forward strand: the gap is the labels lying after this group
                                 // ends and before the next group starts on the query.
-                                dqAfter.Add(i, dq[i].Where(l => l.QryStartPos >= mg.QryEndPos && l.QryEndPos < sameQryMatchgroups[qMapId][i + 1].QryStartPos).ToList());
-                                dqAfterQryPositions.Add(i, dq[i].Where(l => l.QryStartPos >= mg.QryEndPos && l.QryEndPos < sameQryMatchgroups[qMapId][i + 1].QryStartPos).Select(l => l.RelPosition).ToList());
+                                dqAfter.Add(i, dq[i].Where(l => l.RelPosition >= mg.QryEndPos && l.RelPosition < sameQryMatchgroups[qMapId][i + 1].QryStartPos).ToList());
+                                dqAfterQryPositions.Add(i, dq[i].Where(l => l.RelPosition >= mg.QryEndPos && l.RelPosition < sameQryMatchgroups[qMapId][i + 1].QryStartPos).Select(l => l.RelPosition).ToList());
                                 break;
 
                             case "-":
                                 // Reverse strand: the query runs backward, so the gap is the
                                 // labels before this group's start and after the next group's end.
-                                dqAfter.Add(i, dq[i].Where(l => l.QryEndPos <= mg.QryStartPos && l.QryStartPos > sameQryMatchgroups[qMapId][i + 1].QryEndPos).ToList());
-                                dqAfterQryPositions.Add(i, dq[i].Where(l => l.QryEndPos <= mg.QryStartPos && l.QryStartPos > sameQryMatchgroups[qMapId][i + 1].QryEndPos).Select(l => l.RelPosition).ToList());
+                                dqAfter.Add(i, dq[i].Where(l => l.RelPosition <= mg.QryStartPos && l.RelPosition > sameQryMatchgroups[qMapId][i + 1].QryEndPos).ToList());
+                                dqAfterQryPositions.Add(i, dq[i].Where(l => l.RelPosition <= mg.QryStartPos && l.RelPosition > sameQryMatchgroups[qMapId][i + 1].QryEndPos).Select(l => l.RelPosition).ToList());
                                 break;
                         }
                     }
@@ -84,7 +84,7 @@ namespace ViewModels
                         mg.QryStartPos = (img == 0? mg.QryStartPos : sameQryMatchgroups[qMapId][img - 1].QryEndPos + (mg.RefStartPos - sameQryMatchgroups[qMapId][img - 1].RefEndPos));                        
                         mg.Matches[0].QryLabelPosition = mg.QryStartPos;
                         mg.MatchPositions[0].QryPosition = mg.QryStartPos;
-                        qMap.MutableLabels.FirstOrDefault(l => l.MatchType == "M" && l.Channel == RefCMap.ChannelCount && l.RefLabelPosition == mg.Matches[0].RefLabelPosition).RelPosition = mg.QryStartPos;
+                        qMap.MutableLabels.FirstOrDefault(l => l.MatchType == "M" && l.Channel == RefCMap.ChannelCount && l.RelPosition == mg.Matches[0].RefLabelPosition).RelPosition = mg.QryStartPos;
                         qMap.MutableLabels.FirstOrDefault(l => (l.MatchType == "M" || l.MatchType == "I") && l.RelPosition == mg.Matches[0].RefLabelPosition).MatchType = "M";
 
                         for (int l = 1; l < mg.Matches.Count; l++)
@@ -96,7 +96,7 @@ namespace ViewModels
                             mg.MatchPositions[l].QryPosition = m.QryLabelPosition;
                             // Looks the label up by its reference position rather than by
                             // RelPosition, because RelPosition may already have been rewritten.
-                            Label matchedLabel = qMap.MutableLabels.FirstOrDefault(ul => ul.MatchType == "M" && ul.RefLabelPosition == m.RefLabelPosition);
+                            Label matchedLabel = qMap.MutableLabels.FirstOrDefault(ul => ul.MatchType == "M" && ul.RelPosition == m.RefLabelPosition);
                             matchedLabel.RelPosition = m.QryLabelPosition;
                             matchedLabel.MatchType = "M";
 
@@ -141,7 +141,7 @@ namespace ViewModels
                         // against the reference.
                         mg.Matches.LastOrDefault().QryLabelPosition = mg.QryStartPos;
                         mg.MatchPositions.LastOrDefault().QryPosition = mg.QryStartPos;
-                        qMap.MutableLabels.FirstOrDefault(l => l.MatchType == "M" && l.Channel == RefCMap.ChannelCount && l.RefLabelPosition == mg.Matches[0].RefLabelPosition).RelPosition = mg.QryStartPos;
+                        qMap.MutableLabels.FirstOrDefault(l => l.MatchType == "M" && l.Channel == RefCMap.ChannelCount && l.RelPosition == mg.Matches[0].RefLabelPosition).RelPosition = mg.QryStartPos;
                         qMap.MutableLabels.FirstOrDefault(l => (l.MatchType == "M" || l.MatchType == "I") && l.RelPosition == mg.Matches[0].RefLabelPosition).MatchType = "M";
 
                         for (int l = mg.Matches.Count - 2; l >= 0 ; l--)
@@ -151,7 +151,7 @@ namespace ViewModels
                             // the match after it.
                             m.QryLabelPosition = mg.Matches[l + 1].QryLabelPosition + (mg.Matches[l + 1].RefLabelPosition - m.RefLabelPosition);
                             mg.MatchPositions[l].QryPosition = m.QryLabelPosition;
-                            Label matchedLabel = qMap.MutableLabels.FirstOrDefault(ul => ul.MatchType == "M" && ul.RefLabelPosition == m.RefLabelPosition);
+                            Label matchedLabel = qMap.MutableLabels.FirstOrDefault(ul => ul.MatchType == "M" && ul.RelPosition == m.RefLabelPosition);
                             matchedLabel.RelPosition = m.QryLabelPosition;
                             matchedLabel.MatchType = "M";
 
@@ -292,26 +292,26 @@ namespace ViewModels
                 // found is finally set to "C" plus its channel, in both label lists.
                 foreach (Label ulb in unmatchedLabels)
                 {
-                    if (qMap.MutableLabels.Any(l => l.MatchType == "N" && l.ID == ulb.ID))
+                    if (qMap.MutableLabels.Any(l => l.MatchType == "N" && l.LabelId == ulb.LabelId))
                     {
-                        qMap.MutableLabels.FirstOrDefault(l => l.MatchType == "N" && l.ID == ulb.ID).MatchType = "N";
+                        qMap.MutableLabels.FirstOrDefault(l => l.MatchType == "N" && l.LabelId == ulb.LabelId).MatchType = "N";
                     }
 
-                    if (qMap.ImmutableLabels.Any(l => l.MatchType == "N" && l.ID == ulb.ID))
+                    if (qMap.ImmutableLabels.Any(l => l.MatchType == "N" && l.LabelId == ulb.LabelId))
                     {
-                        qMap.ImmutableLabels.FirstOrDefault(l => l.MatchType == "N" && l.ID == ulb.ID).MatchType = "N";
+                        qMap.ImmutableLabels.FirstOrDefault(l => l.MatchType == "N" && l.LabelId == ulb.LabelId).MatchType = "N";
                     }
 
                     // Matching on ID and channel together keeps labels that share an ID on
                     // different channels apart.
-                    if (qMap.MutableLabels.Any(l => l.ID == ulb.ID & l.Channel == ulb.Channel))
+                    if (qMap.MutableLabels.Any(l => l.LabelId == ulb.LabelId & l.Channel == ulb.Channel))
                     {
-                        qMap.MutableLabels.FirstOrDefault(l => l.ID == ulb.ID & l.Channel == ulb.Channel).MatchType = "C" + ulb.Channel;
+                        qMap.MutableLabels.FirstOrDefault(l => l.LabelId == ulb.LabelId & l.Channel == ulb.Channel).MatchType = "C" + ulb.Channel;
                     }
 
-                    if (qMap.ImmutableLabels.Any(l => l.ID == ulb.ID & l.Channel == ulb.Channel))
+                    if (qMap.ImmutableLabels.Any(l => l.LabelId == ulb.LabelId & l.Channel == ulb.Channel))
                     {
-                        qMap.ImmutableLabels.FirstOrDefault(l => l.ID == ulb.ID & l.Channel == ulb.Channel).MatchType = "C" + ulb.Channel;
+                        qMap.ImmutableLabels.FirstOrDefault(l => l.LabelId == ulb.LabelId & l.Channel == ulb.Channel).MatchType = "C" + ulb.Channel;
                     }
                 }             
             }            

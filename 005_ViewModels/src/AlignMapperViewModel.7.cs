@@ -141,7 +141,7 @@ namespace ViewModels
 
                 // Only the first match group in the list for this query map is rescaled. Its Mid
                 // is looked up in Xmap so that the stored match group is the one edited.
-                var mgToUpdate = Xmap.MatchGroups.FirstOrDefault(x => x.Mid.Equals(sameQryMatchgroups[qMapId].First().Mid));
+                var mgToUpdate = Xmap.MatchGroups.FirstOrDefault(x => x.XMapId.Equals(sameQryMatchgroups[qMapId].First().XMapId));
                 stretchFactor = mgToUpdate.QryToRefStretch;
                 // A stretch of exactly 1 leaves nothing to rescale, so the rest of this map's
                 // handling, including the relabelling below, is skipped. A stretch of 0 would

@@ -1,10 +1,10 @@
 using System;
 using System.Linq;
 using Models;
-using ViewModels.ViewModelUtilities;
 using System.Collections.Generic;
 using System.Windows.Media;
 using System.Collections.Concurrent;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using log4net;
@@ -119,6 +119,75 @@ namespace ViewModels
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// The draw steps only add to these lists, so a rerun starts them empty.
+        /// </summary>
+        protected void ClearVMCollections()
+        {
+            AllMapViewModels.Clear();
+            BedViewModels.Clear();
+        }
+
+        protected List<Match> FindHitPairs(CMap qryCMap, CMap refCMap)
+        {
+            return XMap.FindHitPairs(qryCMap, refCMap, Xmap.MatchGroups);
+        }
+
+        protected Dictionary<long, List<MatchGroup>> GetSortedSameQryMatchgroups(long qryId)
+        {
+            return GetSortedSameQryMatchgroups(new List<long> { qryId });
+        }
+
+        protected Dictionary<long, List<MatchGroup>> GetSortedSameQryMatchgroups(List<long> qryIds)
+        {
+            return Xmap.SortedMatchgroups(qryIds, mg => mg.QryMapId);
+        }
+
+        protected Dictionary<long, List<MatchGroup>> GetSortedSameQrySameRefMatchgroups(List<long> qryIds, long refId)
+        {
+            return Xmap.SortedMatchgroups(qryIds, mg => mg.QryMapId, refId);
+        }
+
+        protected Dictionary<long, List<MatchGroup>> SortedSameQrySameRefMatchgroups(List<long> qryIds, long refId)
+        {
+            var result = new ConcurrentDictionary<long, List<MatchGroup>>();
+            Parallel.ForEach(qryIds, id => result[id] = GetSortedSameQrySameRefMatchgroups(new List<long> { id }, refId)[id]);
+            return result.ToDictionary(pair => pair.Key, pair => pair.Value);
+        }
+
+        /// <summary>
+        /// Reads the xmap Alignment column, pairs "(RefLabelId,QryLabelId)": reference ids into
+        /// Starts, query ids into Ends.
+        /// </summary>
+        private static MatchPairs ParseAlignment(string alignment)
+        {
+            var pairs = new MatchPairs { Starts = new List<int>(), Ends = new List<int>() };
+            foreach (System.Text.RegularExpressions.Match pair in System.Text.RegularExpressions.Regex.Matches(alignment ?? "", @"\((\d+),(\d+)\)"))
+            {
+                pairs.Starts.Add(int.Parse(pair.Groups[1].Value));
+                pairs.Ends.Add(int.Parse(pair.Groups[2].Value));
+            }
+            return pairs;
+        }
+
+        /// <summary>
+        /// Picks the first row, counting up from the given row, whose recorded right edge does not
+        /// pass the new map's left x, then records the new right edge for that row.
+        /// </summary>
+        protected int GetNextRow(int row, double qXOffsetPrime, Map qryMap)
+        {
+            double x1 = (qXOffsetPrime + qryMap.Length * PixelsPerBase) * HorizontalMapMargin;
+            if (RowLengths.Count == 0)
+            {
+                RowLengths.Add(row, x1);
+                return 0;
+            }
+            while (RowLengths.ContainsKey(row) && RowLengths[row] > qXOffsetPrime)
+                row++;
+            RowLengths[row] = x1;
+            return row;
         }
 
         private double thickPenSize { get { return 40.0 * PenSize; } }

@@ -159,7 +159,7 @@ namespace ViewModels
             // Matches are loaded with no confidence cut-off so that later filtering can work from
             // the full set; an empty result only records a warning and loading continues, since
             // the cmaps are still needed.
-            var success = Xmap.Load(xmapFile, minConfidence: 0, allowChimeric: allowChimeric);
+            var success = Xmap.Load(xmapFile, confidence: 0, allowChimeric: allowChimeric);
             if (success == 0)
             {
                 result = "No matches found. Please verify that xmap file and cigar string are valid, lower the confidence threshold, verify cmap's,  or modify the alignment options and try again.";
@@ -169,7 +169,7 @@ namespace ViewModels
             QryCMap = new CMap();
             // Map files are taken from the paths named inside the xmap, not from the caller, so a
             // failed xmap load still decides which cmaps are read.
-            success = QryCMap.Load(Xmap.QryCmapFile, query: true);
+            success = QryCMap.Load(Xmap.QryCmapFile, saveMutableLabels: true);
             if (success == 0)
             {
                 // A cmap failure returns at once and replaces any earlier no-match warning;

@@ -28,7 +28,7 @@ namespace ViewModels
             // argument.
             if (xmap1 != null)
                 _xmap1 = xmap1;
-            if (reloadXmap1 == ReloadXmap1.LoadingNew)
+            if (reloadXmap1 == ReloadXmap1.True)
             {
                 xmapperVerticesFactory = new XmapperVerticesMultiSamplesFactory
                                  {

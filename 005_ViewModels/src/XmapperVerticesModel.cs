@@ -16,11 +16,11 @@ namespace ViewModels
         {
             switch (layoutType)
             {
-                case MultiTrackLayout.UserLayout:
-                case MultiTrackLayout.GridLayout1by3:
+                case MultiTrackLayout.AnchorQueryMolecules:
+                case MultiTrackLayout.QueryAnchorQuery:
                     getAllMapsVisual();
                     break;
-                case MultiTrackLayout.MultiAnchorsVerticalLayout:
+                case MultiTrackLayout.AnchorQueryAnchor:
                     getMultiAnchorsVisual();
                     break;
                 default:
@@ -59,7 +59,7 @@ namespace ViewModels
             var map = RefCMap.Maps.FirstOrDefault(c => c.CMapId == refCMapId);
             var refMapVM = new MapViewModel(map)
             {
-                QryRefType = QueryReferenceType.REF,
+                QryRefType = QueryReferenceType.Reference,
                 Orientation = map.ReverseOrientation ? "-" : "+",
                 XDisplayPosition = xShift,
                 YDisplayPosition = yShift,
@@ -67,7 +67,7 @@ namespace ViewModels
             };
             // Duplicates are keyed on REF type and map id, so calling this again does not add a
             // second view model.
-            if(!this.AllMapViewModels.Exists(mvm => (mvm.QryRefType == QueryReferenceType.REF) && mvm.Map.CMapId == refCMapId)) { 
+            if(!this.AllMapViewModels.Exists(mvm => (mvm.QryRefType == QueryReferenceType.Reference) && mvm.Map.CMapId == refCMapId)) { 
                 this.AllMapViewModels.Add(refMapVM); 
             }
         }
@@ -92,7 +92,7 @@ namespace ViewModels
             
             foreach (var refId in this.distinctRefMapIds)
             {
-                refMapVM = this.AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.REF && v.Map.CMapId == refId);
+                refMapVM = this.AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Reference && v.Map.CMapId == refId);
                 if (this.sameQryMatchGroupsByRefId.ContainsKey(refId) && this.sameQryMatchGroupsByRefId[refId].Keys.Count > 0)
                 {
                     foreach (var sortedQMapId in this.sameQryMatchGroupsByRefId[refId].Keys)
@@ -141,7 +141,7 @@ namespace ViewModels
             var qryMap = this.QryCMap.Maps.FirstOrDefault(c => c.CMapId == qryCMapId);
             var qryMapVM = new MapViewModel(qryMap)
             {
-                QryRefType = QueryReferenceType.QRY,
+                QryRefType = QueryReferenceType.Query,
                 Orientation = orientation,
                 XDisplayPosition = xShift,
                 YDisplayPosition = yShift,
@@ -150,7 +150,7 @@ namespace ViewModels
             };
             // Only the first view model created for a query id is kept. Later calls with another
             // position or orientation are dropped.
-            if (!this.AllMapViewModels.Exists(vM => vM.QryRefType == QueryReferenceType.QRY && vM.Map.CMapId == qryCMapId)) { 
+            if (!this.AllMapViewModels.Exists(vM => vM.QryRefType == QueryReferenceType.Query && vM.Map.CMapId == qryCMapId)) { 
                 this.AllMapViewModels.Add(qryMapVM); 
             }
         }
@@ -201,7 +201,7 @@ namespace ViewModels
             // FirstOrDefault gives label id 0.
             int refStart = rVMLabels.Where(l => l.RelPosition == svModel.RefStartPos).Select(l => l.LabelId).FirstOrDefault();
             int refEnd = rVMLabels.Where(l => l.RelPosition == svModel.RefEndPos).Select(l => l.LabelId).FirstOrDefault();
-            var qVM = this.AllMapViewModels.FirstOrDefault(vm => (vm.QryRefType == QueryReferenceType.QRY) && vm.Map.CMapId == svModel.QryContigID);
+            var qVM = this.AllMapViewModels.FirstOrDefault(vm => (vm.QryRefType == QueryReferenceType.Query) && vm.Map.CMapId == svModel.QryContigID);
             // This assumes the SV's query map already has a QRY view model. It dereferences qVM
             // without a null check.
             var qVMLabels = qVM.Map.Labels2.Values;
@@ -264,7 +264,7 @@ namespace ViewModels
 
             var qryMapVM = new MapViewModel(qryMap)
             {
-                QryRefType = QueryReferenceType.QRY,
+                QryRefType = QueryReferenceType.Query,
                 Orientation = orientation,
                 XDisplayPosition = 0,
                 YDisplayPosition = 0,
@@ -306,13 +306,13 @@ namespace ViewModels
             var refMap = this.RefCMap.Maps.FirstOrDefault(c => c.CMapId == refCMapId);
             var anchorVM = new MapViewModel(refMap)
             {
-                QryRefType = QueryReferenceType.REF,
+                QryRefType = QueryReferenceType.Reference,
                 Orientation = matchGroup.Orientation,
                 XDisplayPosition = 0,
                 YDisplayPosition = 0,
                 XScaleFactor = this.PixelsPerBase,
             };
-            if (!this.AllMapViewModels.Exists(mvm => (mvm.QryRefType == QueryReferenceType.REF) && mvm.Map.CMapId == refCMapId)) { this.AllMapViewModels.Add(anchorVM); }
+            if (!this.AllMapViewModels.Exists(mvm => (mvm.QryRefType == QueryReferenceType.Reference) && mvm.Map.CMapId == refCMapId)) { this.AllMapViewModels.Add(anchorVM); }
         }
         #endregion
 
@@ -455,7 +455,7 @@ namespace ViewModels
             MapViewModel refMapVM;
             foreach (var refId in refIds)
             {
-                refMapVM = this.AllMapViewModels.FirstOrDefault(v => (v.QryRefType == QueryReferenceType.REF) && v.Map.CMapId == refId);
+                refMapVM = this.AllMapViewModels.FirstOrDefault(v => (v.QryRefType == QueryReferenceType.Reference) && v.Map.CMapId == refId);
                 // A reference without a view model stops the build and returns the partial model,
                 // with no queries or SVs.
                 if (refMapVM == null) { return glModel; }
@@ -466,7 +466,7 @@ namespace ViewModels
             var rowId = 0;
             foreach (var qryId in this.distinctQryMapIds)
             {
-                qryMapVM = this.AllMapViewModels.FirstOrDefault(v => (v.QryRefType == QueryReferenceType.QRY) && v.Map.CMapId == qryId);
+                qryMapVM = this.AllMapViewModels.FirstOrDefault(v => (v.QryRefType == QueryReferenceType.Query) && v.Map.CMapId == qryId);
                 if (qryMapVM != null)
                 {
                     // Rows 0 and 1 are kept free, and the anchor is given RowId 1, so query layout
@@ -501,7 +501,7 @@ namespace ViewModels
                             StartMapGlobalId = ((GLMap)glModel.GLAnchors[0]).GlobalId,
                             EndMapGlobalId = query.GlobalId,
                             GLMatchPairs = glMatches,
-                            Orientation = mg.Orientation == "+" ? Orientation.POS : Orientation.NEG,
+                            Orientation = mg.Orientation == "+" ? Orientation.Forward : Orientation.Reverse,
                             Confidence = mg.Confidence
                         };
                         query.Level1MatchGroupsTemp.Add(glMatchGroup);
@@ -517,7 +517,7 @@ namespace ViewModels
             // read Ref maps beds
             foreach (var refId in refIds)
             {
-                refMapVM = this.AllMapViewModels.FirstOrDefault(v => (v.QryRefType == QueryReferenceType.REF) && v.Map.CMapId == refId);
+                refMapVM = this.AllMapViewModels.FirstOrDefault(v => (v.QryRefType == QueryReferenceType.Reference) && v.Map.CMapId == refId);
                 if (refMapVM != null)
                 {
                     var bedTrack = new Bed();
@@ -550,14 +550,14 @@ namespace ViewModels
             foreach (var svMap in this.SVMaps)
             {
                 var subSVModels = svMap.SVModels.Where(sv => distinctQryMapIds.Contains(sv.QryContigID) && (sv.RefcontigID1 == refIds.FirstOrDefault()) && sv.Type.Contains("insertion")).ToList();
-                processInDelSmaps(glModel, subSVModels, insertions, SVType.InSertion, sampleId);
+                processInDelSmaps(glModel, subSVModels, insertions, SVType.Insertion, sampleId);
             }
             glModel.Tracks[0].InDels.AddRange(insertions);
             var deletions = new List<GLInDel>();
             foreach (var svMap in this.SVMaps)
             {
                 var subSVModels = svMap.SVModels.Where(sv => distinctQryMapIds.Contains(sv.QryContigID) && (sv.RefcontigID1 == refIds.FirstOrDefault()) && sv.Type.Contains("deletion")).ToList();
-                processInDelSmaps(glModel, subSVModels, deletions, SVType.DeletioN, sampleId);
+                processInDelSmaps(glModel, subSVModels, deletions, SVType.Deletion, sampleId);
             }
             glModel.Tracks[0].InDels.AddRange(deletions);
             return glModel;
@@ -572,13 +572,13 @@ namespace ViewModels
         {
             var glMap = new GLAnchor()
             {
-                Type = MapType.AnchorMap,
+                Type = MapType.Anchor,
                 Id = (int)localMapId,
                 CmapNumLines = mVM.Map.CmapNumLines,
                 NormalizedStartPosition = Normalized(mVM.XDisplayPosition),
                 LengthInBases = mVM.Map.Length,
                 RowId = 1,
-                Orientation = mVM.Orientation == "+" ? Orientation.POS : Orientation.NEG,
+                Orientation = mVM.Orientation == "+" ? Orientation.Forward : Orientation.Reverse,
                 TrackIds = new List<int>()
             };
             updateGLMapCommon(mVM, glMap);
@@ -593,13 +593,13 @@ namespace ViewModels
         {
             var glMap = new GLMap()
             {
-                Type = MapType.SingleMolecule,
+                Type = MapType.Query,
                 Id = (int)localMapId,
                 CmapNumLines = mVM.Map.CmapNumLines,
                 NormalizedStartPosition = Normalized(mVM.XDisplayPosition),
                 LengthInBases = mVM.Map.Length,
                 RowId = rowId, 
-                Orientation = mVM.Orientation == "+" ? Orientation.POS : Orientation.NEG,
+                Orientation = mVM.Orientation == "+" ? Orientation.Forward : Orientation.Reverse,
             };
             updateGLMapCommon(mVM, glMap);
             return glMap;
@@ -699,7 +699,7 @@ namespace ViewModels
                 SampleId = sampleId,
                 SVModelPair = SVModelPair,
                 SVGlobalId = glModel3.GetNextSvGlobalId(),
-                Type = SVType.InVersioN,
+                Type = SVType.Inversion,
                 AnchorMapGlobalId = ((GLMap)glModel3.GLAnchors[0]).GlobalId,
                 QryMapGlobalId = query.GlobalId,
                 QryMap2GlobalId = query.GlobalId,
@@ -710,7 +710,7 @@ namespace ViewModels
         }
         private void processMultiQueriesInversion(GLModel3 glModel3, SVModel svModel1, SVModel svModel2, List<GLInversion> inversions, int sampleId)
         {
-            var SVModelPair = new SVModelPair() { Item1 = svModel2, Item2 = svModel2 };
+            var SVModelPair = new SVModelPair() { Item1 = svModel1, Item2 = svModel2 };
             var le = ParsePairedInversion(svModel1, svModel2);
             int Edge1Ref;
             int Edge2Ref;
@@ -739,7 +739,7 @@ namespace ViewModels
                 SampleId = sampleId,
                 SVModelPair = SVModelPair,
                 SVGlobalId = glModel3.GetNextSvGlobalId(),
-                Type = SVType.InVersioN,
+                Type = SVType.Inversion,
                 AnchorMapGlobalId = ((GLMap)glModel3.GLAnchors[0]).GlobalId,
                 QryMapGlobalId = query1.GlobalId,
                 QryMap2GlobalId = query2.GlobalId,
@@ -767,8 +767,8 @@ namespace ViewModels
             {
                 QuadAnchorLabel1 = svModel.RefStartIdx - 1,
                 QuadAnchorLabel2 = svModel.RefEndIdx - 1,
-                QuadQryLabel1 = (orientation == Orientation.POS) ? svModel.QryStartIdx - 1 : svModel.QryEndIdx - 1,
-                QuadQryLabel2 = (orientation == Orientation.POS) ? svModel.QryEndIdx - 1 : svModel.QryStartIdx - 1
+                QuadQryLabel1 = (orientation == Orientation.Forward) ? svModel.QryStartIdx - 1 : svModel.QryEndIdx - 1,
+                QuadQryLabel2 = (orientation == Orientation.Forward) ? svModel.QryEndIdx - 1 : svModel.QryStartIdx - 1
             };
             var glInDel = new GLInDel()
             {

@@ -26,7 +26,7 @@ namespace ViewModels {
 
             // The xmap is reloaded when none is loaded yet, or when a file is given and a reload
             // was asked for; otherwise the loaded one is filtered again.
-            if (xmapperVerticesModel.Xmap == null || (xmapFile != null && reLoadXmap1 == ReloadXmap1.Yes)) {
+            if (xmapperVerticesModel.Xmap == null || (xmapFile != null && reLoadXmap1 == ReloadXmap1.True)) {
                 errorMessage = xmapperVerticesModel.LoadBedCMapXMap(xmapFile);
                 // Returns true only for the "No matches found" error, which stops the layout
                 // before the match groups are touched.
@@ -74,7 +74,7 @@ namespace ViewModels {
             // Helper collections are built after InitLayout, which they depend on, and before the
             // background visual is drawn.
             xmapperVerticesModel.InitHelperCollections();
-            xmapperVerticesModel.SetBackgroundVisual1(MultiTrackLayout.MultiAnchorsLayout);
+            xmapperVerticesModel.SetBackgroundVisual1(MultiTrackLayout.AnchorQueryAnchor);
 
             return false;
         }

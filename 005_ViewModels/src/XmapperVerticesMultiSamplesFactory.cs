@@ -61,7 +61,7 @@ namespace ViewModels {
 
             string errorMessage;
 
-            if (xmapperVerticesModel.Xmap == null || (xmapFile != null && reLoadXmap1 == ReloadXmap1.Yes)) {
+            if (xmapperVerticesModel.Xmap == null || (xmapFile != null && reLoadXmap1 == ReloadXmap1.True)) {
                 errorMessage = xmapperVerticesModel.LoadBedCMapXMap(xmapFile);
                 // set regMapId to min to compute list of matches
                 if (SelectedAnchorMapId == 1) {
@@ -104,7 +104,7 @@ namespace ViewModels {
 
 
             xmapperVerticesModel.InitHelperCollections();
-            xmapperVerticesModel.SetBackgroundVisual1(MultiTrackLayout.MultiSamplesLayout);
+            xmapperVerticesModel.SetBackgroundVisual1(MultiTrackLayout.QueryAnchorQuery);
 
             return false;
         }

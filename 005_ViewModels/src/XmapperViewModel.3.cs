@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using Utilities;
-using Utilities.Helpers;
 
 namespace ViewModels
 {
@@ -606,8 +604,8 @@ namespace ViewModels
                             // The reference models are registered only so the copy-number layer
                             // can find them. Existing entries are kept, so repeated calls add no
                             // duplicates.
-                            var vm = new MapViewModel(refMap) { QryRefType = QueryReferenceType.reference, Orientation = "+", XDisplayPosition = rXShift + refMap.Length * PixelsPerBase, YDisplayPosition = rYShift, XScaleFactor = PixelsPerBase };
-                            if (!AllMapViewModels.Exists(mvm => mvm.QryRefType == QueryReferenceType.reference && mvm.Map.CMapId == refMap.CMapId))
+                            var vm = new MapViewModel(refMap) { QryRefType = QueryReferenceType.Reference, Orientation = "+", XDisplayPosition = rXShift + refMap.Length * PixelsPerBase, YDisplayPosition = rYShift, XScaleFactor = PixelsPerBase };
+                            if (!AllMapViewModels.Exists(mvm => mvm.QryRefType == QueryReferenceType.Reference && mvm.Map.CMapId == refMap.CMapId))
                                 AllMapViewModels.Add(vm);
                         }
                     }
@@ -669,7 +667,7 @@ namespace ViewModels
                 foreach (long refId in distinctRefMapIds)
                 {
                     //order by order of maps
-                    refMvm = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.reference && v.Map.CMapId == refId);
+                    refMvm = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Reference && v.Map.CMapId == refId);
                     DrawLabelText(dc, refMvm);
                 }
             }

@@ -8,7 +8,6 @@ using System.Windows.Media;
 using NetJSON;
 using System.IO;
 using System.Windows;
-using System.Windows.Controls;
 
 namespace ViewModels
 {
@@ -331,8 +330,12 @@ namespace ViewModels
             using (DrawingContext dc = ret.RenderOpen())
             {
                 MapViewModel refVm = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Reference && v.Map.CMapId == matchGroup.RefMapId);
+                // The labels marked run from the group's first to its last match (0: none).
+                var first = matchGroup.Matches.FirstOrDefault() ?? new Match();
+                var last = matchGroup.Matches.LastOrDefault() ?? first;
                 // The interval has no brush and spans the reference range of this match group.
-                IntervalViewModel refInt = new IntervalViewModel() { ColorBrush = null, DashStyle = DashStyles.Solid, StartCoordinate = matchGroup.RefStartPos, EndCoordinate = matchGroup.RefEndPos };
+                IntervalViewModel refInt = new IntervalViewModel() { ColorBrush = null, DashStyle = DashStyles.Solid, StartCoordinate = matchGroup.RefStartPos, EndCoordinate = matchGroup.RefEndPos,
+                    StartLabelId = (int) first.RefLabelId, EndLabelId = (int) last.RefLabelId };
                 DrawSingleMatchgroupIntervalLabels(dc, refVm, refInt); //reference interval label
 
                 // The single group is wrapped in a list to reuse the multi-group inner-match
@@ -342,7 +345,8 @@ namespace ViewModels
 
                 MapViewModel qryVm = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Query && v.Map.CMapId == matchGroup.QryMapId);
                 // The query interval uses the query coordinates of the same match group.
-                IntervalViewModel qryInt = new IntervalViewModel() { ColorBrush = null, DashStyle = DashStyles.Solid, StartCoordinate = matchGroup.QryStartPos, EndCoordinate = matchGroup.QryEndPos };
+                IntervalViewModel qryInt = new IntervalViewModel() { ColorBrush = null, DashStyle = DashStyles.Solid, StartCoordinate = matchGroup.QryStartPos, EndCoordinate = matchGroup.QryEndPos,
+                    StartLabelId = (int) Math.Min(first.QryLabelId, last.QryLabelId), EndLabelId = (int) Math.Max(first.QryLabelId, last.QryLabelId) };
                 DrawSingleMatchgroupIntervalLabels(dc, qryVm, qryInt);
             }
             return ret;

@@ -108,11 +108,13 @@ namespace ViewModels
         private void DrawRefMap(DrawingContext dc, long refCMapId, double xShift, double yShift)
         {
             var refMap = RefCMap.Maps.FirstOrDefault(c => c.CMapId == refCMapId);
-            var curRefMapViewModel = new MapViewModel(refMap) { QryRefType = QueryReferenceType.ReferenceMap, Orientation = (refMap.ReverseOrientation ? "-" : "+"), XDisplayPosition = xShift, YDisplayPosition = yShift, XScaleFactor = PixelsPerBase };
+            var curRefMapViewModel = new MapViewModel(refMap) { QryRefType = QueryReferenceType.Reference, Orientation = (refMap.ReverseOrientation ? "-" : "+"), XDisplayPosition = xShift, YDisplayPosition = yShift, XScaleFactor = PixelsPerBase };
             // Only one view model per reference map is kept in AllMapViewModels; the new one is
             // still used for this drawing.
-            if (!AllMapViewModels.Exists(mvm => mvm.QryRefType == QueryReferenceType.ReferenceMap && mvm.Map.CMapId == refCMapId)) AllMapViewModels.Add(curRefMapViewModel);
+            if (!AllMapViewModels.Exists(mvm => mvm.QryRefType == QueryReferenceType.Reference && mvm.Map.CMapId == refCMapId)) AllMapViewModels.Add(curRefMapViewModel);
             ComputeMatchgroupViewModels(curRefMapViewModel);
+            if (ComputeBeds) ComputeBedVMs(curRefMapViewModel);
+            if (ComputeSVs) ComputeSVVMs(curRefMapViewModel);
             DrawMapBody(dc, curRefMapViewModel);
         }
 
@@ -138,8 +140,8 @@ namespace ViewModels
 
         private void ComputeRefMapY(DrawingContext dc, Map refMap, double xShift, double yShift, List<BEDModel> cytoBands)
         {
-            var curRefMapViewModel = new MapViewModel(refMap) { QryRefType = QueryReferenceType.ReferenceMap, Orientation = "+", XDisplayPosition = xShift, YDisplayPosition = yShift, XScaleFactor = PixelsPerBase };
-            if (!AllMapViewModels.Exists(mvm => mvm.QryRefType == QueryReferenceType.ReferenceMap && mvm.Map.CMapId == refMap.CMapId)) AllMapViewModels.Add(curRefMapViewModel);
+            var curRefMapViewModel = new MapViewModel(refMap) { QryRefType = QueryReferenceType.Reference, Orientation = "+", XDisplayPosition = xShift, YDisplayPosition = yShift, XScaleFactor = PixelsPerBase };
+            if (!AllMapViewModels.Exists(mvm => mvm.QryRefType == QueryReferenceType.Reference && mvm.Map.CMapId == refMap.CMapId)) AllMapViewModels.Add(curRefMapViewModel);
             ComputeMatchgroupViewModels(curRefMapViewModel);
             DrawMapBodyY(dc, curRefMapViewModel, cytoBands);
         }
@@ -152,9 +154,9 @@ namespace ViewModels
             var separationIntervalLength = (MapHeight / 2) * separationLength;
             var geomPen = new Pen(Brushes.LightCoral, thickPenSize * TextXScale);
             var xDisplayPosition = mVM.XDisplayPosition;
-            var yDisplayPosition = mVM.QryRefType == QueryReferenceType.QueryMap ? mVM.YDisplayPosition : rYShift;
+            var yDisplayPosition = mVM.QryRefType == QueryReferenceType.Query ? mVM.YDisplayPosition : rYShift;
             // LabelId bounds are inclusive at both ends.
-            foreach (var qryLabel in mVM.Map.Labels2.Values.Where(l => l.LabelId >= (intervalVM.IntervalStart) && l.LabelId <= (intervalVM.IntervalEnd)))
+            foreach (var qryLabel in mVM.Map.Labels2.Values.Where(l => l.LabelId >= (intervalVM.StartLabelId) && l.LabelId <= (intervalVM.EndLabelId)))
             {
                 var qryLabelSepPos = mVM.Orientation == "+" ? xDisplayPosition + qryLabel.RelPosition * PixelsPerBase : xDisplayPosition + (mVM.Map.Length - qryLabel.RelPosition) * PixelsPerBase;
                 dc.DrawLine(geomPen, new Point(qryLabelSepPos, yDisplayPosition - separationIntervalLength), new Point(qryLabelSepPos, yDisplayPosition + separationIntervalLength));
@@ -171,8 +173,8 @@ namespace ViewModels
                 // drawn.
                 if (firstPair == null) return;
                 var lastPair = matchGroup.MatchPositions.LastOrDefault();
-                var qryMap = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.ReferenceMap && v.Map.CMapId == matchGroup.RefMapId);
-                var refMap = AllMapViewModels.FirstOrDefault(mvm => mvm.QryRefType == QueryReferenceType.QueryMap && mvm.Map.CMapId == matchGroup.QryMapId);
+                var qryMap = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Reference && v.Map.CMapId == matchGroup.RefMapId);
+                var refMap = AllMapViewModels.FirstOrDefault(mvm => mvm.QryRefType == QueryReferenceType.Query && mvm.Map.CMapId == matchGroup.QryMapId);
                 
                 if (refMap == null) continue;
                 // The first and last pairs of each group are excluded by reference position; any
@@ -195,12 +197,12 @@ namespace ViewModels
         private void DrawMapBody(DrawingContext dc, MapViewModel mVM)
         {
             var xDisplayPosition = mVM.XDisplayPosition;
-            var yDisplayPosition = mVM.QryRefType == QueryReferenceType.QueryMap ? mVM.YDisplayPosition : rYShift;
+            var yDisplayPosition = mVM.QryRefType == QueryReferenceType.Query ? mVM.YDisplayPosition : rYShift;
             var mapLength = mVM.Map.Length * PixelsPerBase;
             var mapHeight = MapHeight;
             // Reference and query bars use their own colour; a "-" orientation halves the end
             // colour's alpha so reversed maps look paler.
-            var penMapRectangle = new Pen(mVM.QryRefType == QueryReferenceType.ReferenceMap ?
+            var penMapRectangle = new Pen(mVM.QryRefType == QueryReferenceType.Reference ?
                 mVM.Orientation == "+" ? new LinearGradientBrush { Opacity = 1, StartPoint = new Point(0, -.1), EndPoint = new Point(0, 1), GradientStops = new GradientStopCollection { new GradientStop { Color = Colors.White, Offset = 0 }, new GradientStop { Color = RefMapColor, Offset = 1 } } } :
                     new LinearGradientBrush { Opacity = 1, StartPoint = new Point(0, -.1), EndPoint = new Point(0, 1), GradientStops = new GradientStopCollection { new GradientStop { Color = Colors.White, Offset = 0 }, new GradientStop { Color = Color.FromScRgb(RefMapColor.ScA / 2, RefMapColor.ScR, RefMapColor.ScG, RefMapColor.ScB), Offset = 1 } } } :
                     mVM.Orientation == "+" ? new LinearGradientBrush { Opacity = 1, StartPoint = new Point(0, -.1), EndPoint = new Point(0, 1), GradientStops = new GradientStopCollection { new GradientStop { Color = Colors.White, Offset = 0 }, new GradientStop { Color = QryMapColor, Offset = 1 } } } :
@@ -282,11 +284,11 @@ namespace ViewModels
             // Chromosome names replace numeric ids only in the all-maps human view, and only when
             // the id has an entry in the BED mapping.
             var mapIdStr = SelectedRefMapId == 0 && IsHuman && Hg19Exists && cytoBed != null && cytoBed.BedChromMapIds != null && cytoBed.BedChromMapIds.ContainsKey((int)mVM.Map.CMapId) ? cytoBed.BedChromMapIds[(int)mVM.Map.CMapId] : mVM.Map.CMapId.ToString();
-            var text = new FormattedText(mapIdStr, CultureInfo.GetCultureInfo("en-us"), FlowDirection.LeftToRight, new Typeface("Arial"), mVM.QryRefType == QueryReferenceType.ReferenceMap ? FontSize : FontSize / 1.5, Brushes.DarkBlue);
+            var text = new FormattedText(mapIdStr, CultureInfo.GetCultureInfo("en-us"), FlowDirection.LeftToRight, new Typeface("Arial"), mVM.QryRefType == QueryReferenceType.Reference ? FontSize : FontSize / 1.5, Brushes.DarkBlue);
             var geometry = text.BuildGeometry(new Point(0, 0));
             // Five columns are used only for the vertical multi-chromosome human layout.
             var nCols = SelectedRefMapId == 0 && distinctRefMapIds.Count > 1 && showVerticalLayout && IsHuman && Hg19Exists ? 5 : 1;
-            if (SelectedRefMapId != 0 && mVM.QryRefType == QueryReferenceType.ReferenceMap) MapViewModel.ScaleTranslate(dc, TextXScale, nCols, geometry, xDisplayPosition, yDisplayPosition - MapHeight / 4, PenSize, false, null, false);
+            if (SelectedRefMapId != 0 && mVM.QryRefType == QueryReferenceType.Reference) MapViewModel.ScaleTranslate(dc, TextXScale, nCols, geometry, xDisplayPosition, yDisplayPosition - MapHeight / 4, PenSize, false, null, false);
             else MapViewModel.ScaleTranslate(dc, TextXScale, nCols, geometry, xDisplayPosition, yDisplayPosition - MapHeight / 4, PenSize, false, null, true);
         }
 
@@ -294,7 +296,7 @@ namespace ViewModels
         {
             if (mVM == null) return;
             var xDisplayPosition = mVM.XDisplayPosition;
-            var yDisplayPosition = mVM.QryRefType == QueryReferenceType.QueryMap ? mVM.YDisplayPosition : rYShift;
+            var yDisplayPosition = mVM.QryRefType == QueryReferenceType.Query ? mVM.YDisplayPosition : rYShift;
             var penLabelLine = blackPen;
             const double separationLength = .8;
             var separationIntervalLength = (MapHeight / 2) * separationLength;
@@ -303,8 +305,8 @@ namespace ViewModels
             var startVisibleCoord = StartLassoRefPosition == 0 ? RefStartCoord : StartLassoRefPosition;
             var endVisibleCoord = EndLassoRefPosition == double.PositiveInfinity ? RefEndCoord : EndLassoRefPosition;
             var labels = mVM.Map.Labels2.Values.ToList();
-            var visuLabels = mVM.QryRefType == QueryReferenceType.ReferenceMap ? labels.Where(l => l.RelPosition >= startVisibleCoord && l.RelPosition <= endVisibleCoord) : labels;
-            var visibleLength = mVM.QryRefType == QueryReferenceType.ReferenceMap ? endVisibleCoord - startVisibleCoord : mVM.Map.Length;
+            var visuLabels = mVM.QryRefType == QueryReferenceType.Reference ? labels.Where(l => l.RelPosition >= startVisibleCoord && l.RelPosition <= endVisibleCoord) : labels;
+            var visibleLength = mVM.QryRefType == QueryReferenceType.Reference ? endVisibleCoord - startVisibleCoord : mVM.Map.Length;
             // When labels are too dense to draw at this scale, ticks are dropped altogether unless
             // ShowAllLabels is set, rather than thinned.
             var skippingNLabels = Map.SamplingRate(visuLabels.Count(), visibleLength * PixelsPerBase, TextXScale);
@@ -333,7 +335,7 @@ namespace ViewModels
             // Labels are sorted in the direction they appear on screen, so the overlap test below
             // always compares against the label to the left.
             var labels = mVM.Orientation == "+" ? mVM.Map.Labels2.Values.OrderBy(l => l.RelPosition) : mVM.Map.Labels2.Values.OrderByDescending(l => l.RelPosition);
-            var visuLabels = mVM.QryRefType == QueryReferenceType.ReferenceMap ? labels.Where(l => l.RelPosition >= refLabelTextStart && l.RelPosition <= refLabelTextEnd) : labels;
+            var visuLabels = mVM.QryRefType == QueryReferenceType.Reference ? labels.Where(l => l.RelPosition >= refLabelTextStart && l.RelPosition <= refLabelTextEnd) : labels;
             if (visuLabels.Count() == 0) return;
 
             Geometry textGeometryBounds;

@@ -5,7 +5,6 @@ using Models;
 using System.Linq;
 using System.Windows.Media;
 using Utility;
-using Models.Digestion;
 using NetJSON;
 using System.Windows;
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 using System.Windows.Media;
@@ -33,6 +34,84 @@ namespace ViewModels
 		protected readonly Dictionary<int, double> RowLengths = new Dictionary<int, double>();
 		protected Dictionary<long, Dictionary<long, List<MatchGroup>>> sameQryMatchGroupsByRefId = new Dictionary<long, Dictionary<long, List<MatchGroup>>>();
 		private object _lock = new object();
+
+		private double thickPenSize { get { return 40.0 * PenSize; } }
+		// ActualWidth is still 0 when PixelsPerBase is computed, so the width InitLayout received is used.
+		protected float noMarginCanvasWidthPxl => (float) (canvasWidthPixels - 2.0 * RefLeftMargin);
+		private bool drawRefLabelsOnly => SelectedRefMapId == 0;
+		private static bool Hg19Exists => File.Exists(CytoBandFile);
+
+		private List<BEDModel> LoadCytoBands(string file)
+		{
+			cytoBed = new BEDMap();
+			cytoBed.Load(file, RefCMap.BedChromMapEntries);
+			return cytoBed.BedModels;
+		}
+
+		private List<Match> FindHitPairs(CMap qryCMap, CMap refCMap, List<MatchGroup> matchGroups)
+		{
+			return XMap.FindHitPairs(qryCMap, refCMap, matchGroups);
+		}
+
+		private Dictionary<long, List<MatchGroup>> SortedSameRefMatchgroups(List<long> refIds)
+		{
+			return Xmap.SortedMatchgroups(refIds, mg => mg.RefMapId);
+		}
+
+		private Dictionary<long, List<MatchGroup>> SortedSameQryMatchgroups(List<long> qryIds)
+		{
+			return Xmap.SortedMatchgroups(qryIds, mg => mg.QryMapId);
+		}
+
+		private Dictionary<long, List<MatchGroup>> SortedSameQrySameRefMatchgroups(List<long> qryIds, long refId)
+		{
+			return Xmap.SortedMatchgroups(qryIds, mg => mg.QryMapId, refId);
+		}
+
+		/// <summary>
+		/// The draw steps only add to these lists, so a reload starts them empty.
+		/// </summary>
+		private void ClearViewModels()
+		{
+			if (firstTimeInitHelperCollections) return;
+			AllMapViewModels.Clear();
+			MatchgroupViewModels.Clear();
+			BedViewModels.Clear();
+			SVMapViewModels.Clear();
+			ScaffoldViewModels.Clear();
+			StructVariantViewModels.Clear();
+		}
+
+		private void InvertRefMap(long refId, bool invert)
+		{
+			Map refMap;
+			if (RefCMap.MapsDictionary.TryGetValue(refId, out refMap))
+				refMap.ReverseOrientation = invert;
+		}
+
+		/// <summary>
+		/// Copy numbers of the map as points above it, from xStart along the map.
+		/// </summary>
+		private void DrawCopyNumber(DrawingContext dc, MapViewModel mVM, double xStart)
+		{
+			List<CopyNumberModel> copyNumbers;
+			if (mVM == null || CNMap == null || !CNMap.CopyNumbers.TryGetValue((int) mVM.Map.CMapId, out copyNumbers)) return;
+			foreach (var cn in copyNumbers)
+				dc.DrawEllipse(darkBlueBrush, null, new System.Windows.Point(xStart + cn.Position * PixelsPerBase, mVM.YDisplayPosition - cn.Value * MapHeight), cnRadius, cnRadius);
+		}
+
+		/// <summary>
+		/// Every reference map's copy numbers, the maps laid end to end in id order.
+		/// </summary>
+		private void DrawGenomeCopyNumber(DrawingContext dc)
+		{
+			double xStart = 0;
+			foreach (var refVM in AllMapViewModels.Where(v => v.QryRefType == QueryReferenceType.Reference).OrderBy(v => v.Map.CMapId))
+			{
+				DrawCopyNumber(dc, refVM, xStart);
+				xStart += refVM.Map.Length * PixelsPerBase;
+			}
+		}
 
 	    public void ComputeBedVMs(MapViewModel mVM)
 	    {
@@ -98,7 +177,7 @@ namespace ViewModels
 
 	    private void ComputeMatchgroupViewModels(MapViewModel mVM)
 	    {
-		    if (mVM.QryRefType == QueryReferenceType.None)
+		    if (mVM.QryRefType == QueryReferenceType.Query)
 			    return;
 
 			//Load matchgroups (switch to matchgroups in their own right, so can be saved independently of the information that is well known when CMaps come from same contig -- Dec 10, 2019)

@@ -202,6 +202,7 @@ namespace ViewModels
         public List<long> LayoutRefIds;
         public bool ShowAllLabels;
         public bool ShowCopyNumber;
+        public bool IsHuman;
         public bool ShowGenomeCopyNumber;
         public bool ShowBedText;
         public bool SwapRefQry;
