@@ -597,11 +597,14 @@ namespace Models
         /// Walks each group's HitEnum over its maps' labels of the group's channel: the reference
         /// from RefStartPos upward, the query from QryStartPos ("+") or down from QryEndPos ("-").
         /// M pairs the two labels and moves both on, I moves the query on, D the reference. The
-        /// labels passed are marked "M", "I" (query) or "D" (reference); each group's Matches are
-        /// rebuilt and all matches are returned.
+        /// labels passed are marked "M", "I" (query) or "D" (reference), after every label of both
+        /// cmaps is first reset to "N"; each group's Matches are rebuilt and all matches are returned.
         /// </summary>
         public static List<Match> FindHitPairs(CMap qryCMap, CMap refCMap, IEnumerable<MatchGroup> matchGroups)
         {
+            foreach (var map in qryCMap.MapsDictionary.Values.Concat(refCMap.MapsDictionary.Values))
+                foreach (var label in map.ImmutableLabels.Concat(map.Labels2.Values).Concat(map.MutableLabels))
+                    label.MatchType = "N";
             var matches = new List<Match>();
             foreach (var mg in matchGroups)
             {

@@ -511,6 +511,8 @@ namespace ViewModels
                 {
                     DrawQryMaps(dc);
                 }
+                // An SV shape needs its query map's view model, made by DrawQryMaps.
+                if (ComputeSVs) AllMapViewModels.Where(vm => vm.QryRefType == QueryReferenceType.Reference).ToList().ForEach(ComputeSVVMs);
 
                 DrawBackgroundRectangle(dc);
             }

@@ -385,6 +385,7 @@ namespace ViewModels
                 {
                     DrawRefMaps(dc);
                     DrawDuplicateQryMaps(dc);
+                    if (ComputeSVs) AllMapViewModels.Where(vm => vm.QryRefType == QueryReferenceType.Reference).ToList().ForEach(ComputeSVVMs);
                     DrawBackgroundRectangle(dc);
                 }
                 catch (Exception ex)

@@ -114,7 +114,6 @@ namespace ViewModels
             if (!AllMapViewModels.Exists(mvm => mvm.QryRefType == QueryReferenceType.Reference && mvm.Map.CMapId == refCMapId)) AllMapViewModels.Add(curRefMapViewModel);
             ComputeMatchgroupViewModels(curRefMapViewModel);
             if (ComputeBeds) ComputeBedVMs(curRefMapViewModel);
-            if (ComputeSVs) ComputeSVVMs(curRefMapViewModel);
             DrawMapBody(dc, curRefMapViewModel);
         }
 

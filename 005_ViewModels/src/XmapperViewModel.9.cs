@@ -90,14 +90,15 @@ namespace ViewModels
 		}
 
 		/// <summary>
-		/// Copy numbers of the map as points above it, from xStart along the map.
+		/// Copy numbers of the map as points above it, from xStart along the map (mirrored on a "-"
+		/// map, as its labels are).
 		/// </summary>
 		private void DrawCopyNumber(DrawingContext dc, MapViewModel mVM, double xStart)
 		{
 			List<CopyNumberModel> copyNumbers;
 			if (mVM == null || CNMap == null || !CNMap.CopyNumbers.TryGetValue((int) mVM.Map.CMapId, out copyNumbers)) return;
 			foreach (var cn in copyNumbers)
-				dc.DrawEllipse(darkBlueBrush, null, new System.Windows.Point(xStart + cn.Position * PixelsPerBase, mVM.YDisplayPosition - cn.Value * MapHeight), cnRadius, cnRadius);
+				dc.DrawEllipse(darkBlueBrush, null, new System.Windows.Point(xStart + (mVM.Orientation == "+" ? cn.Position : mVM.Map.Length - cn.Position) * PixelsPerBase, mVM.YDisplayPosition - cn.Value * MapHeight), cnRadius, cnRadius);
 		}
 
 		/// <summary>

@@ -117,6 +117,14 @@ namespace Models.Tests
             Assert.Equal(new[] { "M", "M", "I", "M", "M" }, qryMap.ImmutableLabels.Select(l => l.MatchType));
             Assert.Equal("I", qryMap.Labels2[4000].MatchType);
             Assert.Equal("I", qryMap.MutableLabels[2].MatchType);
+
+            var all = new XMap();
+            all.Load(Path.Combine(dir, "aln.xmap"), 0f, true);
+            XMap.FindHitPairs(qry, reference, all.MatchGroups.Where(mg => mg.XMapId == 4));
+            Assert.Equal(new[] { "M", "M", "N", "N", "N" }, qryMap.ImmutableLabels.Select(l => l.MatchType));
+            Assert.Equal("N", qryMap.Labels2[4000].MatchType);
+            Assert.Equal("N", qryMap.MutableLabels[2].MatchType);
+            Assert.Equal("N", reference.MapsDictionary[2].ImmutableLabels[0].MatchType);
         }
 
         [Fact]
