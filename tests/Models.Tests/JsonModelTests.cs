@@ -12,7 +12,7 @@ namespace Models.Tests
             var model = new GLModel3();
             var track = new Track { TrackId = 1 };
             model.Tracks.Add(track);
-            model.AddAnchor(new GLAnchor { Id = 1, LengthInBases = 10000 });
+            model.AddAnchor(new GLAnchor { Id = 1, LengthInBases = 10000, CmapNumLines = 17 });
             model.AddQuery(new GLMap { Id = 11, LengthInBases = 8000 }, track);
             var file = Path.Combine(TestData.Copy(), "model.json");
 
@@ -22,6 +22,7 @@ namespace Models.Tests
             Assert.Equal(10000, (double)json["MaxLengthInBases"]);
             Assert.Equal(GLModel3.CurrentJsonFileVersion, (float)json["Version"]);
             Assert.Equal(1, (int)json["GLAnchors"][0]["GlobalId"]);
+            Assert.Equal(17, (int)json["GLAnchors"][0]["CmapNumLines"]);
             Assert.Equal(2, (int)json["Tracks"][0]["GLQueries"][0]["GlobalId"]);
         }
 
