@@ -559,23 +559,12 @@ namespace ViewModels
 
 			if (mVM.QryRefType == QueryReferenceType.Query)
 			{
-				var qryPeaks = labels.Where(l => l.MatchType == "N");
-				if (qryPeaks.Count() > 0)
+				// One pass in list order, so vertex k is label id k + 1, as the level-2 match
+				// pairs index it; "N" labels get colour channel 0.
+				foreach (var label in labels)
 				{
-					foreach (var label in qryPeaks)
-					{
-						xpos = mVM.Orientation == "+" ? xShift + label.RelPosition * PixelsPerBase : xShift + (mVM.Map.Length - label.RelPosition) * PixelsPerBase;
-						vertices.Add(Tuple.Create(0, xpos));
-					}
-				}
-				var qryNicks = labels.Where(l => l.MatchType != "N");
-				if (qryNicks.Count() > 0)
-				{
-					foreach (var label in qryNicks)
-					{
-						xpos = mVM.Orientation == "+" ? xShift + label.RelPosition * PixelsPerBase : xShift + (mVM.Map.Length - label.RelPosition) * PixelsPerBase;
-						vertices.Add(Tuple.Create(label.Channel, xpos));
-					}
+					xpos = mVM.Orientation == "+" ? xShift + label.RelPosition * PixelsPerBase : xShift + (mVM.Map.Length - label.RelPosition) * PixelsPerBase;
+					vertices.Add(Tuple.Create(label.MatchType == "N" ? 0 : label.Channel, xpos));
 				}
 			}
 

@@ -33,7 +33,8 @@ namespace ViewModels
                         qryMap = QryCMap.MapsDictionary[si.Key];
                         if (!sameQryMatchGroupsByRefId[refId].ContainsKey(qryMap.CMapId))
                             continue;
-                        rowCount = GetNextRow(rowCount, si.Value.QryPosition, qryMap);
+                        // The end layout packs rows by end x (RefPosition), the start layout by start x.
+                        rowCount = GetNextRow(rowCount, AlignMatchgroupStart ? si.Value.QryPosition : si.Value.RefPosition, qryMap);
                         // Each row is ctrToCtrQrySpacing below the previous one, counted from
                         // rowY.
                         yShift = rowY + rowCount * ctrToCtrQrySpacing;
@@ -109,9 +110,10 @@ namespace ViewModels
                         qryMap = QryCMap.MapsDictionary[si.Key];
                         if (!sameQryMatchGroupsByRefId[refId].ContainsKey(qryMap.CMapId))
                             continue;
-                        // Rows are assigned from the pre-sorted query position, so maps are
-                        // stacked in the vertical order given by verticallySortedQmaps.
-                        rowCount = GetNextRow(rowCount, si.Value.QryPosition, qryMap);
+                        // Rows are assigned as the layout assigned them (by end x when the ends are
+                        // aligned), so maps are stacked in the vertical order given by
+                        // verticallySortedQmaps.
+                        rowCount = GetNextRow(rowCount, AlignMatchgroupStart ? si.Value.QryPosition : si.Value.RefPosition, qryMap);
                         yShift = rowY + rowCount * ctrToCtrQrySpacing;
                         if (!StretchMatches)
                             DrawMatchEdges(dc, qryMap, sameQryMatchGroupsByRefId[refId][qryMap.CMapId], si.Value.QryPosition, yShift);

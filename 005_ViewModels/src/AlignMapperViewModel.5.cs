@@ -87,13 +87,11 @@ namespace ViewModels
 
                             mg.MatchPositions[0].QryPosition = mg.QryStartPos;
 
-                            // The label found by its reference start coordinate is moved to the
-                            // new start, and is then found again by that new position to mark it
-                            // matched; this relies on no other label already sitting at that
-                            // position.
-                            qryMap.MutableLabels.FirstOrDefault(l => l.RelPosition == mg.RefStartPos).RelPosition = mg.QryStartPos;
+                            // The group's first matched query label is moved to the new start
+                            // and marked matched.
+                            qryMap.MutableLabels.FirstOrDefault(l => l.LabelId == mg.Matches[0].QryLabelId).RelPosition = mg.QryStartPos;
 
-                            qryMap.MutableLabels.FirstOrDefault(l => l.RelPosition == mg.QryStartPos).MatchType = "M";
+                            qryMap.MutableLabels.FirstOrDefault(l => l.LabelId == mg.Matches[0].QryLabelId).MatchType = "M";
 
                             for (var m = 1; m < mg.Matches.Count; m++)
                             {
@@ -104,7 +102,7 @@ namespace ViewModels
 
                                 mg.MatchPositions[m].QryPosition = mg.Matches[m].QryLabelPosition;
 
-                                var matchedRefLb = qryMap.MutableLabels.FirstOrDefault(l => (l.MapId == mg.RefMapId || l.MapId == mg.QryMapId)  && l.RelPosition == mg.Matches[m].RefLabelPosition);
+                                var matchedRefLb = qryMap.MutableLabels.FirstOrDefault(l => l.LabelId == mg.Matches[m].QryLabelId);
 
                                 matchedRefLb.RelPosition = mg.Matches[m].QryLabelPosition;
                                 matchedRefLb.MatchType = "M";
@@ -160,9 +158,9 @@ namespace ViewModels
 
                                 mg.MatchPositions.LastOrDefault().QryPosition = mg.QryStartPos;
 
-                                qryMap.MutableLabels.FirstOrDefault(l => l.RelPosition == mg.RefStartPos).RelPosition = mg.QryStartPos;
+                                qryMap.MutableLabels.FirstOrDefault(l => l.LabelId == mg.Matches.Last().QryLabelId).RelPosition = mg.QryStartPos;
 
-                                qryMap.MutableLabels.FirstOrDefault(l => l.RelPosition == mg.QryStartPos).MatchType = "M";
+                                qryMap.MutableLabels.FirstOrDefault(l => l.LabelId == mg.Matches.Last().QryLabelId).MatchType = "M";
 
                                 for (var m = mg.Matches.Count - 2; m >= 0; m--)
                                 {
@@ -173,13 +171,13 @@ namespace ViewModels
 
                                     mg.MatchPositions[m].QryPosition = mg.Matches[m].QryLabelPosition;
 
-                                    var matchedRefLb = qryMap.MutableLabels.FirstOrDefault(l => (l.MapId == mg.RefMapId || l.MapId == mg.QryMapId) && l.RelPosition == mg.Matches[m].RefLabelPosition);
+                                    var matchedRefLb = qryMap.MutableLabels.FirstOrDefault(l => l.LabelId == mg.Matches[m].QryLabelId);
 
                                 
                                     matchedRefLb.RelPosition = mg.Matches[m].QryLabelPosition;
                                     matchedRefLb.MatchType = "M";
 
-                                    var NQryLabels = originalQryMatchLabels[img].Where(l => l.RelPosition > originalMatchedQryLabelPositions[img][m] && l.RelPosition < originalMatchedQryLabelPositions[img][m + 1] && l.MatchType == "N").ToList();
+                                    var NQryLabels = originalQryMatchLabels[img].Where(l => l.RelPosition > originalMatchedQryLabelPositions[img][m + 1] && l.RelPosition < originalMatchedQryLabelPositions[img][m] && l.MatchType == "N").ToList();
 
                                     RelPosOffset = originalMatchedQryLabelPositions[img][m+1];
 

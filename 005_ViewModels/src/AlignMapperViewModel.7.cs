@@ -92,12 +92,10 @@ namespace ViewModels
                                         // moves to 200. Equal anchor positions divide by zero and
                                         // give NaN or infinity.
                                         var fraction = (uLb.RelPosition - oldGapStart) / (oldGapEnd - oldGapStart);
-                                        // Labels are matched by reference, not by value, so this
-                                        // finds the same object as uLb only if MutableLabels and
-                                        // ImmutableLabels share the Label instances. When they
-                                        // share them, the writes below also change the label that
-                                        // originalMatchedLabels holds.
-                                        var newLabel = qMap.MutableLabels.FirstOrDefault(lb => ReferenceEquals(lb, uLb));
+                                        // MutableLabels holds clones of ImmutableLabels, so the
+                                        // label is found by its id and channel; the writes below
+                                        // leave the label that originalMatchedLabels holds as it is.
+                                        var newLabel = qMap.MutableLabels.FirstOrDefault(lb => lb.LabelId == uLb.LabelId && lb.Channel == uLb.Channel);
                                         newLabel.RelPosition = mg.Matches[l - 1].QryLabelPosition + fraction * (mg.Matches[l].QryLabelPosition - mg.Matches[l - 1].QryLabelPosition);
                                         // A label whose channel equals the reference channel count
                                         // is tagged "I". Every other channel gets "C" followed by
@@ -129,7 +127,7 @@ namespace ViewModels
                                     foreach (var uLb in labelsToChange)
                                     {
                                         var fraction = (uLb.RelPosition - oldGapStart) / (oldGapEnd - oldGapStart);
-                                        var newLabel = qMap.MutableLabels.FirstOrDefault(lb => ReferenceEquals(lb, uLb));
+                                        var newLabel = qMap.MutableLabels.FirstOrDefault(lb => lb.LabelId == uLb.LabelId && lb.Channel == uLb.Channel);
                                         newLabel.RelPosition = mg.Matches[l + 1].QryLabelPosition + fraction * (mg.Matches[l].QryLabelPosition - mg.Matches[l + 1].QryLabelPosition);
                                         newLabel.MatchType = uLb.Channel == RefCMap.ChannelCount ? "I" : ("C" + uLb.Channel);
                                     }
@@ -173,28 +171,28 @@ namespace ViewModels
                 }
 
                 // "N" is written first and then overwritten by "C" plus the channel, so only the
-                // channel tag remains after this loop. The same object may be found in both the
-                // mutable and immutable lists.
+                // channel tag remains after this loop. The label is found by id and channel in both
+                // the mutable and immutable lists.
                 foreach (var label in allLabels)
                 {
-                    if (qMap.MutableLabels.Any(l => ReferenceEquals(l, label)))
+                    if (qMap.MutableLabels.Any(l => l.LabelId == label.LabelId && l.Channel == label.Channel))
                     {
-                        qMap.MutableLabels.FirstOrDefault(ul => ReferenceEquals(ul, label)).MatchType = "N";
+                        qMap.MutableLabels.FirstOrDefault(ul => ul.LabelId == label.LabelId && ul.Channel == label.Channel).MatchType = "N";
                     }
 
-                    if (qMap.ImmutableLabels.Any(l => ReferenceEquals(l, label)))
+                    if (qMap.ImmutableLabels.Any(l => l.LabelId == label.LabelId && l.Channel == label.Channel))
                     {
-                        qMap.ImmutableLabels.FirstOrDefault(ul => ReferenceEquals(ul, label)).MatchType = "N";
+                        qMap.ImmutableLabels.FirstOrDefault(ul => ul.LabelId == label.LabelId && ul.Channel == label.Channel).MatchType = "N";
                     }
 
-                    if (qMap.MutableLabels.Any(l => ReferenceEquals(l, label)))
+                    if (qMap.MutableLabels.Any(l => l.LabelId == label.LabelId && l.Channel == label.Channel))
                     {
-                        qMap.MutableLabels.FirstOrDefault(ul => ReferenceEquals(ul, label)).MatchType = "C" + label.Channel;
+                        qMap.MutableLabels.FirstOrDefault(ul => ul.LabelId == label.LabelId && ul.Channel == label.Channel).MatchType = "C" + label.Channel;
                     }
 
-                    if (qMap.ImmutableLabels.Any(l => ReferenceEquals(l, label)))
+                    if (qMap.ImmutableLabels.Any(l => l.LabelId == label.LabelId && l.Channel == label.Channel))
                     {
-                        qMap.ImmutableLabels.FirstOrDefault(ul => ReferenceEquals(ul, label)).MatchType = "C" + label.Channel;
+                        qMap.ImmutableLabels.FirstOrDefault(ul => ul.LabelId == label.LabelId && ul.Channel == label.Channel).MatchType = "C" + label.Channel;
                     }
                 }
             }

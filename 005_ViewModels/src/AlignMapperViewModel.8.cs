@@ -130,9 +130,16 @@ namespace ViewModels
             BedViewModels.Clear();
         }
 
+        /// <summary>
+        /// The shared walk, after which every query label it did not mark "M" reads "N", as the
+        /// stretch passes expect of an unmatched label.
+        /// </summary>
         protected List<Match> FindHitPairs(CMap qryCMap, CMap refCMap)
         {
-            return XMap.FindHitPairs(qryCMap, refCMap, Xmap.MatchGroups);
+            var hits = XMap.FindHitPairs(qryCMap, refCMap, Xmap.MatchGroups);
+            foreach (var label in qryCMap.MapsDictionary.Values.SelectMany(m => m.ImmutableLabels.Concat(m.MutableLabels)).Where(l => l.MatchType != "M"))
+                label.MatchType = "N";
+            return hits;
         }
 
         protected Dictionary<long, List<MatchGroup>> GetSortedSameQryMatchgroups(long qryId)
@@ -178,7 +185,7 @@ namespace ViewModels
         /// </summary>
         protected int GetNextRow(int row, double qXOffsetPrime, Map qryMap)
         {
-            double x1 = (qXOffsetPrime + qryMap.Length * PixelsPerBase) * HorizontalMapMargin;
+            double x1 = qXOffsetPrime + qryMap.Length * PixelsPerBase;
             if (RowLengths.Count == 0)
             {
                 RowLengths.Add(row, x1);
