@@ -211,7 +211,7 @@ namespace Models
         /// </summary>
         public int Load(string filename)
         {
-            if (!File.Exists(filename) && !File.Exists(Path.GetFileName(filename)))
+            if (!File.Exists(filename) && !File.Exists(filename = Path.GetFileName(filename)))
                 return -1;
 
             ReadAGPKeyFile(filename);
@@ -232,9 +232,8 @@ namespace Models
 
                     while ((line = sr.ReadLine()) != null)
                     {
-                        // The trimmed result is discarded, so a line with leading spaces before
-                        // '#' is not treated as a comment.
-                        line.TrimStart();
+                        // A line with leading spaces before '#' is a comment too.
+                        line = line.TrimStart();
 
                         //skip comment and empty lines
                         if (line.Length == 0 || line[0] == '#') continue;

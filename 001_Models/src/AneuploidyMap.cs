@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
@@ -42,6 +43,7 @@ namespace Models
                     var foundHeader = false;
                     while ((line = sr.ReadLine()) != null)
                     {
+                        if (line.Length == 0) continue;
                         if (!foundHeader)
                         {
                             foundHeader = ProcessHeader(line);
@@ -89,7 +91,7 @@ namespace Models
             // A bad chromosome or z value throws and stops the rest of the file.
             var chrom = int.Parse(columns[_chromosomeIndex]);
             var type = columns[_aneuploidyTypeIndex];
-            var zValue = float.Parse(columns[_zValueIndex]);
+            var zValue = float.Parse(columns[_zValueIndex], CultureInfo.InvariantCulture);
             
             // A second line for the same chromosome makes Add throw and stops reading.
             AneuploidyModels.Add(chrom, new AneuploidyModel {Chrom = chrom,AneuploidyType = type, ZValue = zValue});

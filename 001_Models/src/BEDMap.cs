@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -79,7 +80,7 @@ namespace Models
                                 // This sets the threshold only for region lines that come after
                                 // it.
                                 if (l.Contains("# Min Size:"))
-                                    minBedSize = double.Parse(l.Split('\t')[1]);  
+                                    minBedSize = double.Parse(l.Split('\t')[1], CultureInfo.InvariantCulture);  
                                 // The first bad-width line stops the whole file, not just that
                                 // line.
                                 if (l[0] != '#')
@@ -107,7 +108,7 @@ namespace Models
                                         // default; for example "100.5" becomes 100.
                                         if (!isParsed)
                                         {
-                                            double resultDouble = double.Parse(values[1]);
+                                            double resultDouble = double.Parse(values[1], CultureInfo.InvariantCulture);
                                             bedModel.ChromeStart = (long) Math.Round(resultDouble);
                                         }
                                         else
@@ -122,7 +123,7 @@ namespace Models
                                         var isParsed = long.TryParse(values[2], out result);
                                         if (!isParsed)
                                         {
-                                            double resultDouble = double.Parse(values[2]);
+                                            double resultDouble = double.Parse(values[2], CultureInfo.InvariantCulture);
                                             bedModel.ChromeEnd = (long) Math.Round(resultDouble);
                                         }
                                         else

@@ -37,17 +37,20 @@ namespace Models
         /// may give the same colours.
         /// </summary>
         private readonly Random randonGen = new Random();
+        private byte[] randomRgb;
 
         /// <summary>
-        /// Returns a random colour with alpha 76 when no colour string is set, and a new one on
-        /// every call.
+        /// Returns a random colour with alpha 76 when no colour string is set, or it is "0", drawn
+        /// once per instance.
         /// </summary>
         public Color GetColor()
         {
             Color color;
-            if (string.IsNullOrEmpty(ItemRgb))
-                color = Color.FromArgb(76, (byte) randonGen.Next(255), (byte) randonGen.Next(255),
-                    (byte) randonGen.Next(255));
+            if (string.IsNullOrEmpty(ItemRgb) || ItemRgb == "0")
+            {
+                randomRgb = randomRgb ?? new[] { (byte) randonGen.Next(255), (byte) randonGen.Next(255), (byte) randonGen.Next(255) };
+                color = Color.FromArgb(76, randomRgb[0], randomRgb[1], randomRgb[2]);
+            }
             else
                 color
                     = ItemRgb.Split(',').Length > 3 && ItemRgb.Split(',')[3] != string.Empty
@@ -59,8 +62,8 @@ namespace Models
         }
 
         /// <summary>
-        /// Each colour property calls GetColor again, so with no colour string the channels may
-        /// come from different random colours.
+        /// Each colour property calls GetColor again; with no colour string they share one
+        /// random colour.
         /// </summary>
         public int ColorA
         {

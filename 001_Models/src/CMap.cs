@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -188,7 +189,7 @@ namespace Models
                     FileName = FileName,
                     CmapNumLines = NonHeaderLines,
                     CMapId = cmapId,
-                    Length = Convert.ToDouble(record[cmapHeaderIndex.ContigLength]),
+                    Length = Convert.ToDouble(record[cmapHeaderIndex.ContigLength], CultureInfo.InvariantCulture),
                     NumSites = Convert.ToInt32(record[cmapHeaderIndex.NumSites]),
                 };
                 maps.Add(map);
@@ -202,11 +203,11 @@ namespace Models
                     LabelId = Convert.ToInt32(record[cmapHeaderIndex.SiteID]),
                     MapId = cmapId,
                     Channel = Convert.ToInt32(record[cmapHeaderIndex.LabelChannel]),
-                    RelPosition = Convert.ToDouble(record[cmapHeaderIndex.Position]),
+                    RelPosition = Convert.ToDouble(record[cmapHeaderIndex.Position], CultureInfo.InvariantCulture),
                     Stdev =
-                        (record[cmapHeaderIndex.StdDev].Equals("inf") ? 0 : Convert.ToSingle(record[cmapHeaderIndex.StdDev])),
-                    Coverage = Convert.ToSingle(record[cmapHeaderIndex.Coverage]),
-                    Occurence = Convert.ToSingle(record[cmapHeaderIndex.Occurrence]),
+                        (record[cmapHeaderIndex.StdDev].Equals("inf") ? 0 : Convert.ToSingle(record[cmapHeaderIndex.StdDev], CultureInfo.InvariantCulture)),
+                    Coverage = Convert.ToSingle(record[cmapHeaderIndex.Coverage], CultureInfo.InvariantCulture),
+                    Occurence = Convert.ToSingle(record[cmapHeaderIndex.Occurrence], CultureInfo.InvariantCulture),
                     HapSite = (cmapHeaderIndex.headerIndices.ContainsKey("HAPSITE") == false)
                         ? 0
                         : Convert.ToInt16(record[cmapHeaderIndex.HapSite]),
@@ -595,6 +596,7 @@ namespace Models
             {
                 // On failure, the original lines are written back so the file is not left
                 // truncated.
+                if (lines != null)
                 using (StreamWriter sw = new StreamWriter(filename, false))
                 {
                     foreach (var line in lines)
@@ -641,8 +643,8 @@ namespace Models
             }
             catch (Exception)
             {
-                if (encrypted) File.Delete(refFile);
                 // Restores the lines that were read, if the rewrite failed part way.
+                if (lines != null)
                 using (StreamWriter sw = new StreamWriter(refFile, false))
                 {
                     foreach (var line in lines)
@@ -650,6 +652,7 @@ namespace Models
                         sw.WriteLine(line);
                     }
                 }
+                if (encrypted) File.Delete(refFile);
                 return false;
             }
         }
@@ -742,6 +745,7 @@ namespace Models
             }
             catch (Exception ex)
             {
+                if (lines != null)
                 using (StreamWriter sw = new StreamWriter(refFileName, false))
                 {
                     foreach (var line in lines)
@@ -785,8 +789,7 @@ namespace Models
             }
             catch (Exception)
             {
-                if (encrypted) File.Delete(refFile);
-
+                if (lines != null)
                 using (StreamWriter sw = new StreamWriter(refFile, false))
                 {
                     foreach (var line in lines)
@@ -794,6 +797,7 @@ namespace Models
                         sw.WriteLine(line);
                     }
                 }
+                if (encrypted) File.Delete(refFile);
                 return true;
             }
         }
@@ -840,6 +844,7 @@ namespace Models
             }
             catch (Exception ex)
             {
+                if (lines != null)
                 using (StreamWriter sw = new StreamWriter(refFileName, false))
                 {
                     foreach (var line in lines)
@@ -882,7 +887,7 @@ namespace Models
             }
             catch (Exception)
             {
-                if (encrypted) File.Delete(refFile);
+                if (lines != null)
                 using (StreamWriter sw = new StreamWriter(refFile, false))
                 {
                     foreach (var line in lines)
@@ -890,6 +895,7 @@ namespace Models
                         sw.WriteLine(line);
                     }
                 }
+                if (encrypted) File.Delete(refFile);
                 return false;
             }
         }
@@ -917,7 +923,6 @@ namespace Models
                 {
                     foreach (var line in lines)
                     {
-                        if (line.Contains(string.Format("# Aneuploidy File:\t{0}", entry))) continue;
                         if (!line.Contains("#h CMapId"))
                         {
                             sw.WriteLine(line);
@@ -936,6 +941,7 @@ namespace Models
             }
             catch (Exception ex)
             {
+                if (lines != null)
                 using (StreamWriter sw = new StreamWriter(refFileName, false))
                 {
                     foreach (var line in lines)
@@ -979,6 +985,7 @@ namespace Models
             }
             catch (Exception)
             {
+                if (lines != null)
                 using (StreamWriter sw = new StreamWriter(refFile, false))
                 {
                     foreach (var line in lines)
@@ -1038,6 +1045,7 @@ namespace Models
             }
             catch (Exception ex)
             {
+                if (lines != null)
                 using (StreamWriter sw = new StreamWriter(cmapFile, false))
                 {
                     foreach (var line in lines)
@@ -1158,7 +1166,7 @@ namespace Models
 
             // The name is built again for the first map only, so the result matches the first file
             // written by the loop.
-            string file = Path.GetFileNameWithoutExtension(cmapFile) + "_temp_contig" + cmap.Maps.FirstOrDefault().CMapId + ".xmap";
+            string file = Path.GetFileNameWithoutExtension(cmapFile) + "_temp_contig" + cmap.Maps.FirstOrDefault()?.CMapId + ".xmap";
             return Path.Combine(path, file);
         }
         /// <summary>

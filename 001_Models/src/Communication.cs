@@ -77,6 +77,8 @@ namespace Models
             return Name.Count;
         }
 
+        private static readonly Random RandomGen = new Random();
+
         /// <summary>
         /// Colors get alpha 76 for translucency. An empty ItemRgb yields a random color, different
         /// on each call; otherwise it must be "r,g,b" with each part 0..255, since larger values
@@ -87,8 +89,7 @@ namespace Models
             System.Drawing.Color c;
             if (String.IsNullOrEmpty(ItemRgb[index]))
             {
-                Random r = new Random();
-                c = System.Drawing.Color.FromArgb(76, (byte)r.Next(255), (byte)r.Next(255), (byte)r.Next(255));
+                c = System.Drawing.Color.FromArgb(76, (byte)RandomGen.Next(255), (byte)RandomGen.Next(255), (byte)RandomGen.Next(255));
             }
             else
             {

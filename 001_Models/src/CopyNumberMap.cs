@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.ComponentModel.Design.Serialization;
 using System.IO;
@@ -22,9 +23,8 @@ namespace Models
 
         public int Load(string filename)
         {
-            // The second check tests the bare name relative to the working directory, but reading
-            // still opens the full path given.
-            if(!File.Exists(filename) && !File.Exists(Path.GetFileName(filename)))
+            // Falls back to the bare name relative to the working directory, and reads that file.
+            if(!File.Exists(filename) && !File.Exists(filename = Path.GetFileName(filename)))
                 return 0;
 
             ReadCNFile(filename);
@@ -109,7 +109,7 @@ namespace Models
             if (!int.TryParse(columns[_physicalPositionIndex], out physicalPosition))
                 return;
             float copyNum;
-            if (!float.TryParse(columns[_smoothCopyNumberIndex], out copyNum))
+            if (!float.TryParse(columns[_smoothCopyNumberIndex], NumberStyles.Float, CultureInfo.InvariantCulture, out copyNum))
                 return;
             copyNumbers.Add(new CopyNumberModel { Position = physicalPosition, Value = copyNum});
 

@@ -161,17 +161,17 @@ namespace Models
                                 svModel.QryContigID = Convert.ToInt64(values[headerIndex.QryContigID]);
                                 svModel.RefcontigID1 = Convert.ToInt64(values[headerIndex.RefcontigID1]);
                                 svModel.RefcontigID2 = Convert.ToInt64(values[headerIndex.RefcontigID2]);
-                                svModel.QryStartPos = Convert.ToDouble(values[headerIndex.QryStartPos]);
-                                svModel.QryEndPos = Convert.ToDouble(values[headerIndex.QryEndPos]);
-                                svModel.RefStartPos = Convert.ToDouble(values[headerIndex.RefStartPos]);
-                                svModel.RefEndPos = Convert.ToDouble(values[headerIndex.RefEndPos]);
+                                svModel.QryStartPos = Convert.ToDouble(values[headerIndex.QryStartPos], CultureInfo.InvariantCulture);
+                                svModel.QryEndPos = Convert.ToDouble(values[headerIndex.QryEndPos], CultureInfo.InvariantCulture);
+                                svModel.RefStartPos = Convert.ToDouble(values[headerIndex.RefStartPos], CultureInfo.InvariantCulture);
+                                svModel.RefEndPos = Convert.ToDouble(values[headerIndex.RefEndPos], CultureInfo.InvariantCulture);
                                 // Query span minus reference span; for example query 1000 to 3000
                                 // and reference 5000 to 6000 gives 1000.
                                 svModel.Size = svModel.QryEndPos - svModel.QryStartPos -
                                                (svModel.RefEndPos - svModel.RefStartPos);
                                 float fResult;
                                 // A confidence that does not parse becomes 0 instead of failing.
-                                svModel.Confidence = (float.TryParse(values[headerIndex.Confidence], out fResult)
+                                svModel.Confidence = (float.TryParse(values[headerIndex.Confidence], NumberStyles.Float, CultureInfo.InvariantCulture, out fResult)
                                     ? fResult
                                     : 0);
                                 svModel.XmapID1 = Convert.ToInt32(values[headerIndex.XmapID1]);
@@ -200,6 +200,7 @@ namespace Models
             catch (Exception e)
             {
                 MessageBox.Show(e.ToString());
+                svModels.Clear();
             }
             return svModels;
         }
@@ -211,7 +212,7 @@ namespace Models
         private bool IgnorePre04TranslocationInversion(string svMapVersion, string type)
         {
             float result;
-            if(!float.TryParse(svMapVersion, out result))
+            if(!float.TryParse(svMapVersion, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
                 return true;
             return result < .4 && (type.Contains("inversion") || type.Contains("translocation"));
         }

@@ -1,6 +1,7 @@
 #region Using Directives
 
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -125,21 +126,20 @@ namespace Models
         public List<MatchGroup> FilterMatchgroups(float confidence, double start, double end, long refId = 0, List<long> layoutRefIds = null)
         {
             // An entry passes the position test when its reference start lies in [start, end], its
-            // end lies in [start, end], or both lie inside. An entry that spans the whole window,
-            // such as 100..900 against 200..300, fails here, while the list overload below keeps
-            // it.
+            // end lies in [start, end], or it spans the whole window, such as 100..900 against
+            // 200..300.
             if (refId != 0)
                 if (confidence != 0)
                     return UnFilteredMatchGroups.Where(mg => mg.RefMapId == refId && mg.Confidence >= confidence &&
                                                              (mg.RefStartPos >= start && mg.RefStartPos <= end
                                                               || mg.RefEndPos >= start && mg.RefEndPos <= end
-                                                              || mg.RefStartPos >= start && mg.RefEndPos <= end)).
+                                                              || mg.RefStartPos <= start && end <= mg.RefEndPos)).
                         ToList();
                 else  // if (refId != 0 && confidence == 0)
                     return UnFilteredMatchGroups.Where(mg => mg.RefMapId == refId &&
                                                              (mg.RefStartPos >= start && mg.RefStartPos <= end
                                                               || mg.RefEndPos >= start && mg.RefEndPos <= end
-                                                              || mg.RefStartPos >= start && mg.RefEndPos <= end)).
+                                                              || mg.RefStartPos <= start && end <= mg.RefEndPos)).
                         ToList();
 
             // Only reached with refId 0. A null or empty layoutRefIds means no reference map
@@ -150,7 +150,7 @@ namespace Models
                          mg => mg.Confidence >= confidence
                                && (mg.RefStartPos >= start && mg.RefStartPos <= end
                                    || mg.RefEndPos >= start && mg.RefEndPos <= end
-                                   || mg.RefStartPos >= start && mg.RefEndPos <= end)).
+                                   || mg.RefStartPos <= start && end <= mg.RefEndPos)).
                          ToList();
                 else // if (confidence != 0 && layoutRefIds has items)
                      return
@@ -158,20 +158,20 @@ namespace Models
                                                        mg => mg.Confidence >= confidence && layoutRefIds.Contains(mg.RefMapId)
                                                              && (mg.RefStartPos >= start && mg.RefStartPos <= end
                                                                  || mg.RefEndPos >= start && mg.RefEndPos <= end
-                                                                 || mg.RefStartPos >= start && mg.RefEndPos <= end)).ToList();
+                                                                 || mg.RefStartPos <= start && end <= mg.RefEndPos)).ToList();
             else // confidence == 0
                 if (layoutRefIds == null || layoutRefIds.Count <= 0)
                 return UnFilteredMatchGroups.Where(mg =>
                                                        (mg.RefStartPos >= start && mg.RefStartPos <= end
                                                         || mg.RefEndPos >= start && mg.RefEndPos <= end
-                                                        || mg.RefStartPos >= start && mg.RefEndPos <= end)
+                                                        || mg.RefStartPos <= start && end <= mg.RefEndPos)
                     ).ToList();
             else  // if (confidence == 0 && layoutRefIds has items) 
                 return UnFilteredMatchGroups.Where(
                                                    mg => layoutRefIds.Contains(mg.RefMapId)
                                                          && (mg.RefStartPos >= start && mg.RefStartPos <= end
                                                              || mg.RefEndPos >= start && mg.RefEndPos <= end
-                                                             || mg.RefStartPos >= start && mg.RefEndPos <= end)
+                                                             || mg.RefStartPos <= start && end <= mg.RefEndPos)
                     ).ToList();
             
 
@@ -279,9 +279,9 @@ namespace Models
                         {
                             RefCmapFile = line.Substring(line.IndexOf("\t") + 1).Trim();
                             // A path longer than 260 characters or one that does not exist is
-                            // replaced by its file name in the alignment file's folder. An
-                            // existing path can still be overridden by a "<name>_r.cmap" file that
-                            // sits next to the alignment file.
+                            // replaced by its file name, or its relative path, in the alignment
+                            // file's folder. An existing path can still be overridden by a
+                            // "<name>_r.cmap" file that sits next to the alignment file.
                             if (RefCmapFile.Length > 260 || !new FileInfo(RefCmapFile).Exists)
                             {
                                 var filename = RefCmapFile.Contains("..") ?
@@ -289,9 +289,7 @@ namespace Models
                                     (RefCmapFile.Length > 260 ? (Path.GetFileNameWithoutExtension(RefCmapFile) + ".cmap"):
                                     new FileInfo(RefCmapFile).Name);
 
-                                // The result depends only on the file name part of RefCmapFile;
-                                // the value computed just above is not used.
-                                RefCmapFile = Path.GetFullPath(Path.Combine(xmapcontigdir, new FileInfo(RefCmapFile).Name));
+                                RefCmapFile = Path.GetFullPath(Path.Combine(xmapcontigdir, filename));
                             }
                             else
                             {
@@ -313,7 +311,7 @@ namespace Models
                                     (QryCmapFile.Length > 260 ? (Path.GetFileNameWithoutExtension(QryCmapFile) + ".cmap") :
                                     new FileInfo(QryCmapFile).Name);
 
-                                QryCmapFile = Path.GetFullPath(Path.Combine(xmapcontigdir, new FileInfo(QryCmapFile).Name));
+                                QryCmapFile = Path.GetFullPath(Path.Combine(xmapcontigdir, filename));
                             }
                             else
                             {
@@ -375,8 +373,8 @@ namespace Models
                                 mg.QryMapId = Convert.ToInt64(lineParts[headerIndex.QryContigID]);
                                 mg.RefMapId = Convert.ToInt64(lineParts[headerIndex.RefContigID]);
                                 mg.Orientation = lineParts[headerIndex.Orientation];
-                                var qryStartPos = Convert.ToDouble(lineParts[headerIndex.QryStartPos]);
-                                var qryEndPos = Convert.ToDouble(lineParts[headerIndex.QryEndPos]);
+                                var qryStartPos = Convert.ToDouble(lineParts[headerIndex.QryStartPos], CultureInfo.InvariantCulture);
+                                var qryEndPos = Convert.ToDouble(lineParts[headerIndex.QryEndPos], CultureInfo.InvariantCulture);
                                 // Query positions are stored ascending whatever the orientation;
                                 // WriteXmap puts them back in descending order for "-" entries.
                                 // Reference positions are kept as written.
@@ -384,14 +382,14 @@ namespace Models
                                 mg.ImmutableQryEndPos = Math.Max(qryStartPos, qryEndPos);
                                 mg.QryStartPos = Math.Min(qryStartPos, qryEndPos);
                                 mg.QryEndPos = Math.Max(qryStartPos, qryEndPos);
-                                var refStartPos = Convert.ToDouble(lineParts[headerIndex.RefStartPos]);
-                                var refEndPos = Convert.ToDouble(lineParts[headerIndex.RefEndPos]);
+                                var refStartPos = Convert.ToDouble(lineParts[headerIndex.RefStartPos], CultureInfo.InvariantCulture);
+                                var refEndPos = Convert.ToDouble(lineParts[headerIndex.RefEndPos], CultureInfo.InvariantCulture);
                                 mg.RefStartPos = refStartPos;
                                 mg.RefEndPos = refEndPos;
                                 float conf;
                                 // An unparsable confidence becomes 0, so it passes only when the
                                 // confidence argument is 0 or lower.
-                                mg.Confidence = float.TryParse(lineParts[headerIndex.Confidence], out conf) ? conf : 0;
+                                mg.Confidence = float.TryParse(lineParts[headerIndex.Confidence], NumberStyles.Float, CultureInfo.InvariantCulture, out conf) ? conf : 0;
                                 if (mg.Confidence >= confidence)
                                 {
                                     mg.HitEnum = lineParts[headerIndex.HitEnum];
@@ -413,9 +411,9 @@ namespace Models
                                     // in the list, so these values still reach it after it has
                                     // been added.
                                     mg.Allele = headerIndex.headerIndices.ContainsKey("ALLELE") ? short.Parse(lineParts[headerIndex.Allele]) : (short)1;
-                                    mg.QryLen = headerIndex.headerIndices.ContainsKey("QRYLEN") ? double.Parse(lineParts[headerIndex.QryLen]) : 0;
+                                    mg.QryLen = headerIndex.headerIndices.ContainsKey("QRYLEN") ? double.Parse(lineParts[headerIndex.QryLen], CultureInfo.InvariantCulture) : 0;
                                     // RefLen defaults to 0 and LabelChannel to 1 when absent.
-                                    mg.RefLen = headerIndex.headerIndices.ContainsKey("REFLEN") ? double.Parse(lineParts[headerIndex.RefLen]) : 0;
+                                    mg.RefLen = headerIndex.headerIndices.ContainsKey("REFLEN") ? double.Parse(lineParts[headerIndex.RefLen], CultureInfo.InvariantCulture) : 0;
                                     mg.LabelChannel = headerIndex.headerIndices.ContainsKey("LABELCHANNEL") ? int.Parse(lineParts[headerIndex.LabelChannel]) : 1;
                                     mg.Alignment = headerIndex.headerIndices.ContainsKey("ALIGNMENT") ? lineParts[headerIndex.Alignment] : "";
                                 }
@@ -1005,6 +1003,7 @@ namespace Models
             }
             catch (Exception) //if there was an error, then write out the lines as normal.
             {
+                if (xmapLines != null)
                 using (StreamWriter sw = new StreamWriter(xmapFile, false))
                 {
                     foreach (var xline in xmapLines)
@@ -1049,6 +1048,7 @@ namespace Models
             }
             catch (Exception) //if there was an error, then write out the lines as normal.
             {
+                if (xmapLines != null)
                 using (StreamWriter sw = new StreamWriter(xmapFile, false))
                 {
                     foreach (var xline in xmapLines)

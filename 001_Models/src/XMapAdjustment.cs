@@ -131,10 +131,7 @@ namespace Models
             if (other == null)
                 return false;
 
-            // Equality also holds with the two positions swapped, e.g. (5,9) equals (9,5); XOR of
-            // the two hashes is order-free, so swapped pairs hash alike.
-            return (QryPosition == other.QryPosition && RefPosition == other.RefPosition) ||
-                    (QryPosition == other.RefPosition && RefPosition == other.QryPosition);
+            return (QryPosition == other.QryPosition && RefPosition == other.RefPosition);
         }
 
         public override int GetHashCode()

@@ -48,6 +48,9 @@ namespace Models.Tests
 
             Assert.True(CMap.CleanRefBedEntries(file, "other.bed"));
             Assert.DoesNotContain("# Bed File:\tother.bed", File.ReadAllLines(file));
+
+            cmap.AppendRefAneuploidyEntry("aneuploidy.txt", file);
+            Assert.Single(File.ReadAllLines(file), l => l == "# Aneuploidy File:\taneuploidy.txt");
         }
 
         [Fact]
@@ -73,6 +76,9 @@ namespace Models.Tests
             var xmapFile = CMap.ConvertCmapToXmap(Path.Combine(dir, "qry.cmap"));
 
             Assert.Equal(Path.Combine(dir, "qry_temp.xmap"), xmapFile);
+            var empty = Path.Combine(dir, "empty.cmap");
+            File.WriteAllLines(empty, File.ReadAllLines(Path.Combine(dir, "qry.cmap")).Where(l => l.StartsWith("#")));
+            Assert.EndsWith("empty_temp_contig.xmap", CMap.ConvertCmapToXmap0(empty));
             var xmap = new XMap();
             Assert.Equal(3, xmap.Load(xmapFile));
             var qry = new CMap();
@@ -105,6 +111,8 @@ namespace Models.Tests
             Assert.Equal(bytes, File.ReadAllBytes(isProtected));
 
             Assert.Equal(0, new CMap().Load(Path.Combine(dir, "missing.cmap")));
+            Assert.False(CMap.CleanRefCNEntry(Path.Combine(dir, "missing.cmap"), "cn.txt"));
+            Assert.False(File.Exists(Path.Combine(dir, "missing.cmap")));
         }
     }
 }

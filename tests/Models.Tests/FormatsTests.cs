@@ -53,6 +53,30 @@ namespace Models.Tests
         }
 
         [Fact]
+        public void DotDecimalsReadTheSameUnderACommaCulture()
+        {
+            var dir = TestData.Copy();
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var xmap = new XMap();
+                xmap.Load(Path.Combine(dir, "aln.xmap"), 5f);
+                Assert.Equal(new[] { 500.0, 7500.0, 1000.0, 8000.0, 8000.0 }, new[] { xmap.MatchGroups[0].QryStartPos, xmap.MatchGroups[0].QryEndPos, xmap.MatchGroups[0].RefStartPos, xmap.MatchGroups[0].RefEndPos, xmap.MatchGroups[0].QryLen });
+                var smap = new SVMap();
+                smap.Load(Path.Combine(dir, "variants.smap"));
+                Assert.Equal(new[] { 2500.0, 5500.0, 3000.0, 6000.0 }, new[] { smap.SVModels[0].QryStartPos, smap.SVModels[0].QryEndPos, smap.SVModels[0].RefStartPos, smap.SVModels[0].RefEndPos });
+                var cmap = new CMap();
+                cmap.Load(Path.Combine(dir, "ref.cmap"));
+                Assert.Equal(10000, cmap.MapsDictionary[1].Length);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void AgpKeyLoadsAndAgpSaves()
         {
             var dir = TestData.Copy();

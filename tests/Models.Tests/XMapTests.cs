@@ -28,6 +28,13 @@ namespace Models.Tests
             Assert.Equal(1000, xmap.MatchGroups[1].QryStartPos);
 
             Assert.Equal(4, new XMap().Load(Path.Combine(dir, "aln.xmap"), 0f, true));
+
+            // A missing relative path keeps its folders, taken from the alignment file's folder.
+            var sub = Directory.CreateDirectory(Path.Combine(dir, "sub")).FullName;
+            File.WriteAllText(Path.Combine(sub, "aln.xmap"), File.ReadAllText(Path.Combine(dir, "aln.xmap")).Replace("\tref.cmap", "\t../ref.cmap"));
+            var moved = new XMap();
+            moved.Load(Path.Combine(sub, "aln.xmap"));
+            Assert.Equal(Path.Combine(dir, "ref.cmap"), moved.RefCmapFile);
         }
 
         [Fact]
@@ -39,8 +46,8 @@ namespace Models.Tests
             Assert.Equal(new long[] { 1, 4 }, xmap.FilterMatchgroups(0, 0, 5000, 1).Select(mg => mg.XMapId));
             Assert.Equal(new long[] { 4 }, xmap.FilterMatchgroups(26, 0, 5000, 1).Select(mg => mg.XMapId));
             Assert.Equal(new long[] { 2 }, xmap.FilterMatchgroups(0, 0, 5000, 0, new List<long> { 2 }).Select(mg => mg.XMapId));
-            // A group spanning the whole window passes only the list overload.
-            Assert.Empty(xmap.FilterMatchgroups(0, 2000, 2500, 1));
+            // A group spanning the whole window passes both overloads.
+            Assert.Equal(new long[] { 1, 4 }, xmap.FilterMatchgroups(0, 2000, 2500, 1).Select(mg => mg.XMapId));
             Assert.Equal(new long[] { 1, 4 }, xmap.FilterMatchgroups(xmap.UnFilteredMatchGroups, 0, 2000, 2500, 1).Select(mg => mg.XMapId));
         }
 
