@@ -201,12 +201,11 @@ namespace GLEdge
             var selectedXmap2s = new List<string>();
             foreach (var xmap2 in xMap2s)
             {
-                // Group 2 is the run of digits after the last "contig" in the name. A name without
-                // digits there makes long.Parse throw and stops the whole run.
-                long queryId = long.Parse(pattern3.Match(Path.GetFileNameWithoutExtension(xmap2)).Groups[2].Value);
-                // Only files whose id is in the model's query id list are kept, so stray files in
+                // Group 2 is the run of digits after the last "contig" in the name.
+                long queryId;
+                // Only files with an id in the model's query id list are kept, so stray files in
                 // the folder are skipped.
-                if (!queryIds.Contains(queryId)) continue;
+                if (!long.TryParse(pattern3.Match(Path.GetFileNameWithoutExtension(xmap2)).Groups[2].Value, out queryId) || !queryIds.Contains(queryId)) continue;
                 selectedXmap2s.Add(xmap2);
             }
 

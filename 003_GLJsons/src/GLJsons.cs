@@ -145,7 +145,7 @@ namespace GLJsons
 				Console.WriteLine("(" + i + "//" + chromosomeIds.Length + ") " + i * 100 / chromosomeIds.Length + "%");
 
 				//Convert Xmap2 to query jsons if optional parameter `xmap2Dir` is not empty
-				if (xmap2Dir != null)
+				if (!string.IsNullOrEmpty(xmap2Dir))
 				{
 					var queryIds = _glViewModel.GetQueryIds();
 					var glMap1 = _glViewModel.Model.Tracks[0].GLQueries;
@@ -197,10 +197,12 @@ namespace GLJsons
 			foreach (var xmap2 in xMap2s)
 			{
 				// Group 2 is the digit run right after the last "contig" in the name, e.g.
-				// "exp_contig12_r" gives 12; a name with no digits there makes long.Parse throw.
+				// "exp_contig12_r" gives 12; a name with no digits there is skipped.
 				var match = pattern3.Match(Path.GetFileNameWithoutExtension(xmap2));
 				var m2 = match.Groups[2];
-				var m2Id = long.Parse(m2.Value);
+				long m2Id;
+				if (!long.TryParse(m2.Value, out m2Id))
+					continue;
 				// Files whose query id is not aligned to the current anchor are skipped, so only
 				// this anchor's query files get processed.
 				if (!queryIds.Contains(m2Id))

@@ -120,10 +120,9 @@ namespace ViewModels
             catch (System.Exception)
             {
             }
-            // Any exception while loading or laying out is swallowed and reported as false, the
-            // same value as a successful layout, so callers cannot tell the two apart from the
-            // result.
-            return false;
+            // Any exception while loading or laying out is reported as true, the same value as a
+            // failed load.
+            return true;
         }
         private bool loadViewModelAndBackgroundVisualLayout1(string xmapFile, bool loadXMap, bool testMode)
         {

@@ -356,8 +356,8 @@ namespace ViewModels
 
 			// Width is in normalized units, where the full canvas spans 2 (from -1 to 1). For
 			// example, 50,000 bp at 0.01 px/bp on a 1000 px canvas gives 2 × 500/1000 = 1.0. The
-			// divisor is noMarginCanvasWidthPxl, while normalized() divides by ActualWidth.
-			var width = 2f * (float)(refVm.Map.Length * PixelsPerBase / noMarginCanvasWidthPxl);
+			// divisor is ActualWidth, as in normalized().
+			var width = 2f * (float)(refVm.Map.Length * PixelsPerBase / ActualWidth);
 
 			selectedRefGLMolecule.NormalizedStartPosition = normalized((float)refVm.XDisplayPosition);
 			selectedRefGLMolecule.NormalizedEndPosition = selectedRefGLMolecule.NormalizedStartPosition + width;
@@ -400,8 +400,8 @@ namespace ViewModels
                 });
             }
 
-            if (qry != null)
-				qry.GLMolecules = molecules;
+            if (qry == null) return;
+			qry.GLMolecules = molecules;
 
 			// Group matchgroups by RefMap
 
@@ -473,7 +473,7 @@ namespace ViewModels
 
 			// Set vertices
 
-			var width = 2f * (float)(qVm.Map.Length * PixelsPerBase / noMarginCanvasWidthPxl);
+			var width = 2f * (float)(qVm.Map.Length * PixelsPerBase / ActualWidth);
 
 			// This repeats the start set in the initializer. The end is then start plus normalized
 			// width.

@@ -22,7 +22,7 @@ namespace ViewModels {
 			// unfiltered groups still supply ids so reference maps can be drawn.
 			distinctRefMapIds = Xmap.MatchGroups.Select (mg => mg.RefMapId).Distinct ().OrderBy (i => i).ToList ();
 			if (distinctRefMapIds.Count == 0) {
-				distinctRefMapIds = Xmap.UnFilteredMatchGroups.Select (mg => mg.RefMapId).Distinct().ToList();
+				distinctRefMapIds = Xmap.UnFilteredMatchGroups.Select (mg => mg.RefMapId).Distinct().OrderBy (i => i).ToList();
 			}
 
 			distinctQryMapIds = Xmap.MatchGroups.Select (mg => mg.QryMapId).Distinct ().OrderBy (id => id).ToList ();
@@ -384,7 +384,7 @@ namespace ViewModels {
 
 					foreach (long qryId in sameQryMatchGroupsByRefId [refId].Keys) {					
 						qryMap = QryCMap.MapsDictionary [qryId];
-						var sample = sameQryMatchGroups [qryId].FirstOrDefault ();
+						var sample = sameQryMatchGroupsByRefId [refId] [qryId].FirstOrDefault ();
 
 						//in XmapEntry when orientation is -, qrystartpos is qrymaplength - qrystartpos
 						double distFromRightOfQMapToQStart =  qryMap.Length - sample.MatchPositions.FirstOrDefault ().QryPosition;
@@ -443,7 +443,7 @@ namespace ViewModels {
 				foreach (var qId in sameQryMatchGroupsByRefId[refId].Keys)
 				{
 					qry = QryCMap.MapsDictionary[qId];
-					mg = sameQryMatchGroups[qId][0];
+					mg = sameQryMatchGroupsByRefId[refId][qId][0];
 					// Element [0] is the first match group in reference order. Its first match
 					// position anchors the query.
 					if (mg == null) continue;
@@ -519,7 +519,7 @@ namespace ViewModels {
 				foreach (var qId in sameQryMatchGroupsByRefId[refId].Keys)
 				{
 					var qry = QryCMap.MapsDictionary[qId];
-					var mg = sameQryMatchGroups[qId][0];
+					var mg = sameQryMatchGroupsByRefId[refId][qId][0];
 					if (mg != null)
 					{
 						var mp = mg.MatchPositions.FirstOrDefault();
@@ -564,7 +564,7 @@ namespace ViewModels {
 				foreach (var entry in verticallySortedQmaps[refId])
 				{
 					var qry = QryCMap.MapsDictionary[entry.Key];
-					var mg = sameQryMatchGroups[entry.Key][0];
+					var mg = sameQryMatchGroupsByRefId[refId][entry.Key][0];
 					nextRow = GetNextRow(nextRow, entry.Value.QryPosition, qry);
 					// The stored allele is passed on as a short. It is not used for x or y.
 					DrawQryMapLayout(dc, qry.CMapId, entry.Value.QryPosition, yShift + nextRow * ctrToCtrQrySpacing, mg.Orientation, nextRow, (short)entry.Value.RefPosition);
@@ -608,10 +608,10 @@ namespace ViewModels {
 				foreach (var qId in sameQryMatchGroupsByRefId[refId].Keys)
 				{
 					var qry = QryCMap.MapsDictionary[qId];
-					var stMg = sameQryMatchGroups[qId][0];
+					var stMg = sameQryMatchGroupsByRefId[refId][qId][0];
 					// The last match group gives the right end of the query, and the first gives
 					// the left end.
-					var endMg = sameQryMatchGroups[qId].LastOrDefault();
+					var endMg = sameQryMatchGroupsByRefId[refId][qId].LastOrDefault();
 					if (stMg != null)
 					{
 						var stMp = stMg.MatchPositions.FirstOrDefault();
@@ -658,7 +658,7 @@ namespace ViewModels {
 				foreach (var entry in verticallySortedQmaps[refId])
 				{
 					var qry = QryCMap.MapsDictionary[entry.Key];
-					var mg = sameQryMatchGroups[entry.Key][0];
+					var mg = sameQryMatchGroupsByRefId[refId][entry.Key][0];
 					nextRow = GetNextRow(nextRow, entry.Value.RefPosition, qry);
 					DrawQryMapLayout(dc, qry.CMapId, entry.Value.QryPosition, yShift + nextRow * ctrToCtrQrySpacing, mg.Orientation, nextRow);
 				}

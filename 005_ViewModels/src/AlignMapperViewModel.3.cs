@@ -292,7 +292,7 @@ namespace ViewModels
             BackgroundRectangleLeftEdge = StickedOutQryLeftEdge;
             RefEndCoord = SetRefEndCoord();
             Map refMap = SelectedRefMapId == 0 ? null : RefCMap.MapsDictionary[SelectedRefMapId];
-            if (refMap == null)
+            if (refMap == null && SelectedRefMapId != 0)
                 return;            
             // With no match groups, the width covers either all ref maps or the selected one, plus
             // a margin on each side; otherwise it is the computed ActualWidth.
@@ -343,10 +343,9 @@ namespace ViewModels
 
             foreach (var matchGroup in siblingGroup)
             {
-                // An empty match group ends drawing for all remaining groups of this query, not
-                // just this one.
+                // An empty match group is skipped; the remaining groups of this query are drawn.
                 if (matchGroup.MatchPositions.FirstOrDefault() == null)
-                    return;
+                    continue;
                 var refMapViewModel = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Reference && v.Map.CMapId == matchGroup.RefMapId);
                 var coordinates = matchGroup.MatchPositions.Where(p => p.RefPosition >= startRefPosition && p.RefPosition <= endRefPosition);
                 // When the lines are too dense for the ref width in pixels, only every
@@ -398,8 +397,8 @@ namespace ViewModels
                 // A near-vertical link, where the query and ref x are within thinSeparation, gets
                 // a pen ten times thicker than a slanted one.
                 qrPen = Math.Abs(leftQryX - leftRefX) < thinSeparation ? new Pen(sBrush, thickPenSize * TextXScale / 3) : new Pen(sBrush, thickPenSize * TextXScale / 30); qrPen.Freeze();
-                dc.DrawLine(qrPen, new Point(leftQryX, qYShift), new Point(leftRefX, rYShift + ry));
-                dc.DrawLine(qrPen, new Point(leftQryX, qYShift), new Point(leftQryX, qYShift + qy));
+                dc.DrawLine(qrPen, new Point(leftQryX, qYShift - qy), new Point(leftRefX, rYShift + ry));
+                dc.DrawLine(qrPen, new Point(leftQryX, qYShift - qy), new Point(leftQryX, qYShift + qy));
                 sBrush = matchGroup.Orientation == "+" ? Brushes.OrangeRed : Brushes.Green;
                 qrPen = Math.Abs(rightQryX - rightRefX) < thinSeparation ? new Pen(sBrush, thickPenSize * TextXScale / 3) : new Pen(sBrush, thickPenSize * TextXScale / 30); qrPen.Freeze();
                 dc.DrawLine(qrPen, new Point(rightQryX, qYShift - qy), new Point(rightRefX, rYShift + ry));

@@ -21,9 +21,8 @@ namespace ViewModels
             foreach (var matchGroup in siblingGroup)
             {
                 var pair = matchGroup.MatchPositions.FirstOrDefault();
-                // An empty group ends the whole method, so no group after it in siblingGroup gets
-                // drawn either.
-                if (pair == null) return;
+                // An empty group is skipped; the groups after it are still drawn.
+                if (pair == null) continue;
 
                 // get the parent mapViewModel
                 MapViewModel parent = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Reference && v.Map.CMapId == matchGroup.RefMapId);
@@ -31,7 +30,7 @@ namespace ViewModels
                 // Top edges start at the first match pair's reference position, shifted by the
                 // parent reference map's display offset.
                 double refTop_x = matchGroup.MatchPositions.FirstOrDefault().RefPosition * PixelsPerBase + parent.XDisplayPosition;
-                double qryTop_x = refTop_x * HorizontalMapMargin;
+                double qryTop_x = siblingGroup[0].Orientation == "+" ? pair.QryPosition * PixelsPerBase + qMapOffsetX : (qryMap.Length - pair.QryPosition) * PixelsPerBase + qMapOffsetX;
                 // Mirrors the last query position for a reversed query. For a 1000-base map and
                 // QryPosition 300, qStart is 700.
                 double qStart = qryMap.Length - matchGroup.MatchPositions.Last().QryPosition;
@@ -128,19 +127,19 @@ namespace ViewModels
 
                 // The path starts after the top-left corner and runs clockwise. Each arc is a
                 // quarter turn that closes one corner of the rounded bar.
-                var streamGeo = string.Format("M " + (displayX + size.Width) + "," + (displayY - height / 2)
-                    + " L " + (width + displayX - size.Width) + "," + (displayY - height / 2)
+                var streamGeo = FormattableString.Invariant($"M {displayX + size.Width},{displayY - height / 2}")
+                    + FormattableString.Invariant($" L {width + displayX - size.Width},{displayY - height / 2}")
 
-                    + "A " + size.Width + "," + size.Height + " " + 90 + " " + 0 + " " + 1 + " " + (width + displayX) + "," + (displayY - height / 2 + size.Height)
-                    + "V " + (displayY + height / 2 - size.Height)
+                    + FormattableString.Invariant($"A {size.Width},{size.Height} 90 0 1 {width + displayX},{displayY - height / 2 + size.Height}")
+                    + FormattableString.Invariant($"V {displayY + height / 2 - size.Height}")
 
-                    + "A " + size.Width + "," + size.Height + " " + 90 + " " + 0 + " " + 1 + " " + (width + displayX - size.Width) + "," + (displayY + height / 2)
-                    + "H " + (displayX + size.Width)
+                    + FormattableString.Invariant($"A {size.Width},{size.Height} 90 0 1 {width + displayX - size.Width},{displayY + height / 2}")
+                    + FormattableString.Invariant($"H {displayX + size.Width}")
 
-                    + "A " + size.Width + "," + size.Height + " " + 90 + " " + 0 + " " + 1 + " " + (displayX) + "," + (displayY + height / 2 - size.Height)
-                    + "V " + (displayY - height / 2 + size.Height)
+                    + FormattableString.Invariant($"A {size.Width},{size.Height} 90 0 1 {displayX},{displayY + height / 2 - size.Height}")
+                    + FormattableString.Invariant($"V {displayY - height / 2 + size.Height}")
 
-                    + "A " + size.Width + "," + size.Height + " " + 90 + " " + 0 + " " + 1 + " " + (displayX + size.Width) + "," + (displayY - height / 2));
+                    + FormattableString.Invariant($"A {size.Width},{size.Height} 90 0 1 {displayX + size.Width},{displayY - height / 2}");
 
                 dc.DrawGeometry(pen.Brush, pen, Geometry.Parse(streamGeo));
             }
@@ -800,7 +799,7 @@ namespace ViewModels
 
             StringBuilder geo = new StringBuilder();
 
-            double tracePosition = 0;
+            double tracePosition = lastTracePosition;
             float coverage = 0;
 
             SolidColorBrush brush = new SolidColorBrush { Color = (Color)ColorConverter.ConvertFromString("#3333FF") };
@@ -808,7 +807,7 @@ namespace ViewModels
             //Creat the start point.
             geo = new StringBuilder();
             // The trace starts at the baseline under the first label, then rises to its coverage.
-            geo.Append("M " + lastTracePosition + "," + (displayY + height) + " L " + lastTracePosition + "," + (displayY + height - (labels[0].Coverage / normalizeCoverage) * 2 * height));
+            geo.Append(FormattableString.Invariant($"M {lastTracePosition},{displayY + height} L {lastTracePosition},{displayY + height - (labels[0].Coverage / normalizeCoverage) * 2 * height}"));
 
             // append every segment, the top points of the trace
 
@@ -821,12 +820,12 @@ namespace ViewModels
                 coverage = (float)l.Coverage / normalizeCoverage;
 
                 // Each label adds one vertex, and straight lines join neighbouring labels.
-                geo.Append(" L " + tracePosition + "," + (displayY + height - coverage * 2 * height));
+                geo.Append(FormattableString.Invariant($" L {tracePosition},{displayY + height - coverage * 2 * height}"));
             }
 
             // The path drops back to the baseline at the last label and closes, so the fill sits
-            // under the trace. With a single label, tracePosition is 0 here.
-            geo.Append(" L " + tracePosition + "," + (displayY + height) + " Z");
+            // under the trace. With a single label, tracePosition is that label's x.
+            geo.Append(FormattableString.Invariant($" L {tracePosition},{displayY + height} Z"));
 
             Pen pen = new Pen(brush, 1 * PenSize);
             pen.Freeze();

@@ -150,9 +150,9 @@ namespace ViewModels
                     switch (mg.Orientation)
                     {
                         case "-":
-                            if (img <= 0 || img + 1 <= sameQryMatchgroups[qMapId].Count - 1)
+                            if (img == sameQryMatchgroups[qMapId].Count - 1 || img + 1 <= sameQryMatchgroups[qMapId].Count - 1)
                             {
-                                mg.QryStartPos = img == 0 ? mg.QryStartPos : sameQryMatchgroups[qMapId][img + 1].QryEndPos + (mg.RefStartPos - sameQryMatchgroups[qMapId][img + 1].RefEndPos);
+                                mg.QryStartPos = img == sameQryMatchgroups[qMapId].Count - 1 ? mg.QryStartPos : sameQryMatchgroups[qMapId][img + 1].QryEndPos + (mg.RefStartPos - sameQryMatchgroups[qMapId][img + 1].RefEndPos);
 
                                 mg.Matches.LastOrDefault().QryLabelPosition = mg.QryStartPos; 
 
@@ -253,7 +253,7 @@ namespace ViewModels
                     switch (mg.Orientation)
                     {
                         case "-":
-                            if (i == 0)
+                            if (i == sameQryMatchgroups[qMapId].Count - 1)
                             {
                                 // For reverse maps the starting point is the last original matched
                                 // position of the last group.
@@ -267,18 +267,18 @@ namespace ViewModels
                             {
                                 QryMinSpace += sameQryMatchgroups[qMapId][i - 1].QryStartPos - sameQryMatchgroups[qMapId][i].QryEndPos;
 
-                                var NQryLabels = originalQryBetweenMatchLabels.ContainsKey(i) ? originalQryBetweenMatchLabels[i] : null;
+                                var NQryLabels = originalQryBetweenMatchLabels.ContainsKey(i - 1) ? originalQryBetweenMatchLabels[i - 1] : null;
 
                                 if(NQryLabels != null)
                                 {
                                     foreach (var uLb in NQryLabels)
                                     {
 
-                                        var s = (uLb.RelPosition - originalMatchedQryLabelPositions[i].FirstOrDefault()) / (originalMatchedQryLabelPositions[i + 1].FirstOrDefault() - originalMatchedQryLabelPositions[i].LastOrDefault());
+                                        var s = (uLb.RelPosition - originalMatchedQryLabelPositions[i].FirstOrDefault()) / (originalMatchedQryLabelPositions[i - 1].LastOrDefault() - originalMatchedQryLabelPositions[i].FirstOrDefault());
 
                                         var QryLb = qryMap.MutableLabels.FirstOrDefault(l => l.MapId == uLb.MapId && l.RelPosition == uLb.RelPosition);
 
-                                        QryLb.RelPosition = sameQryMatchgroups[qMapId][i].QryEndPos + (s * (mg.QryStartPos - sameQryMatchgroups[qMapId][i].QryEndPos));
+                                        QryLb.RelPosition = sameQryMatchgroups[qMapId][i].QryEndPos + (s * (sameQryMatchgroups[qMapId][i - 1].QryStartPos - sameQryMatchgroups[qMapId][i].QryEndPos));
                                     }
                                 }
                             }

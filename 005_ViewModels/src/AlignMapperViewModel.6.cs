@@ -84,8 +84,8 @@ namespace ViewModels
                         mg.QryStartPos = (img == 0? mg.QryStartPos : sameQryMatchgroups[qMapId][img - 1].QryEndPos + (mg.RefStartPos - sameQryMatchgroups[qMapId][img - 1].RefEndPos));                        
                         mg.Matches[0].QryLabelPosition = mg.QryStartPos;
                         mg.MatchPositions[0].QryPosition = mg.QryStartPos;
-                        qMap.MutableLabels.FirstOrDefault(l => l.MatchType == "M" && l.Channel == RefCMap.ChannelCount && l.RelPosition == mg.Matches[0].RefLabelPosition).RelPosition = mg.QryStartPos;
-                        qMap.MutableLabels.FirstOrDefault(l => (l.MatchType == "M" || l.MatchType == "I") && l.RelPosition == mg.Matches[0].RefLabelPosition).MatchType = "M";
+                        qMap.MutableLabels.FirstOrDefault(l => l.MatchType == "M" && l.Channel == RefCMap.ChannelCount && l.LabelId == mg.Matches[0].QryLabelId).RelPosition = mg.QryStartPos;
+                        qMap.MutableLabels.FirstOrDefault(l => (l.MatchType == "M" || l.MatchType == "I") && l.LabelId == mg.Matches[0].QryLabelId).MatchType = "M";
 
                         for (int l = 1; l < mg.Matches.Count; l++)
                         {
@@ -94,13 +94,13 @@ namespace ViewModels
                             // so the segment spacing equals the reference spacing exactly.
                             m.QryLabelPosition = mg.Matches[l - 1].QryLabelPosition + (m.RefLabelPosition - mg.Matches[l - 1].RefLabelPosition);
                             mg.MatchPositions[l].QryPosition = m.QryLabelPosition;
-                            // Looks the label up by its reference position rather than by
-                            // RelPosition, because RelPosition may already have been rewritten.
-                            Label matchedLabel = qMap.MutableLabels.FirstOrDefault(ul => ul.MatchType == "M" && ul.RelPosition == m.RefLabelPosition);
+                            // Looks the label up by its id rather than by RelPosition, because
+                            // RelPosition may already have been rewritten.
+                            Label matchedLabel = qMap.MutableLabels.FirstOrDefault(ul => ul.MatchType == "M" && ul.LabelId == m.QryLabelId);
                             matchedLabel.RelPosition = m.QryLabelPosition;
                             matchedLabel.MatchType = "M";
 
-                            List<Label> matchedQryLabels = dq[img].Where(lb => lb.MatchType == "I" || (lb.MatchType == "C" && !mg.Matches.Select(ma => ma.RefLabelPosition).Contains(lb.RelPosition))).ToList();
+                            List<Label> matchedQryLabels = dq[img].Where(lb => (lb.MatchType == "I" || (lb.MatchType == "C" && !mg.Matches.Select(ma => ma.RefLabelPosition).Contains(lb.RelPosition))) && lb.RelPosition > originalMatchedQryLabelPositions[img][l - 1] && lb.RelPosition < originalMatchedQryLabelPositions[img][l]).ToList();
                             // The interval used to place interior labels is the original query
                             // span between the two matches.
                             double UnmatchedRelPositionBefore = originalMatchedQryLabelPositions[img][l - 1];
@@ -134,15 +134,15 @@ namespace ViewModels
                 {
                     MatchGroup mg = sameQryMatchgroups[qMapId][img];
 
-                    if(mg.Orientation == "-" && (img <= 0 || (img + 1) <= (sameQryMatchgroups[qMapId].Count - 1)))
+                    if(mg.Orientation == "-" && (img == sameQryMatchgroups[qMapId].Count - 1 || (img + 1) <= (sameQryMatchgroups[qMapId].Count - 1)))
                     {
-                        mg.QryStartPos = (img == 0? mg.QryStartPos : sameQryMatchgroups[qMapId][img + 1].QryEndPos + (mg.RefStartPos - sameQryMatchgroups[qMapId][img + 1].RefEndPos));                        
+                        mg.QryStartPos = (img == sameQryMatchgroups[qMapId].Count - 1 ? mg.QryStartPos : sameQryMatchgroups[qMapId][img + 1].QryEndPos + (mg.RefStartPos - sameQryMatchgroups[qMapId][img + 1].RefEndPos));                        
                         // For "-" groups the start sits at the last match, since query order runs
                         // against the reference.
                         mg.Matches.LastOrDefault().QryLabelPosition = mg.QryStartPos;
                         mg.MatchPositions.LastOrDefault().QryPosition = mg.QryStartPos;
-                        qMap.MutableLabels.FirstOrDefault(l => l.MatchType == "M" && l.Channel == RefCMap.ChannelCount && l.RelPosition == mg.Matches[0].RefLabelPosition).RelPosition = mg.QryStartPos;
-                        qMap.MutableLabels.FirstOrDefault(l => (l.MatchType == "M" || l.MatchType == "I") && l.RelPosition == mg.Matches[0].RefLabelPosition).MatchType = "M";
+                        qMap.MutableLabels.FirstOrDefault(l => l.MatchType == "M" && l.Channel == RefCMap.ChannelCount && l.LabelId == mg.Matches.Last().QryLabelId).RelPosition = mg.QryStartPos;
+                        qMap.MutableLabels.FirstOrDefault(l => (l.MatchType == "M" || l.MatchType == "I") && l.LabelId == mg.Matches.Last().QryLabelId).MatchType = "M";
 
                         for (int l = mg.Matches.Count - 2; l >= 0 ; l--)
                         {
@@ -151,11 +151,11 @@ namespace ViewModels
                             // the match after it.
                             m.QryLabelPosition = mg.Matches[l + 1].QryLabelPosition + (mg.Matches[l + 1].RefLabelPosition - m.RefLabelPosition);
                             mg.MatchPositions[l].QryPosition = m.QryLabelPosition;
-                            Label matchedLabel = qMap.MutableLabels.FirstOrDefault(ul => ul.MatchType == "M" && ul.RelPosition == m.RefLabelPosition);
+                            Label matchedLabel = qMap.MutableLabels.FirstOrDefault(ul => ul.MatchType == "M" && ul.LabelId == m.QryLabelId);
                             matchedLabel.RelPosition = m.QryLabelPosition;
                             matchedLabel.MatchType = "M";
 
-                            List<Label> matchedQryLabels = dq[img].Where(lb => lb.MatchType == "I" || (lb.MatchType == "C" && !mg.Matches.Select(ma => ma.RefLabelPosition).Contains(lb.RelPosition))).ToList();
+                            List<Label> matchedQryLabels = dq[img].Where(lb => (lb.MatchType == "I" || (lb.MatchType == "C" && !mg.Matches.Select(ma => ma.RefLabelPosition).Contains(lb.RelPosition))) && lb.RelPosition > originalMatchedQryLabelPositions[img][l + 1] && lb.RelPosition < originalMatchedQryLabelPositions[img][l]).ToList();
                             double UnmatchedRelPositionBefore = originalMatchedQryLabelPositions[img][l + 1];
                             double UnmatchedRelPositionAfter = originalMatchedQryLabelPositions[img][l];
 
@@ -212,10 +212,10 @@ namespace ViewModels
 
                     if (mg.Orientation == "-")
                     {
-                        if (img == 0)
+                        if (img == sameQryMatchgroups[qMapId].Count - 1)
                         {
                             var lastdq = originalMatchedQryLabelPositions.LastOrDefault();
-                            // For a reverse-strand first group, the length starts from the last
+                            // For the last group, walked first, the length starts from the last
                             // original match position of the last group.
                             newQryLength = lastdq.Value.LastOrDefault();
                         }
@@ -225,14 +225,14 @@ namespace ViewModels
                         {
                             newQryLength += sameQryMatchgroups[qMapId][img - 1].QryStartPos - sameQryMatchgroups[qMapId][img].QryEndPos;
 
-                            List<Label> dqLabels = (dqAfter.ContainsKey(img) ? dqAfter[img] : null);
+                            List<Label> dqLabels = (dqAfter.ContainsKey(img - 1) ? dqAfter[img - 1] : null);
 
                             if(dqLabels != null)
                             {
                                 foreach (Label uLb in dqLabels)
                                 {
-                                    double ratio = (originalMatchedQryLabelPositions[img + 1].FirstOrDefault() == originalMatchedQryLabelPositions[img].LastOrDefault() ? uLb.RelPosition - originalMatchedQryLabelPositions[img].FirstOrDefault() : (uLb.RelPosition - originalMatchedQryLabelPositions[img].FirstOrDefault()) / (originalMatchedQryLabelPositions[img + 1].FirstOrDefault() - originalMatchedQryLabelPositions[img].LastOrDefault()));
-                                    qMap.MutableLabels.FirstOrDefault(l => l.RelPosition == uLb.RelPosition).RelPosition = sameQryMatchgroups[qMapId][img].QryEndPos + ratio * (mg.QryStartPos - sameQryMatchgroups[qMapId][img].QryEndPos);
+                                    double ratio = (originalMatchedQryLabelPositions[img - 1].LastOrDefault() == originalMatchedQryLabelPositions[img].FirstOrDefault() ? uLb.RelPosition - originalMatchedQryLabelPositions[img].FirstOrDefault() : (uLb.RelPosition - originalMatchedQryLabelPositions[img].FirstOrDefault()) / (originalMatchedQryLabelPositions[img - 1].LastOrDefault() - originalMatchedQryLabelPositions[img].FirstOrDefault()));
+                                    qMap.MutableLabels.FirstOrDefault(l => l.RelPosition == uLb.RelPosition).RelPosition = sameQryMatchgroups[qMapId][img].QryEndPos + ratio * (sameQryMatchgroups[qMapId][img - 1].QryStartPos - sameQryMatchgroups[qMapId][img].QryEndPos);
                                 }
                             }                            
                         }
@@ -253,9 +253,9 @@ namespace ViewModels
                     qMap.Length = newQryLength;
 
                     List<Label> dqLabels = new List<Label>();
-                    // Only "N" labels from the last copy are moved in the tail, from the new last
+                    // Only "N" labels past the last match are moved in the tail, from the new last
                     // group end to the new length.
-                    dqLabels.AddRange(dq.LastOrDefault().Value.Where(l => l.MatchType == "N").ToList());
+                    dqLabels.AddRange(dq.LastOrDefault().Value.Where(l => l.MatchType == "N" && l.RelPosition > originalLastMatchgroupQryEndPosition).ToList());
                     double lastMgQryEndPos = sameQryMatchgroups[qMapId].LastOrDefault().QryEndPos;
 
                     foreach (Label uLb in dqLabels)
@@ -278,7 +278,7 @@ namespace ViewModels
                     qMap.Length = newQryLength;
 
                     List<Label> dqLabels = new List<Label>();
-                    dqLabels.AddRange(dq.FirstOrDefault().Value.Where(l => l.MatchType == "N").ToList());
+                    dqLabels.AddRange(dq.FirstOrDefault().Value.Where(l => l.MatchType == "N" && l.RelPosition > originalFirstMatchgroupQryEndPosition).ToList());
                     double firstMgQryEndPos = sameQryMatchgroups[qMapId][0].QryEndPos;
 
                     foreach (Label uLb in dqLabels)

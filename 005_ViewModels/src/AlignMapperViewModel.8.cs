@@ -290,9 +290,9 @@ namespace ViewModels
                                  where bm.ChromId == mVM.Map.CMapId
                                  select bm)
             {
-                // An entry is skipped when its start/end span is already present, on any
-                // chromosome and from any bed map, so the first one seen wins.
-                if (!BedViewModels.Exists(b => b.BedModel.ChromeStart == bmod.ChromeStart && b.BedModel.ChromeEnd == bmod.ChromeEnd))
+                // An entry is skipped when its start/end span is already present on the same
+                // chromosome, from any bed map, so the first one seen wins.
+                if (!BedViewModels.Exists(b => b.BedModel.ChromId == bmod.ChromId && b.BedModel.ChromeStart == bmod.ChromeStart && b.BedModel.ChromeEnd == bmod.ChromeEnd))
                 {
                     var bVM = new BedViewModel()
                     {

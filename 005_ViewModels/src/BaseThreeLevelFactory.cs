@@ -57,12 +57,11 @@ namespace ViewModels
             if (query.Orientation == Orientation.Reverse && query.IsInverted)
                 qryMolOrientationMultiplier = -1;
 
-            // If refDist is zero (one reference label, or all labels at one spot) the scale
-            // becomes infinite or NaN.
+            // If refDist is zero (one reference label, or all labels at one spot) the scale is 1.
             double queryDist = query.GlLabels.NormalizedPositions.Last() - query.GlLabels.NormalizedPositions.First();
             
             // use ratio of distance between labels to find scale
-            double scale = Math.Abs(queryDist / refDist);
+            double scale = refDist == 0 ? 1 : Math.Abs(queryDist / refDist);
 
             // make sure scaled qry start position is not beyond the left of x = 0
             double firstRefPos = (refMolecule.GlLabels.NormalizedPositions[0] < refMolecule.GlLabels.NormalizedPositions.Last()) ? refMolecule.GlLabels.NormalizedPositions[0] : refMolecule.GlLabels.NormalizedPositions.Last();

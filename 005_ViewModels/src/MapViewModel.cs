@@ -44,7 +44,7 @@ namespace ViewModels {
             } else {
                 // Three decimals are rounded first, then parsed back so that trailing zeros are
                 // dropped: 1,250,000 gives "1.25M".
-                return double.Parse((relPos / 1000000).ToString("N3", CultureInfo.InvariantCulture), CultureInfo.InvariantCulture)
+                return double.Parse((relPos / 1000000).ToString("N3", CultureInfo.InvariantCulture), CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture)
                        + (relPos == 0 ? "" : "M");
             }
         }

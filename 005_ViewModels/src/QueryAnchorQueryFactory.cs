@@ -42,8 +42,8 @@ namespace ViewModels
             var error = (xmapperVerticesFactories[sampleId - 1]).ProcessXmap1(xmap1, selectedAnchorId, false,reloadXmap1);
             if(!error)
                 glModel3 = (xmapperVerticesFactories[sampleId - 1]).GetMultiSamplesGLModel3(sampleId); // returns 0-based
-            // On error this returns the model from the previous successful load, not null.
-            return glModel3;
+            // On error this returns null, not the model from the previous successful load.
+            return error ? null : glModel3;
         }
 
         public void UpdateQryXmap2(GLMap qryMap, string _xmap2, float confidence,

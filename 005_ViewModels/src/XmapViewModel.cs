@@ -64,9 +64,8 @@ namespace ViewModels
             get
             {
                 var list = new List<long> { 0 };
-                // Unlike the immutable list, these ids are not stripped of zero, so a zero
-                // reference id here appears twice.
-                list.AddRange(RefIdsFilteredByMatchgroups.OrderBy(r => r).ToList());
+                // As in the immutable list, zero is stripped, so it appears once.
+                list.AddRange(RefIdsFilteredByMatchgroups.Where(r => r != 0).OrderBy(r => r).ToList());
                 return list;
             }
         }

@@ -640,10 +640,10 @@ namespace ViewModels
         private void processInversionSmaps(GLModel3 glModel3, List<SVModel> svModels, List<GLInversion> inversions, int sampleId)
         {
             if (svModels.Count == 0) { return; }
-            // Calls are paired through LinkID. If the first call has no partner in the list,
-            // processing stops and every remaining call is skipped.
+            // Calls are paired through LinkID. A first call with no partner in the list is
+            // dropped and the remaining calls are still processed.
             SVModel svModel1 = svModels[0], svModel2 = svModels.FirstOrDefault(s => s.SmapEntryID == svModel1.LinkID);
-            if (svModel2 == null) { return; }
+            if (svModel2 == null) { svModels.Remove(svModel1); processInversionSmaps(glModel3, svModels, inversions, sampleId); return; }
             parseInversionPairs(glModel3, svModel1, svModel2, inversions, sampleId);
             svModels.Remove(svModel1);
             svModels.Remove(svModel2);
@@ -673,14 +673,14 @@ namespace ViewModels
             }
             int Edge1Ref;
             int Edge2Ref;
-            // Edges are converted to 0-based indices. Edges that were -1, and label 1 as well,
-            // become non-positive and are filtered out.
+            // Edges are converted to 0-based indices. Edges that were -1 become negative and are
+            // filtered out.
             Edge1Ref = le.Edge1Ref - 1;
             Edge2Ref = le.Edge2Ref - 1;
             var refLabels = new int[] { Edge1Ref, Edge2Ref };
             var qryLabels = new int[] { le.Edge1Qry - 1, le.Edge2Qry - 1 };
-            refLabels = refLabels.Where(i => i > 0).ToArray();
-            qryLabels = qryLabels.Where(i => i > 0).ToArray();
+            refLabels = refLabels.Where(i => i >= 0).ToArray();
+            qryLabels = qryLabels.Where(i => i >= 0).ToArray();
             var glMatches = new GLMatchPairs()
             {
                 Starts = refLabels,

@@ -64,7 +64,7 @@ namespace ViewModels {
             if (xmapperVerticesModel.Xmap == null || (xmapFile != null && reLoadXmap1 == ReloadXmap1.True)) {
                 errorMessage = xmapperVerticesModel.LoadBedCMapXMap(xmapFile);
                 // set regMapId to min to compute list of matches
-                if (SelectedAnchorMapId == 1) {
+                if (SelectedAnchorMapId == 1 && xmapperVerticesModel.Xmap.UnFilteredMatchGroups.Any()) {
                     SelectedAnchorMapId = (int)(xmapperVerticesModel.Xmap.UnFilteredMatchGroups.Select(mg => mg.RefMapId).Min());
                 }
                 if (!string.IsNullOrEmpty(errorMessage) && errorMessage.Contains("No matches found")) {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Windows;
@@ -348,9 +349,9 @@ namespace ViewModels
             {
                // Reverse-orientation groups swap query start and end on output, so the written
                // start and end come out the other way round from how they are held.
-               string qryStartPos = mg.Orientation == "+" ? mg.QryStartPos.ToString() : mg.QryEndPos.ToString();
-               string qryEndPos = mg.Orientation == "+" ? mg.QryEndPos.ToString() : mg.QryStartPos.ToString();
-               sb.AppendLine($"{mg.XMapId}\t{mg.QryMapId}\t{mg.RefMapId}\t{qryStartPos}\t{qryEndPos}\t{mg.RefStartPos}\t{mg.RefEndPos}\t{mg.Orientation}\t{mg.Confidence}\t{mg.HitEnum}");
+               string qryStartPos = mg.Orientation == "+" ? mg.QryStartPos.ToString(CultureInfo.InvariantCulture) : mg.QryEndPos.ToString(CultureInfo.InvariantCulture);
+               string qryEndPos = mg.Orientation == "+" ? mg.QryEndPos.ToString(CultureInfo.InvariantCulture) : mg.QryStartPos.ToString(CultureInfo.InvariantCulture);
+               sb.AppendLine(FormattableString.Invariant($"{mg.XMapId}\t{mg.QryMapId}\t{mg.RefMapId}\t{qryStartPos}\t{qryEndPos}\t{mg.RefStartPos}\t{mg.RefEndPos}\t{mg.Orientation}\t{mg.Confidence}\t{mg.HitEnum}"));
                
             }
          }

@@ -239,7 +239,7 @@ namespace ViewModels
                     }
 
                     agpModels.Add(paintBlue_1based(refId, qryMap, mg, ++partNumber, previousObjectStart, objectStart, numBases));
-                    objectStart += numBases;
+                    objectStart = Math.Max(objectStart + numBases, previousObjectStart);
                 }
 
                 var lastMapLength = Math.Round(RefCMap.Maps.FirstOrDefault(m => m.CMapId == refId).Length, MidpointRounding.AwayFromZero);

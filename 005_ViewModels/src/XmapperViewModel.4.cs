@@ -362,9 +362,8 @@ namespace ViewModels
             // The composite view sizes itself from the match groups alone. It takes the query ids
             // and reference ids that occur in any match group.
             List<long> distinctQMapIds = Xmap.MatchGroups.Select(m => m.QryMapId).Distinct().ToList();
-            // Max throws on an empty sequence, so this line needs at least one match-group query
-            // id that is present in QryCMap. It runs outside the try block below.
-            double maxWidth = QryCMap.Maps.Where(q => distinctQMapIds.Contains(q.CMapId)).Select(m => m.Length).Max();
+            // With no match-group query id present in QryCMap the width is 0.
+            double maxWidth = QryCMap.Maps.Where(q => distinctQMapIds.Contains(q.CMapId)).Select(m => m.Length).DefaultIfEmpty().Max();
 
             List<long> distinctRMapIds = Xmap.MatchGroups.Select(m => m.RefMapId).Distinct().ToList();
             double totalLen = RefCMap.Maps.Where(r => distinctRMapIds.Contains(r.CMapId)).Select(c => c.Length).Sum();

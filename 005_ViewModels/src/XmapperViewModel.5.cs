@@ -256,15 +256,15 @@ namespace ViewModels
 
 				var tempRefMapdId = this.SelectedRefMapId <= 0 ? this.distinctRefMapIds.FirstOrDefault() : this.SelectedRefMapId;
 				var refMap = this.RefCMap.Maps.FirstOrDefault(m => m.CMapId == tempRefMapdId);
+				var refVM = this.AllMapViewModels.FirstOrDefault(vm => vm.QryRefType == QueryReferenceType.Reference && vm.Map.CMapId == tempRefMapdId);
 				// The left label is the first reference label strictly right of the lasso start,
 				// and the right label is the last one strictly left of the end. Positions are
 				// rounded to whole bases before they are compared.
-				var leftRefLabel = refMap.ImmutableLabels.FirstOrDefault(l => Math.Round(l.RelPosition) > Math.Round(lassoStart.X / this.PixelsPerBase));
+				var leftRefLabel = refMap.ImmutableLabels.FirstOrDefault(l => Math.Round(l.RelPosition) > Math.Round((lassoStart.X - refVM.XDisplayPosition) / this.PixelsPerBase));
 				if (leftRefLabel == null)
 				{
 					return null;
 				}
-				var refVM = this.AllMapViewModels.FirstOrDefault(vm => vm.QryRefType == QueryReferenceType.Reference && vm.Map.CMapId == tempRefMapdId);
 				posY = refVM.YDisplayPosition - 2.5 * this.MapHeight;
 				leftRefTextX = refVM.XDisplayPosition + (leftRefLabel.RelPosition * this.PixelsPerBase);
 				FormattedText formattedText = new FormattedText(String.Format("{0} : {1:#,###0}", leftRefLabel.LabelId,
@@ -278,7 +278,7 @@ namespace ViewModels
 				Geometry geometry = formattedText.BuildGeometry(new Point(0, 0));
 				MapViewModel.RotateScaleTranslate(dc, TextXScale, 1, geometry, leftRefTextX, posY, this.PenSize, brush, -90);
 
-				var rightRefLabel = refMap.ImmutableLabels.LastOrDefault(l => Math.Round(l.RelPosition) < Math.Round(lassoEnd.X / this.PixelsPerBase));
+				var rightRefLabel = refMap.ImmutableLabels.LastOrDefault(l => Math.Round(l.RelPosition) < Math.Round((lassoEnd.X - refVM.XDisplayPosition) / this.PixelsPerBase));
 				// If no label falls inside the lasso, nothing is drawn, even though the left
 				// label's text has already been queued.
 				if (rightRefLabel == null)
@@ -326,7 +326,7 @@ namespace ViewModels
 
 				// start position drawing
 				var qryVM = qryVMs.FirstOrDefault(vm => lassoStart.X >= vm.XDisplayPosition && lassoStart.X <= vm.XDisplayPosition + (vm.Map.Length * this.PixelsPerBase)
-				&& Math.Abs(lassoEnd.Y - vm.YDisplayPosition) <= this.MapHeight);
+				&& Math.Abs(Math.Max(lassoStart.Y, lassoEnd.Y) - vm.YDisplayPosition) <= this.MapHeight);
 				if (qryVM == null)
 				{
 					return null;
@@ -403,9 +403,9 @@ namespace ViewModels
 					// Path order is reference left, then horizontally to reference right, down to
 					// query right, then query left, and closed. This keeps the quadrilateral from
 					// crossing itself.
-					var path = string.Format("M {0},{1}", leftRefPoint.X, leftRefPoint.Y);
-					path += string.Format("H {0} L {1},{2}", rightRefPoint.X, rightQryPoint.X, rightQryPoint.Y);
-					path += string.Format(" L {0},{1} Z", leftQryPoint.X, leftQryPoint.Y);
+					var path = string.Format(System.Globalization.CultureInfo.InvariantCulture, "M {0},{1}", leftRefPoint.X, leftRefPoint.Y);
+					path += string.Format(System.Globalization.CultureInfo.InvariantCulture, "H {0} L {1},{2}", rightRefPoint.X, rightQryPoint.X, rightQryPoint.Y);
+					path += string.Format(System.Globalization.CultureInfo.InvariantCulture, " L {0},{1} Z", leftQryPoint.X, leftQryPoint.Y);
 					geometry = Geometry.Parse(path);
 					dc.DrawGeometry(lassoLabelPen.Brush, lassoLabelPen, geometry);
 

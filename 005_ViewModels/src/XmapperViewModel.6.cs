@@ -41,7 +41,7 @@ namespace ViewModels
             BackgroundRectangleLeftEdge = StickedOutQryLeftEdge;
             RefEndCoord = SetRefEndCoord();
             var refMap = RefCMap.Maps.FirstOrDefault(m => m.CMapId == SelectedRefMapId);
-            if (refMap == null) return;
+            if (refMap == null && SelectedRefMapId > 0) return;
             // With no match groups, the frame spans all reference maps when none is selected, or
             // the selected map plus a margin on each side; otherwise it keeps the current width.
             double backgroundRectangleWith = Xmap.MatchGroups.Count == 0 ? SelectedRefMapId <= 0 ? (RefCMap.Maps.Sum(m => m.Length)) * PixelsPerBase + 2 * RefLeftMargin :
@@ -217,14 +217,14 @@ namespace ViewModels
 
             // Builds an SVG-style path string: top edge, then four quarter arcs with straight
             // sides between, giving a rounded bar centred vertically on yDisplayPosition.
-            var geometryText = "M " + (xDisplayPosition + sizeRound.Width) + "," + (yDisplayPosition - mapHeight / 2) + " L " + (mapLength + xDisplayPosition - sizeRound.Width) + "," + (yDisplayPosition - mapHeight / 2);
-            geometryText += "A " + sizeRound.Width + "," + sizeRound.Height + " 90 0 1 " + (mapLength + xDisplayPosition) + "," + (yDisplayPosition - mapHeight / 2 + sizeRound.Height);
-            geometryText += "V " + (yDisplayPosition + mapHeight / 2 - sizeRound.Height);
-            geometryText += "A " + sizeRound.Width + "," + sizeRound.Height + " 90 0 1 " + (mapLength + xDisplayPosition - sizeRound.Width) + "," + (yDisplayPosition + mapHeight / 2);
-            geometryText += "H " + (xDisplayPosition + sizeRound.Width);
-            geometryText += "A " + sizeRound.Width + "," + sizeRound.Height + " 90 0 1 " + xDisplayPosition + "," + (yDisplayPosition + mapHeight / 2 - sizeRound.Height);
-            geometryText += "V " + (yDisplayPosition - mapHeight / 2 + sizeRound.Height);
-            geometryText += "A " + sizeRound.Width + "," + sizeRound.Height + " 90 0 1 " + (xDisplayPosition + sizeRound.Width) + "," + (yDisplayPosition - mapHeight / 2);
+            var geometryText = FormattableString.Invariant($"M {xDisplayPosition + sizeRound.Width},{yDisplayPosition - mapHeight / 2} L {mapLength + xDisplayPosition - sizeRound.Width},{yDisplayPosition - mapHeight / 2}");
+            geometryText += FormattableString.Invariant($"A {sizeRound.Width},{sizeRound.Height} 90 0 1 {mapLength + xDisplayPosition},{yDisplayPosition - mapHeight / 2 + sizeRound.Height}");
+            geometryText += FormattableString.Invariant($"V {yDisplayPosition + mapHeight / 2 - sizeRound.Height}");
+            geometryText += FormattableString.Invariant($"A {sizeRound.Width},{sizeRound.Height} 90 0 1 {mapLength + xDisplayPosition - sizeRound.Width},{yDisplayPosition + mapHeight / 2}");
+            geometryText += FormattableString.Invariant($"H {xDisplayPosition + sizeRound.Width}");
+            geometryText += FormattableString.Invariant($"A {sizeRound.Width},{sizeRound.Height} 90 0 1 {xDisplayPosition},{yDisplayPosition + mapHeight / 2 - sizeRound.Height}");
+            geometryText += FormattableString.Invariant($"V {yDisplayPosition - mapHeight / 2 + sizeRound.Height}");
+            geometryText += FormattableString.Invariant($"A {sizeRound.Width},{sizeRound.Height} 90 0 1 {xDisplayPosition + sizeRound.Width},{yDisplayPosition - mapHeight / 2}");
 
             dc.DrawGeometry(penMapRectangle.Brush, penMapRectangle, Geometry.Parse(geometryText));
         }

@@ -335,7 +335,7 @@ namespace ViewModels
                 : qMapVM.XDisplayPosition + (qMapVM.Map.Length - svModel.QryStartPos)*PixelsPerBase;
             Point qryMapFirstPoint = new Point(qryEndCoord, qMapVM.YDisplayPosition - MapHeight/ 2);
 
-            MatchGroup lastGroup = sameQryIdGroups.FirstOrDefault();
+            MatchGroup lastGroup = sameQryIdGroups.LastOrDefault();
             Double qryStartCoord = lastGroup.Orientation == "+"
                 ? qMapVM.XDisplayPosition + svModel.QryStartPos*PixelsPerBase
                 : qMapVM.XDisplayPosition + (qMapVM.Map.Length - svModel.QryEndPos)*PixelsPerBase;

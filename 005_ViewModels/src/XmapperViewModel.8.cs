@@ -145,11 +145,11 @@ namespace ViewModels
         private void DrawQryMaps(DrawingContext dc)
         {
             // Matched query maps use qYShift directly unless it overlaps the reference row, in
-            // which case the pitch below becomes zero.
+            // which case they start one map height below it.
             var yShift = qYShift;
             if (qYShift < rYShift + MapHeight)
             {
-                yShift = rYShift;
+                yShift = rYShift + MapHeight;
             }
 
             double qsYShift;
@@ -380,10 +380,10 @@ namespace ViewModels
                     var coverage = "";
                     // Band runs along the bottom of the reference row, down to the top of the
                     // query row, back along it, and closes; reverse matches give a crossed band.
-                    coverage = "M " + startx + "," + (rYShift + matchYShift);
-                    coverage += " H " + endx;
-                    coverage += " L " + qsEnd + "," + (qryMapViewModel.YDisplayPosition - matchYShift);
-                    coverage += " H " + qsStart;
+                    coverage = FormattableString.Invariant($"M {startx},{rYShift + matchYShift}");
+                    coverage += FormattableString.Invariant($" H {endx}");
+                    coverage += FormattableString.Invariant($" L {qsEnd},{qryMapViewModel.YDisplayPosition - matchYShift}");
+                    coverage += FormattableString.Invariant($" H {qsStart}");
                     coverage += " Z";
                     var geo = Geometry.Parse(coverage);
                     dc.DrawGeometry(pen.Brush, pen, geo);
@@ -514,15 +514,15 @@ namespace ViewModels
             var samplingRate = Map.SamplingRate(coors.Count(), width * PixelsPerBase, TextXScale);
             if (samplingRate > 1 && !ShowAllLabels)
             {
-                // Keeps every n-th label, e.g. rate 3 keeps labels 3, 6, 9; this list is not used
-                // by the outline below, which walks all labels.
+                // Keeps every n-th label, e.g. rate 3 keeps labels 3, 6, 9; the outline below
+                // walks this list.
                 coors = coors.Where((coordinate, index) => (index + 1) % samplingRate == 0).ToList();
             }
             double x = 0;
-            // FirstOrDefault throws on a map with no labels, since RelPosition is read from the
-            // result.
-            var xCoordinateShift = mVM.Orientation == "+" ? xDisplayPosition + labels.FirstOrDefault().RelPosition * PixelsPerBase
-                                                          : xDisplayPosition + (mVM.Map.Length - labels.FirstOrDefault().RelPosition) * PixelsPerBase;
+            // No label in range means no outline.
+            if (!coors.Any()) return;
+            var xCoordinateShift = mVM.Orientation == "+" ? xDisplayPosition + coors.FirstOrDefault().RelPosition * PixelsPerBase
+                                                          : xDisplayPosition + (mVM.Map.Length - coors.FirstOrDefault().RelPosition) * PixelsPerBase;
 
             var geometry = new StreamGeometry();
             using (var geoContext = geometry.Open())
@@ -531,7 +531,7 @@ namespace ViewModels
                 // down to the baseline.
                 geoContext.BeginFigure(new Point(xCoordinateShift, (yDisplayPosition + matchYShift)), true, true);
 
-                foreach (var coordinate in labels)
+                foreach (var coordinate in coors)
                 {
                     x = mVM.Orientation == "+" ? xDisplayPosition + coordinate.RelPosition * PixelsPerBase
                                                : xDisplayPosition + (mVM.Map.Length - coordinate.RelPosition) * PixelsPerBase;

@@ -122,9 +122,9 @@ namespace ViewModels
 		    {
 			    foreach (var bmod in bmap.BedModels.Where(bm => bm.ChromId == mVM.Map.CMapId))
 			    {
-				    // Features are de-duplicated by start and end only, so the same span on
-				    // another chromosome or under another name is skipped once it has been added.
-				    if (!BedViewModels.Exists(bvm => (bvm.BedModel.ChromeStart == bmod.ChromeStart) && (bvm.BedModel.ChromeEnd == bmod.ChromeEnd)))
+				    // Features are de-duplicated by chromosome, start and end, so the same span
+				    // under another name is skipped once it has been added.
+				    if (!BedViewModels.Exists(bvm => (bvm.BedModel.ChromId == bmod.ChromId) && (bvm.BedModel.ChromeStart == bmod.ChromeStart) && (bvm.BedModel.ChromeEnd == bmod.ChromeEnd)))
 				    {
 						MatchGroup mg;
 						// Links the feature to the first unfiltered match group on this chromosome

@@ -302,9 +302,9 @@ namespace ViewModels
                     // are still zero.
                     if (svModel.QryStartIdx > 0 || svModel.QryEndIdx > 0 ||
                         svModel.RefStartIdx > 0 || svModel.RefEndIdx > 0) break;
-                    // FirstOrDefault returns null when no query map has this contig id, and the
-                    // next line then throws; the same holds for the reference lookup below.
+                    // A model whose query or reference contig is not loaded keeps its indices.
                     Map qryMap = QryCMap.Maps.FirstOrDefault(m => m.CMapId == svModel.QryContigID);
+                    if (qryMap == null) continue;
                     var qryLabels = qryMap.Labels2.Values;
                     // Positions are matched by exact equality with RelPosition; when no label sits
                     // at that position the index becomes 0, the same value that marks an
@@ -314,6 +314,7 @@ namespace ViewModels
                     svModel.QryEndIdx = qryLabels.Where(l => l.RelPosition == svModel.QryEndPos)
                         .Select(l => l.LabelId).FirstOrDefault();
                     Map refMap = RefCMap.Maps.FirstOrDefault(m => m.CMapId == svModel.RefcontigID1);
+                    if (refMap == null) continue;
                     var refLabels = refMap.Labels2.Values;
                     svModel.RefStartIdx = refLabels.Where(l => l.RelPosition == svModel.RefStartPos)
                         .Select(l => l.LabelId).FirstOrDefault();
