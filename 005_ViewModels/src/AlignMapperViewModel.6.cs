@@ -100,11 +100,11 @@ namespace ViewModels
                             matchedLabel.RelPosition = m.QryLabelPosition;
                             matchedLabel.MatchType = "M";
 
-                            List<Label> matchedQryLabels = dq[img].Where(lb => (lb.MatchType == "I" || (lb.MatchType == "C" && !mg.Matches.Select(ma => ma.RefLabelPosition).Contains(lb.RelPosition))) && lb.RelPosition > originalMatchedQryLabelPositions[img][l - 1] && lb.RelPosition < originalMatchedQryLabelPositions[img][l]).ToList();
                             // The interval used to place interior labels is the original query
                             // span between the two matches.
                             double UnmatchedRelPositionBefore = originalMatchedQryLabelPositions[img][l - 1];
                             double UnmatchedRelPositionAfter = originalMatchedQryLabelPositions[img][l];
+                            List<Label> matchedQryLabels = dq[img].Where(lb => (lb.MatchType == "I" || (lb.MatchType == "C" && !mg.Matches.Select(ma => ma.RefLabelPosition).Contains(lb.RelPosition))) && lb.RelPosition > UnmatchedRelPositionBefore && lb.RelPosition < UnmatchedRelPositionAfter).ToList();
 
                             foreach (Label uLb in matchedQryLabels)
                             {
@@ -134,7 +134,7 @@ namespace ViewModels
                 {
                     MatchGroup mg = sameQryMatchgroups[qMapId][img];
 
-                    if(mg.Orientation == "-" && (img == sameQryMatchgroups[qMapId].Count - 1 || (img + 1) <= (sameQryMatchgroups[qMapId].Count - 1)))
+                    if(mg.Orientation == "-")
                     {
                         mg.QryStartPos = (img == sameQryMatchgroups[qMapId].Count - 1 ? mg.QryStartPos : sameQryMatchgroups[qMapId][img + 1].QryEndPos + (mg.RefStartPos - sameQryMatchgroups[qMapId][img + 1].RefEndPos));                        
                         // For "-" groups the start sits at the last match, since query order runs
@@ -155,9 +155,9 @@ namespace ViewModels
                             matchedLabel.RelPosition = m.QryLabelPosition;
                             matchedLabel.MatchType = "M";
 
-                            List<Label> matchedQryLabels = dq[img].Where(lb => (lb.MatchType == "I" || (lb.MatchType == "C" && !mg.Matches.Select(ma => ma.RefLabelPosition).Contains(lb.RelPosition))) && lb.RelPosition > originalMatchedQryLabelPositions[img][l + 1] && lb.RelPosition < originalMatchedQryLabelPositions[img][l]).ToList();
                             double UnmatchedRelPositionBefore = originalMatchedQryLabelPositions[img][l + 1];
                             double UnmatchedRelPositionAfter = originalMatchedQryLabelPositions[img][l];
+                            List<Label> matchedQryLabels = dq[img].Where(lb => (lb.MatchType == "I" || (lb.MatchType == "C" && !mg.Matches.Select(ma => ma.RefLabelPosition).Contains(lb.RelPosition))) && lb.RelPosition > UnmatchedRelPositionBefore && lb.RelPosition < UnmatchedRelPositionAfter).ToList();
 
                             foreach (Label uLb in matchedQryLabels)
                             {
