@@ -19,7 +19,7 @@ namespace GLEdge
 
         BackgroundWorker _bw = null;
 
-        Regex pattern3 = new Regex(@"(.+contig)(\d+)([\w_-]*)");
+        Regex contigIdPattern = new Regex(@"(.+contig)(\d+)([\w_-]*)");
         string statusFile, summaryFile;
         int completedQueries;
 
@@ -190,10 +190,7 @@ namespace GLEdge
 
                 }
             }
-            {
-                var summaryContent = $"Anchors\t{successCount}\r\nQueries\t{completedQueries}";
-                File.WriteAllText(summaryFile, summaryContent);
-            }
+            File.WriteAllText(summaryFile, $"Anchors\t{successCount}\r\nQueries\t{completedQueries}");
         }
 
         void computeQryJsons(int anchorId, List<GLMap> glMaps, string[] xMap2s, List<long> queryIds, Config config)
@@ -205,7 +202,7 @@ namespace GLEdge
                 long queryId;
                 // Only files with an id in the model's query id list are kept, so stray files in
                 // the folder are skipped.
-                if (!long.TryParse(pattern3.Match(Path.GetFileNameWithoutExtension(xmap2)).Groups[2].Value, out queryId) || !queryIds.Contains(queryId)) continue;
+                if (!long.TryParse(contigIdPattern.Match(Path.GetFileNameWithoutExtension(xmap2)).Groups[2].Value, out queryId) || !queryIds.Contains(queryId)) continue;
                 selectedXmap2s.Add(xmap2);
             }
 
@@ -213,7 +210,7 @@ namespace GLEdge
             // Writes go to the shared Json2Dir.
             Parallel.ForEach(selectedXmap2s, (xmap2) =>
             {
-                long queryId = long.Parse(pattern3.Match(Path.GetFileNameWithoutExtension(xmap2)).Groups[2].Value);
+                long queryId = long.Parse(contigIdPattern.Match(Path.GetFileNameWithoutExtension(xmap2)).Groups[2].Value);
                 // First throws if a selected id is not among this anchor's maps.
                 var glMap = glMaps.First(m => m.Id == queryId);
                 GLViewModel viewModel = new GLViewModel();

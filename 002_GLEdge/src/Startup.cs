@@ -34,14 +34,14 @@ namespace GLEdge
                 Confidence = confidence
             };
 
-            GLJsonizer gLJsonizer = new GLJsonizer(options);
+            GLJsonizer glJsonizer = new GLJsonizer(options);
             
             // Both setup steps return the same error text, so the caller cannot tell which step
             // failed.
-            if (!gLJsonizer.CreateOutputDir()) return "Helper Error";
-            if (!gLJsonizer.CleanOutputFiles()) return "Helper Error";
+            if (!glJsonizer.CreateOutputDir()) return "Helper Error";
+            if (!glJsonizer.CleanOutputFiles()) return "Helper Error";
 
-            gLJsonizer.Start();
+            glJsonizer.Start();
             
             return "Helper Done";
         }
