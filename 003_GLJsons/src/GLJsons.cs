@@ -23,7 +23,7 @@ namespace GLJsons
 
 		static Dictionary<int, GLModel3> glModels = new Dictionary<int, GLModel3>();
 		
-		private static Regex pattern3 = new Regex(@"(.+contig)(\d+)([\w_-]*)");
+		private static Regex contigIdPattern = new Regex(@"(.+contig)(\d+)([\w_-]*)");
 
 		//Lock for BNX asynchronous computation.
 		private static readonly object _lock = new object();
@@ -54,10 +54,10 @@ namespace GLJsons
 
 			if (!cleanOutputFiles()) return;
 
-			_glViewModel = new GLViewer3.GLViewModel();
+			_glViewModel = new GLViewModel();
 			_currentAnchorId = 1;
 			// Runs a full load first; the anchor loop only starts if it succeeds.
-			var isSuccess = _glViewModel.LoadXmap1(xmap1, _currentAnchorId, confidence, sampleId, Models.ReloadXmap1.True);
+			var isSuccess = _glViewModel.LoadXmap1(xmap1, _currentAnchorId, confidence, sampleId, ReloadXmap1.True);
 			if (isSuccess)
 			{
 				computeAnchorQueriesJsons(xmap1);
@@ -86,7 +86,7 @@ namespace GLJsons
 				if (!Directory.Exists(json2Dir))
 					Directory.CreateDirectory(json2Dir);
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
 				Console.WriteLine("Fail to create output directory. Please verify permission. ");
 				return false;
@@ -133,7 +133,7 @@ namespace GLJsons
 				_currentAnchorId = chromosomeIds[i];
 				// Reloads the model for each anchor; the model is only added to glModels the first
 				// time its id is seen.
-				_glViewModel.LoadXmap1(xmap1, _currentAnchorId, confidence, sampleId, Models.ReloadXmap1.False);
+				_glViewModel.LoadXmap1(xmap1, _currentAnchorId, confidence, sampleId, ReloadXmap1.False);
 				if (!glModels.Keys.Contains(_currentAnchorId))
 				{
 					glModels.Add(_currentAnchorId, _glViewModel.Model);
@@ -148,9 +148,8 @@ namespace GLJsons
 				if (!string.IsNullOrEmpty(xmap2Dir))
 				{
 					var queryIds = _glViewModel.GetQueryIds();
-					var glMap1 = _glViewModel.Model.Tracks[0].GLQueries;
 					var glMaps = new List<GLMap>();
-					foreach (var aMap in glMap1)
+					foreach (var aMap in _glViewModel.Model.Tracks[0].GLQueries)
 					{
 						glMaps.Add(new GLMap
 						{
@@ -163,20 +162,20 @@ namespace GLJsons
 					// Each query set is computed twice, once with match groups stretched and once
 					// without; both passes start from the same glMaps copies.
 					computeQryJsons(_currentAnchorId, glMaps, xmap2s, queryIds,
-						new Models.Config
+						new Config
 						{
-							StretchMatches = Models.StretchMatches.On,
-							StretchMatchgroups = Models.StretchMatchgroups.On,
-							MoleculeAlignment = Models.MoleculeAlignment.Pack,
+							StretchMatches = StretchMatches.On,
+							StretchMatchgroups = StretchMatchgroups.On,
+							MoleculeAlignment = MoleculeAlignment.Pack,
 							SortMolsConfidence = true,
 							TestMode = false
 						});
 					computeQryJsons(_currentAnchorId, glMaps, xmap2s, queryIds, 
-						new Models.Config
+						new Config
 						{
-							StretchMatches = Models.StretchMatches.On,
-							StretchMatchgroups = Models.StretchMatchgroups.Off,
-							MoleculeAlignment = Models.MoleculeAlignment.Pack,
+							StretchMatches = StretchMatches.On,
+							StretchMatchgroups = StretchMatchgroups.Off,
+							MoleculeAlignment = MoleculeAlignment.Pack,
 							SortMolsConfidence = true,
 							TestMode = false
 						});
@@ -190,7 +189,7 @@ namespace GLJsons
 		/// Notice that `glMaps` is of type `List` is because of using `ShallowCopy method`, so that 
 		/// recomputation won't leave over residual when doing multiple `UpdateGLModel2QryMols` function
 		/// </summary>
-		static void computeQryJsons(int anchorId, List<Models.GLMap> glMaps, string[] xMap2s, List<long> queryIds, Models.Config config)
+		static void computeQryJsons(int anchorId, List<GLMap> glMaps, string[] xMap2s, List<long> queryIds, Config config)
 		{
 			//Xmap2s are allowed to come from one or multiple parents (IrysView2 provides one xmap2 per parent)
 			var xmap2List = new List<string>();
@@ -198,15 +197,13 @@ namespace GLJsons
 			{
 				// Group 2 is the digit run right after the last "contig" in the name, e.g.
 				// "exp_contig12_r" gives 12; a name with no digits there is skipped.
-				var match = pattern3.Match(Path.GetFileNameWithoutExtension(xmap2));
-				var m2 = match.Groups[2];
-				long m2Id;
-				if (!long.TryParse(m2.Value, out m2Id))
+				long queryId;
+				if (!long.TryParse(contigIdPattern.Match(Path.GetFileNameWithoutExtension(xmap2)).Groups[2].Value, out queryId))
 					continue;
 				// Files whose query id is not aligned to the current anchor are skipped, so only
 				// this anchor's query files get processed.
-				if (!queryIds.Contains(m2Id))
-					continue;  //50KB xamp2 file which has small number of queries are not needed for the anchor under study
+				if (!queryIds.Contains(queryId))
+					continue;  //50KB xmap2 file which has small number of queries are not needed for the anchor under study
 				xmap2List.Add(xmap2);
 			}
 
@@ -218,17 +215,15 @@ namespace GLJsons
 			Parallel.ForEach(xmap2List, xmap2 =>
 			{
 				//getting GLMap
-				var match2 = pattern3.Match(Path.GetFileNameWithoutExtension(xmap2));
-				var m23 = match2.Groups[2];
-				var m2Id2 = long.Parse(m23.Value);
+				var queryId = long.Parse(contigIdPattern.Match(Path.GetFileNameWithoutExtension(xmap2)).Groups[2].Value);
 				// Throws if no map in glMaps has this Id; every file in xmap2List passed the
 				// queryIds check, so this also relies on each such query appearing in
 				// Tracks[0].GLQueries.
-				GLMap gl = glMaps.First(m => m.Id == m2Id2);
+				GLMap glMap = glMaps.First(m => m.Id == queryId);
 
 				//creating and computing query jsons
-				var glViewModel2 = new GLViewModel();
-				glViewModel2.UpdateGLModel2QryMols(anchorId, gl, xmap2, confidence, config, json2Dir);
+				var glViewModel = new GLViewModel();
+				glViewModel.UpdateGLModel2QryMols(anchorId, glMap, xmap2, confidence, config, json2Dir);
 
 				//increment count
 				lock (_lock)
