@@ -24,7 +24,7 @@ namespace GLViewer3
         {
             Model = _qryAncQryFactory.LoadBedCMapXMap(xmap1, sampleId);
 
-            if (Model == null) return false; else return true;
+            return Model != null;
         }
 
         public Boolean LoadXmap1(string xmap1, int anchorId, int confidence,
@@ -35,8 +35,7 @@ namespace GLViewer3
             
             Model = _qryAncQryFactory.LoadXmap1(xmap1, anchorId, confidence, sampleId, reloadXmap1);
 
-            if (Model == null) return false;
-            else return true;
+            return Model != null;
         }
 
         //return chromosome anchor ids as a list
