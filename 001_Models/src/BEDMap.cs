@@ -51,7 +51,7 @@ namespace Models
         private List<BEDModel> ReadBEDMapFile(string filename, Dictionary<string, long> bedChromMapEntries)
         {
             var minNumberColumns = 3;
-            var randon = new Random();
+            var random = new Random();
             var model = new List<BEDModel>();
 
             try
@@ -146,9 +146,9 @@ namespace Models
                                     if (values.Count() > 5) bedModel.Strand = values[5] == null ? "+" : values[5];
                                     // Default colour is random with alpha 76, which is 255*.3
                                     // truncated; column 9 overrides it.
-                                    bedModel.ItemRgb = String.Format("{0},{1},{2},{3}", randon.Next(255),
-                                        randon.Next(255),
-                                        randon.Next(255), (int) (255*.3));
+                                    bedModel.ItemRgb = String.Format("{0},{1},{2},{3}", random.Next(255),
+                                        random.Next(255),
+                                        random.Next(255), (int) (255*.3));
                                     if (values.Count() > 8 && !string.IsNullOrEmpty(values[8]))
                                         bedModel.ItemRgb = values[8].Replace("\"", "");
 

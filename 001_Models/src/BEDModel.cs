@@ -36,7 +36,7 @@ namespace Models
         /// Each instance has its own generator, seeded by time, so instances made close together
         /// may give the same colours.
         /// </summary>
-        private readonly Random randonGen = new Random();
+        private readonly Random randomGen = new Random();
         private byte[] randomRgb;
 
         /// <summary>
@@ -48,7 +48,7 @@ namespace Models
             Color color;
             if (string.IsNullOrEmpty(ItemRgb) || ItemRgb == "0")
             {
-                randomRgb = randomRgb ?? new[] { (byte) randonGen.Next(255), (byte) randonGen.Next(255), (byte) randonGen.Next(255) };
+                randomRgb = randomRgb ?? new[] { (byte) randomGen.Next(255), (byte) randomGen.Next(255), (byte) randomGen.Next(255) };
                 color = Color.FromArgb(76, randomRgb[0], randomRgb[1], randomRgb[2]);
             }
             else

@@ -223,11 +223,11 @@ namespace Models
                 }
 
                 var key = immutableLabel.RelPosition;
-                // Labels2 is keyed by position, so when two labels share a position, only the
+                // LabelsByPosition is keyed by position, so when two labels share a position, only the
                 // first one is kept.
-                if (!map.Labels2.ContainsKey(key))
+                if (!map.LabelsByPosition.ContainsKey(key))
                 {
-                    map.Labels2.Add(key, (Label) immutableLabel.Clone());
+                    map.LabelsByPosition.Add(key, (Label) immutableLabel.Clone());
                 }
 
                 // MaxOccurence is static, so it is shared by every loaded CMap and is only ever
@@ -1115,7 +1115,7 @@ namespace Models
         /// Writes one xmap per map into the cmap's folder, named like "ref_temp_contig5.xmap" for
         /// map 5. Returns the path of the first map's file.
         /// </summary>
-        public static string ConvertCmapToXmap0(string cmapFile)
+        public static string ConvertCmapToXmapPerMap(string cmapFile)
         {
             CMap cmap = new CMap();
             cmap.Load(cmapFile);

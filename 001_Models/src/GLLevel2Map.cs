@@ -28,9 +28,9 @@ namespace Models
 			var stretchMatchesAppend = (stretchMatches == StretchMatches.Off) ? "_sm_" : "";
 			var stretchMatchGroupsAppend = (stretchMatchgroups == StretchMatchgroups.Off) ? "_smg" : "";
 
-			var json_MatchGroups_Flow_Java = Path.Combine(jsonDir, hashMd5Filename + stretchMatchesAppend + stretchMatchGroupsAppend + "_" + MapType.Anchor + anchorId + "_" + MapType.Query + qryId + ".json");
+			var jsonFile = Path.Combine(jsonDir, hashMd5Filename + stretchMatchesAppend + stretchMatchGroupsAppend + "_" + MapType.Anchor + anchorId + "_" + MapType.Query + qryId + ".json");
 
-			Save(json_MatchGroups_Flow_Java);
+			Save(jsonFile);
 		}
 
 		public void Save(string filename)

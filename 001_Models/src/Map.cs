@@ -16,7 +16,7 @@ namespace Models
         public double ImmutableLength;
         public List<Label> ImmutableLabels = new List<Label>();
         public List<Label> MutableLabels = new List<Label>();
-        public Dictionary<double, Label> Labels2 = new Dictionary<double, Label>();
+        public Dictionary<double, Label> LabelsByPosition = new Dictionary<double, Label>();
 
         public bool ReverseOrientation;
 
@@ -45,7 +45,7 @@ namespace Models
             sb.AppendLine("cId\tlabelId\trelPosition\tMatchType");
             // Rows come out in dictionary enumeration order, which is not guaranteed to follow
             // position.
-            foreach (var label in Labels2.Values)
+            foreach (var label in LabelsByPosition.Values)
             {
                 sb.AppendLine(CMapId + "\t" + label.LabelId + "\t" + label.RelPosition + "\t" + label.MatchType);
             }
@@ -55,7 +55,7 @@ namespace Models
         public string Labels()
         {
             var sb = new StringBuilder();
-            foreach (var label in Labels2.Values)
+            foreach (var label in LabelsByPosition.Values)
             {
                 // Map-level Length and NumSites are repeated on every label row.
                 sb.AppendLine(CMapId + "\t" + Length + "\t" + NumSites + "\t" +  label.LabelId + "\t" + label.Channel + 

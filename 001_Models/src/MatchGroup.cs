@@ -204,7 +204,7 @@ namespace Models
         /// Column order differs from Header: query id precedes ref id and query positions precede
         /// ref positions.
         /// </summary>
-        public string ToString1()
+        public string ToXmapLine()
         {
             // But in xmap Qry_Start always comes before Qry_End. OutMap signals orientation by
             // swapping the values of Qry_Start and Qry_End. The Orientation field is redundant

@@ -56,11 +56,11 @@ namespace Models
         /// </summary>
         public static bool BedExists(string xmap1)
         {
-            XMap xm1 = new XMap();
-            xm1.LoadXMapFileHeader(xmap1);
-            var cm1 = new CMap();
-            cm1.LoadCMapFileHeader(xm1.RefCmapFile);
-            return cm1.BedFiles.Any();
+            XMap xmap = new XMap();
+            xmap.LoadXMapFileHeader(xmap1);
+            var cmap = new CMap();
+            cmap.LoadCMapFileHeader(xmap.RefCmapFile);
+            return cmap.BedFiles.Any();
         }
 
         /// <summary>
@@ -601,7 +601,7 @@ namespace Models
         public static List<Match> FindHitPairs(CMap qryCMap, CMap refCMap, IEnumerable<MatchGroup> matchGroups)
         {
             foreach (var map in qryCMap.MapsDictionary.Values.Concat(refCMap.MapsDictionary.Values))
-                foreach (var label in map.ImmutableLabels.Concat(map.Labels2.Values).Concat(map.MutableLabels))
+                foreach (var label in map.ImmutableLabels.Concat(map.LabelsByPosition.Values).Concat(map.MutableLabels))
                     label.MatchType = "N";
             var matches = new List<Match>();
             foreach (var mg in matchGroups)
@@ -650,7 +650,7 @@ namespace Models
         {
             label.MatchType = matchType;
             Label copy;
-            if (map.Labels2.TryGetValue(label.RelPosition, out copy) && copy.LabelId == label.LabelId)
+            if (map.LabelsByPosition.TryGetValue(label.RelPosition, out copy) && copy.LabelId == label.LabelId)
                 copy.MatchType = matchType;
             foreach (var mutable in map.MutableLabels.Where(l => l.LabelId == label.LabelId && l.Channel == label.Channel))
                 mutable.MatchType = matchType;
@@ -664,12 +664,12 @@ namespace Models
             return sb.ToString();
         }
 
-        public string ToString1()
+        public string ToXmapText()
         {
             StringBuilder sb = new StringBuilder();
             sb.Append(Comments);
             foreach (MatchGroup mg in MatchGroups)
-                sb.AppendLine(mg.ToString1());
+                sb.AppendLine(mg.ToXmapLine());
             return sb.ToString();
         }
 
@@ -777,9 +777,9 @@ namespace Models
                         mg.QryEndPos = qryEndPos;
                         mg.RefEndPos = refEndPos;
 
-                        var cigr = mg.HitEnum;
-                        SwapInsertDeletion(ref cigr);
-                        mg.HitEnum = cigr;
+                        var cigar = mg.HitEnum;
+                        SwapInsertDeletion(ref cigar);
+                        mg.HitEnum = cigar;
                         break;
                     case "-":
                         double qryEndPos1 = mg.QryEndPos;
@@ -794,9 +794,9 @@ namespace Models
                         mg.QryStartPos = qryStartPos1;
                         mg.RefStartPos = refStartPos1;
 
-                        var cigr1 = mg.HitEnum;
-                        SwapInsertDeletion(ref cigr1);
-                        mg.HitEnum = cigr1;
+                        var cigar1 = mg.HitEnum;
+                        SwapInsertDeletion(ref cigar1);
+                        mg.HitEnum = cigar1;
                         mg.HitEnum = ReverseHitEnum(mg.HitEnum);
 
                         break;
@@ -831,11 +831,9 @@ namespace Models
             y = temp;
         }
 
-        void SwapInsertDeletion(ref string cigr)
+        void SwapInsertDeletion(ref string cigar)
         {
-            var swapIDTemp = cigr.Replace('I', 'T');
-            var swapIDTemp1 = swapIDTemp.Replace('D', 'I');
-            cigr = swapIDTemp1.Replace('T', 'D');
+            cigar = cigar.Replace('I', 'T').Replace('D', 'I').Replace('T', 'D');
         }
 
         /// <summary>

@@ -147,9 +147,9 @@ namespace Models
             return this;
         }
 
-        public Pair Add(double offset1, double offset2)
+        public Pair Add(double qryOffset, double refOffset)
         {
-            QryPosition += offset1; RefPosition += offset2;
+            QryPosition += qryOffset; RefPosition += refOffset;
             return this;
         }
 

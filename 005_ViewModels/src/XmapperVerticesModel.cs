@@ -159,7 +159,7 @@ namespace ViewModels
             List<float> labelsPositions = new List<float>();
             double l,xInc;
             double xVertex = mVM.XDisplayPosition;
-            var labels = mVM.Map.Labels2.Values.ToList();
+            var labels = mVM.Map.LabelsByPosition.Values.ToList();
                 foreach (var label in labels)
                 {
                     l = label.RelPosition;
@@ -196,7 +196,7 @@ namespace ViewModels
                 EndMapId = svModel.QryContigID,
                 Type = svModel.Type,
             };
-            var rVMLabels = rVM.Map.Labels2.Values;
+            var rVMLabels = rVM.Map.LabelsByPosition.Values;
             // A label is looked up by exact equality of its position. When nothing matches,
             // FirstOrDefault gives label id 0.
             int refStart = rVMLabels.Where(l => l.RelPosition == svModel.RefStartPos).Select(l => l.LabelId).FirstOrDefault();
@@ -204,7 +204,7 @@ namespace ViewModels
             var qVM = this.AllMapViewModels.FirstOrDefault(vm => (vm.QryRefType == QueryReferenceType.Query) && vm.Map.CMapId == svModel.QryContigID);
             // This assumes the SV's query map already has a QRY view model. It dereferences qVM
             // without a null check.
-            var qVMLabels = qVM.Map.Labels2.Values;
+            var qVMLabels = qVM.Map.LabelsByPosition.Values;
             int qryStart = qVMLabels.Where(l => l.RelPosition == svModel.QryStartPos).Select(l => l.LabelId).FirstOrDefault();
             int qryEnd = qVMLabels.Where(l => l.RelPosition == svModel.QryEndPos).Select(l => l.LabelId).FirstOrDefault();
             var matches = new MatchPairs
@@ -622,13 +622,13 @@ namespace ViewModels
             glMap.NormalizedEndPosition = glMap.NormalizedStartPosition + len;
             var basePositions= new List<double>();
             var labelChannels = new List<int>();
-            foreach (var labelPos in mVM.Map.Labels2.Keys)
+            foreach (var labelPos in mVM.Map.LabelsByPosition.Keys)
              {
                  l = (double)labelPos;
                  basePositions.Add((Math.Abs(l) < 0.0001) ? 0 : l);
-                 // Labels2 is indexed by position here, so the snapped value must still be an
+                 // LabelsByPosition is indexed by position here, so the snapped value must still be an
                  // existing key. A position below 1e-4 that is not exactly zero would throw.
-                 labelChannels.Add(mVM.Map.Labels2[l].Channel);
+                 labelChannels.Add(mVM.Map.LabelsByPosition[l].Channel);
              }
             glMap.GlLabels = new GLLabels()
             {

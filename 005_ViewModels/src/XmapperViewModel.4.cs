@@ -237,9 +237,9 @@ namespace ViewModels
                         lineX0 = qMapVM.XDisplayPosition;
                         yShift = qMapVM.YDisplayPosition;
                         // Only query labels with match type "I" are marked.
-                        foreach (Label label in qMapVM.Map.Labels2.Values.Where(la => la.MatchType == "I"))
+                        foreach (Label label in qMapVM.Map.LabelsByPosition.Values.Where(la => la.MatchType == "I"))
                         {
-                            List<Label> candLabels = qMapVM.Map.Labels2.Values.ToList();
+                            List<Label> candLabels = qMapVM.Map.LabelsByPosition.Values.ToList();
                             // A label with any other label closer than minFPFNSpacing is skipped,
                             // so marks never stack on crowded labels.
                             if (candLabels.Exists(l => l != label && (Math.Abs((l.RelPosition - label.RelPosition)) < minFPFNSpacing))) continue;
@@ -283,9 +283,9 @@ namespace ViewModels
                     // per-map Y position.
                     yShift = rYShift;
                     // Only reference labels with match type "D" are marked.
-                    foreach (Label label in refVM.Map.Labels2.Values.Where(la => la.MatchType == "D"))
+                    foreach (Label label in refVM.Map.LabelsByPosition.Values.Where(la => la.MatchType == "D"))
                     {
-                        List<Label> candLabels = refVM.Map.Labels2.Values.ToList();
+                        List<Label> candLabels = refVM.Map.LabelsByPosition.Values.ToList();
                         // Same spacing rule as for queries: a label with a neighbour closer than
                         // minFPFNSpacing gets no mark.
                         if (candLabels.Exists(l => l != label && (Math.Abs((l.RelPosition - label.RelPosition)) < minFPFNSpacing))) continue;

@@ -155,7 +155,7 @@ namespace ViewModels
             var xDisplayPosition = mVM.XDisplayPosition;
             var yDisplayPosition = mVM.QryRefType == QueryReferenceType.Query ? mVM.YDisplayPosition : rYShift;
             // LabelId bounds are inclusive at both ends.
-            foreach (var qryLabel in mVM.Map.Labels2.Values.Where(l => l.LabelId >= (intervalVM.StartLabelId) && l.LabelId <= (intervalVM.EndLabelId)))
+            foreach (var qryLabel in mVM.Map.LabelsByPosition.Values.Where(l => l.LabelId >= (intervalVM.StartLabelId) && l.LabelId <= (intervalVM.EndLabelId)))
             {
                 var qryLabelSepPos = mVM.Orientation == "+" ? xDisplayPosition + qryLabel.RelPosition * PixelsPerBase : xDisplayPosition + (mVM.Map.Length - qryLabel.RelPosition) * PixelsPerBase;
                 dc.DrawLine(geomPen, new Point(qryLabelSepPos, yDisplayPosition - separationIntervalLength), new Point(qryLabelSepPos, yDisplayPosition + separationIntervalLength));
@@ -303,7 +303,7 @@ namespace ViewModels
             // instead.
             var startVisibleCoord = StartLassoRefPosition == 0 ? RefStartCoord : StartLassoRefPosition;
             var endVisibleCoord = EndLassoRefPosition == double.PositiveInfinity ? RefEndCoord : EndLassoRefPosition;
-            var labels = mVM.Map.Labels2.Values.ToList();
+            var labels = mVM.Map.LabelsByPosition.Values.ToList();
             var visuLabels = mVM.QryRefType == QueryReferenceType.Reference ? labels.Where(l => l.RelPosition >= startVisibleCoord && l.RelPosition <= endVisibleCoord) : labels;
             var visibleLength = mVM.QryRefType == QueryReferenceType.Reference ? endVisibleCoord - startVisibleCoord : mVM.Map.Length;
             // When labels are too dense to draw at this scale, ticks are dropped altogether unless
@@ -333,7 +333,7 @@ namespace ViewModels
 
             // Labels are sorted in the direction they appear on screen, so the overlap test below
             // always compares against the label to the left.
-            var labels = mVM.Orientation == "+" ? mVM.Map.Labels2.Values.OrderBy(l => l.RelPosition) : mVM.Map.Labels2.Values.OrderByDescending(l => l.RelPosition);
+            var labels = mVM.Orientation == "+" ? mVM.Map.LabelsByPosition.Values.OrderBy(l => l.RelPosition) : mVM.Map.LabelsByPosition.Values.OrderByDescending(l => l.RelPosition);
             var visuLabels = mVM.QryRefType == QueryReferenceType.Reference ? labels.Where(l => l.RelPosition >= refLabelTextStart && l.RelPosition <= refLabelTextEnd) : labels;
             if (visuLabels.Count() == 0) return;
 

@@ -305,7 +305,7 @@ namespace ViewModels
                     // A model whose query or reference contig is not loaded keeps its indices.
                     Map qryMap = QryCMap.Maps.FirstOrDefault(m => m.CMapId == svModel.QryContigID);
                     if (qryMap == null) continue;
-                    var qryLabels = qryMap.Labels2.Values;
+                    var qryLabels = qryMap.LabelsByPosition.Values;
                     // Positions are matched by exact equality with RelPosition; when no label sits
                     // at that position the index becomes 0, the same value that marks an
                     // unresolved model.
@@ -315,7 +315,7 @@ namespace ViewModels
                         .Select(l => l.LabelId).FirstOrDefault();
                     Map refMap = RefCMap.Maps.FirstOrDefault(m => m.CMapId == svModel.RefcontigID1);
                     if (refMap == null) continue;
-                    var refLabels = refMap.Labels2.Values;
+                    var refLabels = refMap.LabelsByPosition.Values;
                     svModel.RefStartIdx = refLabels.Where(l => l.RelPosition == svModel.RefStartPos)
                         .Select(l => l.LabelId).FirstOrDefault();
                     svModel.RefEndIdx = refLabels.Where(l => l.RelPosition == svModel.RefEndPos)

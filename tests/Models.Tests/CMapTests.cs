@@ -78,7 +78,7 @@ namespace Models.Tests
             Assert.Equal(Path.Combine(dir, "qry_temp.xmap"), xmapFile);
             var empty = Path.Combine(dir, "empty.cmap");
             File.WriteAllLines(empty, File.ReadAllLines(Path.Combine(dir, "qry.cmap")).Where(l => l.StartsWith("#")));
-            Assert.EndsWith("empty_temp_contig.xmap", CMap.ConvertCmapToXmap0(empty));
+            Assert.EndsWith("empty_temp_contig.xmap", CMap.ConvertCmapToXmapPerMap(empty));
             var xmap = new XMap();
             Assert.Equal(3, xmap.Load(xmapFile));
             var qry = new CMap();

@@ -83,7 +83,7 @@ namespace Models.Tests
 
             var reread = new XMap();
             Assert.Equal(4, reread.Load(written, 0f, true));
-            Assert.Equal(xmap.UnFilteredMatchGroups.Select(mg => mg.ToString1()), reread.UnFilteredMatchGroups.Select(mg => mg.ToString1()));
+            Assert.Equal(xmap.UnFilteredMatchGroups.Select(mg => mg.ToXmapLine()), reread.UnFilteredMatchGroups.Select(mg => mg.ToXmapLine()));
             Assert.Equal(Path.Combine(dir, "ref.cmap"), reread.RefCmapFile);
 
             var single = new XMap();
@@ -122,14 +122,14 @@ namespace Models.Tests
 
             var qryMap = qry.MapsDictionary[11];
             Assert.Equal(new[] { "M", "M", "I", "M", "M" }, qryMap.ImmutableLabels.Select(l => l.MatchType));
-            Assert.Equal("I", qryMap.Labels2[4000].MatchType);
+            Assert.Equal("I", qryMap.LabelsByPosition[4000].MatchType);
             Assert.Equal("I", qryMap.MutableLabels[2].MatchType);
 
             var all = new XMap();
             all.Load(Path.Combine(dir, "aln.xmap"), 0f, true);
             XMap.FindHitPairs(qry, reference, all.MatchGroups.Where(mg => mg.XMapId == 4));
             Assert.Equal(new[] { "M", "M", "N", "N", "N" }, qryMap.ImmutableLabels.Select(l => l.MatchType));
-            Assert.Equal("N", qryMap.Labels2[4000].MatchType);
+            Assert.Equal("N", qryMap.LabelsByPosition[4000].MatchType);
             Assert.Equal("N", qryMap.MutableLabels[2].MatchType);
             Assert.Equal("N", reference.MapsDictionary[2].ImmutableLabels[0].MatchType);
         }
