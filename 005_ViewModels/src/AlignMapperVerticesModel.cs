@@ -113,10 +113,10 @@ namespace ViewModels
 			// This stays 0 when there are no match groups, so the scale then depends on reference
 			// length alone.
 			double maxQLength = 0;
-			List<long> distinctQideds = Xmap.MatchGroups.Select(m => m.QryMapId).Distinct().ToList();
-			if (distinctQideds.Count > 0)
+			List<long> distinctQryIds = Xmap.MatchGroups.Select(m => m.QryMapId).Distinct().ToList();
+			if (distinctQryIds.Count > 0)
 			{
-				maxQLength = QryCMap.Maps.Where(q => distinctQideds.Contains(q.CMapId)).Max(m => m.Length);
+				maxQLength = QryCMap.Maps.Where(q => distinctQryIds.Contains(q.CMapId)).Max(m => m.Length);
 			}
 			List<long> refs = Xmap.UnFilteredMatchGroups.Select(m => m.RefMapId).Distinct().ToList();
 			double totalRefLength = RefCMap.Maps.Where(r => refs.Contains(r.CMapId)).Sum(c => c.Length);
@@ -132,7 +132,7 @@ namespace ViewModels
 				DrawRefMapLayout();
 				// Query layouts are skipped when nothing matched, which leaves only the reference
 				// and the background.
-				if (distinctQideds.Count != 0)
+				if (distinctQryIds.Count != 0)
 				{
 					// Choose qry mapping approach
 					if (AlignMatchgroupStart)
@@ -468,8 +468,8 @@ namespace ViewModels
 		private GLMolecule setMolecule2(long qMapId)
 		{
 			var qVm = AllMapViewModels.FirstOrDefault(v => v.QryRefType == QueryReferenceType.Query && v.Map.CMapId == qMapId);
-			GLMolecule nqryMap = new GLMolecule { Id = (int)qMapId, Row = qVm.Row + 1, Orientation = qVm.Orientation == "+" ? Orientation.Forward : Orientation.Reverse, NormalizedStartPosition = normalized((float)qVm.XDisplayPosition) };
-			nqryMap.LengthInBases = (float)qVm.Map.Length;
+			GLMolecule molecule = new GLMolecule { Id = (int)qMapId, Row = qVm.Row + 1, Orientation = qVm.Orientation == "+" ? Orientation.Forward : Orientation.Reverse, NormalizedStartPosition = normalized((float)qVm.XDisplayPosition) };
+			molecule.LengthInBases = (float)qVm.Map.Length;
 
 			// Set vertices
 
@@ -477,8 +477,8 @@ namespace ViewModels
 
 			// This repeats the start set in the initializer. The end is then start plus normalized
 			// width.
-			nqryMap.NormalizedStartPosition = normalized((float)qVm.XDisplayPosition);
-			nqryMap.NormalizedEndPosition = nqryMap.NormalizedStartPosition + width;
+			molecule.NormalizedStartPosition = normalized((float)qVm.XDisplayPosition);
+			molecule.NormalizedEndPosition = molecule.NormalizedStartPosition + width;
 
 
             var vtxs = drawLabels2(qVm);
@@ -488,9 +488,9 @@ namespace ViewModels
             var normalizedVerts = normalized(vtxs.Select(l => l.Item2).ToList());
             var colorChannels = vtxs.Select(l => l.Item1);
 
-            nqryMap.GlLabels = new GLLabels() { NormalizedPositions = normalizedVerts.ToArray(), ColorChannel = colorChannels.ToArray() };
+            molecule.GlLabels = new GLLabels() { NormalizedPositions = normalizedVerts.ToArray(), ColorChannel = colorChannels.ToArray() };
 			
-            return nqryMap;
+            return molecule;
 		}
 
 		private List<Tuple<int, double>> drawLabels2SingleChannel(MapViewModel mVM, int channel = 1)

@@ -104,8 +104,8 @@ namespace ViewModels
                     // Only the Ends side of the parsed alignment is used to find matched query
                     // labels.
                     matchedLabels = ParseAlignment(mg.Alignment);
-                    var matchedLlabels = mapQry.MutableLabels.Where(l => matchedLabels.Ends.Contains(l.LabelId));
-                    foreach (var mlb in matchedLlabels)
+                    var matchedMutableLabels = mapQry.MutableLabels.Where(l => matchedLabels.Ends.Contains(l.LabelId));
+                    foreach (var mlb in matchedMutableLabels)
                     {
 
                         // The mutable and immutable label lists are both updated by LabelId, so

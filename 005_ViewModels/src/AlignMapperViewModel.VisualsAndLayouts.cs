@@ -158,11 +158,11 @@ namespace ViewModels {
 			distinctQryMapIds = QryCMap.Maps.Select (m => m.CMapId).OrderBy (i => i).Distinct ().ToList ();
 
 			var refLength = RefCMap.Maps.Sum (c => c.Length);
-			var canvasWdth = canvasWidthPixels - 2 * RefLeftMargin;
+			var canvasWidth = canvasWidthPixels - 2 * RefLeftMargin;
 
 			// One pixel scale is shared by all reference maps laid end to end across the canvas,
 			// less a margin on each side.
-			PixelsPerBase = canvasWdth / refLength;
+			PixelsPerBase = canvasWidth / refLength;
 
 			backgroundVisual = new DrawingVisual ();
 			using (DrawingContext dc = backgroundVisual.RenderOpen ()) {
@@ -371,9 +371,9 @@ namespace ViewModels {
 				double newYShift;
 
 				//minqyshift fudge factor so qry maps won't overlap
-				double speicalMinQYShift = qYShift;
+				double specialMinQYShift = qYShift;
 				if (qYShift < minQYShift) {
-					speicalMinQYShift = minQYShift;
+					specialMinQYShift = minQYShift;
 				}
 
 				var debugPen = new Pen (System.Windows.Media.Brushes.Gray, thickPenSize * TextXScale / 3);
@@ -405,7 +405,7 @@ namespace ViewModels {
 						// Each row sits ctrToCtrQrySpacing below the first; row 0 starts at
 						// qYShift, or minQYShift when qYShift is smaller. For example, with
 						// qYShift 40, minQYShift 60 and spacing 20, row 2 lands at 100.
-						newYShift = speicalMinQYShift + rowNumber * ctrToCtrQrySpacing;
+						newYShift = specialMinQYShift + rowNumber * ctrToCtrQrySpacing;
 
 						DrawMatches (dc, qryMap, sameQryMatchGroupsByRefId [refId] [qryId], initialXShift, newYShift, debugPen);
 

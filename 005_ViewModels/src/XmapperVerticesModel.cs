@@ -242,8 +242,8 @@ namespace ViewModels
             var anchorIds = this.Xmap.MatchGroups.Select(m => m.RefMapId).Distinct().ToList();
             // In this layout every anchor shares the scale of the longest anchor, so the longest
             // one fills the canvas width.
-            var lan = RefCMap.Maps.Where(r => anchorIds.Contains(r.CMapId)).Select(c => c.Length).Max();
-            this.PixelsPerBase = this.noMarginCanvasWidthPxl / lan;
+            var maxAnchorLength = RefCMap.Maps.Where(r => anchorIds.Contains(r.CMapId)).Select(c => c.Length).Max();
+            this.PixelsPerBase = this.noMarginCanvasWidthPxl / maxAnchorLength;
             DrawQryAnchorsMaps();
         }
         private void DrawQryAnchorsMaps()
@@ -319,12 +319,12 @@ namespace ViewModels
         #region Insertions/Deletions/Inversions
         private bool IsPartial(SVModel svModel1, SVModel svModel2)
         {
-            int qs1 = svModel1.RefStartIdx;
-            int qe1 = svModel1.RefEndIdx;
-            int qs2 = svModel2.RefStartIdx;
-            int qe2 = svModel2.RefEndIdx;
+            int rs1 = svModel1.RefStartIdx;
+            int re1 = svModel1.RefEndIdx;
+            int rs2 = svModel2.RefStartIdx;
+            int re2 = svModel2.RefEndIdx;
             // An inversion pair counts as partial when either call has a reference index of -1.
-            return (qs1 == -1 || qe1 == -1 || qs2 == -1 || qe2 == -1);
+            return (rs1 == -1 || re1 == -1 || rs2 == -1 || re2 == -1);
         }
         private void SwapSmap1_2(ref SVModel svModel1, ref SVModel svModel2)
         {
@@ -340,32 +340,18 @@ namespace ViewModels
             {
                 SwapSmap1_2(ref svModel1, ref svModel2);
             }
-            int Edge1Qry;
-            int Edge2Qry;
-            int Edge1Ref;
-            int Edge2Ref;
-            int QuadQry1, QuadQry2;
-            int QuadRef1, QuadRef2;
             // The outer reference and query indices become the breakpoint edges. The inner ones
             // become the quad corners.
-            Edge1Qry = svModel1.QryStartIdx;
-            Edge2Qry = svModel2.QryEndIdx;
-            QuadQry1 = svModel2.QryStartIdx;
-            QuadQry2 = svModel1.QryEndIdx;
-            Edge1Ref = svModel1.RefStartIdx;
-            Edge2Ref = svModel2.RefEndIdx;
-            QuadRef1 = svModel1.RefEndIdx;
-            QuadRef2 = svModel2.RefStartIdx;
             return new InversionLabelIds()
             {
-                Edge1Ref = Edge1Ref,
-                Edge2Ref = Edge2Ref,
-                Edge1Qry = Edge1Qry,
-                Edge2Qry = Edge2Qry,
-                QuadRef1 = QuadRef1,
-                QuadRef2 = QuadRef2,
-                QuadQry1 = QuadQry1,
-                QuadQry2 = QuadQry2
+                Edge1Ref = svModel1.RefStartIdx,
+                Edge2Ref = svModel2.RefEndIdx,
+                Edge1Qry = svModel1.QryStartIdx,
+                Edge2Qry = svModel2.QryEndIdx,
+                QuadRef1 = svModel1.RefEndIdx,
+                QuadRef2 = svModel2.RefStartIdx,
+                QuadQry1 = svModel2.QryStartIdx,
+                QuadQry2 = svModel1.QryEndIdx
             };
         }
         private InversionLabelIds ParseSingleQryPartialInversion(SVModel svModel1, SVModel svModel2)

@@ -220,7 +220,7 @@ namespace ViewModels
                 return;
             
             BEDModel[] orderedBedModels = allBedModels.OrderBy(b => b.ChromeStart).ToArray();
-            Double aftrbedName = DrawBedName(dc, xPosition, orderedBedModels[0], yPosition,
+            Double afterBedName = DrawBedName(dc, xPosition, orderedBedModels[0], yPosition,
                 minorTickLength, textXScale, fontSize, nameTickLength, out Geometry afterGeomtryBound);
             if (orderedBedModels.Count() == 1) return;
             //Resolve overlapping bednames
@@ -249,7 +249,7 @@ namespace ViewModels
 
                 Double rotationAngle = -90;
                 //Check overlapping BED names
-                if (aftrbedName +
+                if (afterBedName +
                     afterGeomtryBound.Bounds.Height / 2 * textXScale <=
                     middlePosition - bedTextGeometry.Bounds.Height / 2 * textXScale)
                 {
@@ -257,7 +257,7 @@ namespace ViewModels
                         middlePosition,
                         yPosition - nameTickLength,
                         PenSize, brush, rotationAngle);
-                    aftrbedName = middlePosition;
+                    afterBedName = middlePosition;
                     afterGeomtryBound = bedTextGeometry;
                 }
             }            

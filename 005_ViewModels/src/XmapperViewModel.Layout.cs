@@ -132,7 +132,7 @@ namespace ViewModels
                 }
          };
 
-         LinearGradientBrush lassoLabelGradiantBrush = new LinearGradientBrush()
+         LinearGradientBrush lassoLabelGradientBrush = new LinearGradientBrush()
          {
             StartPoint = new Point(0, 0),
             EndPoint = new Point(0, 1),
@@ -182,7 +182,7 @@ namespace ViewModels
 
          lassoVertPen = new Pen(Brushes.Black, legibleFactor * thickPenSize * TextXScale);
 
-         lassoLabelPen = new Pen(lassoLabelGradiantBrush, PenSize * TextXScale);
+         lassoLabelPen = new Pen(lassoLabelGradientBrush, PenSize * TextXScale);
 
          darkGrayPen = new Pen(Brushes.DarkGray, thickPenSize);
 

@@ -44,9 +44,9 @@ namespace ViewModels
             if (refMap == null && SelectedRefMapId > 0) return;
             // With no match groups, the frame spans all reference maps when none is selected, or
             // the selected map plus a margin on each side; otherwise it keeps the current width.
-            double backgroundRectangleWith = Xmap.MatchGroups.Count == 0 ? SelectedRefMapId <= 0 ? (RefCMap.Maps.Sum(m => m.Length)) * PixelsPerBase + 2 * RefLeftMargin :
+            double backgroundRectangleWidth = Xmap.MatchGroups.Count == 0 ? SelectedRefMapId <= 0 ? (RefCMap.Maps.Sum(m => m.Length)) * PixelsPerBase + 2 * RefLeftMargin :
                 (refMap.Length) * PixelsPerBase + 2 * RefLeftMargin : ActualWidth;
-            var rectangle = new Rect(BackgroundRectangleLeftEdge - RefLeftMargin, 0, backgroundRectangleWith, ActualHeight);
+            var rectangle = new Rect(BackgroundRectangleLeftEdge - RefLeftMargin, 0, backgroundRectangleWidth, ActualHeight);
             dc.DrawRectangle(Brushes.Transparent, blackPen, rectangle);
             // The drawn width is written back into ActualWidth, so later layout uses the frame's
             // size.
@@ -126,14 +126,14 @@ namespace ViewModels
             var orderedRefIds = distinctRefMapIds;
             // The client height is shared evenly among the reference maps, one row each. An empty
             // id list makes this a divide by zero.
-            var agedYInterval = clientArea / orderedRefIds.Count();
+            var averageYInterval = clientArea / orderedRefIds.Count();
             foreach (var refId in orderedRefIds)
             {
                 var refMap = RefCMap.Maps.FirstOrDefault(r => r.CMapId == refId);
                 if (refMap == null) continue;
                 // Cytobands are matched by comparing the chromosome name with the map id as text.
                 ComputeRefMapY(dc, refMap, refMapXShift, refMapYShift, CytoBands.Where(b => b.Chrom == refMap.CMapId.ToString()).ToList());
-                refMapYShift += agedYInterval;
+                refMapYShift += averageYInterval;
             }
         }
 
