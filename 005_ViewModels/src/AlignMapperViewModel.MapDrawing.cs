@@ -817,7 +817,7 @@ namespace ViewModels
 
 
                 tracePosition = mVM.Orientation == "+" ? displayX + l.RelPosition * PixelsPerBase : displayX + (mVM.Map.Length - l.RelPosition) * PixelsPerBase;
-                coverage = (float)l.Coverage / normalizeCoverage;
+                coverage = l.Coverage / normalizeCoverage;
 
                 // Each label adds one vertex, and straight lines join neighbouring labels.
                 geo.Append(FormattableString.Invariant($" L {tracePosition},{displayY + height - coverage * 2 * height}"));

@@ -484,7 +484,7 @@ namespace ViewModels
                         var query = glModel.Tracks[0].GLQueries.First(q => q.Id == mg.QryMapId);
                         var glMatchGroup = new GLMatchGroup()
                         {
-                            StartMapGlobalId = ((GLMap)glModel.GLAnchors[0]).GlobalId,
+                            StartMapGlobalId = glModel.GLAnchors[0].GlobalId,
                             EndMapGlobalId = query.GlobalId,
                             GLMatchPairs = glMatches,
                             Orientation = mg.Orientation == "+" ? Orientation.Forward : Orientation.Reverse,
@@ -519,7 +519,7 @@ namespace ViewModels
                             }
                         }
                     }
-                    ((GLMap)glModel.GLAnchors[0]).Bed = bedTrack;
+                    glModel.GLAnchors[0].Bed = bedTrack;
                 }
             }
             SVModels = new List<SVModel>();
@@ -686,7 +686,7 @@ namespace ViewModels
                 SVModelPair = SVModelPair,
                 SVGlobalId = glModel3.GetNextSvGlobalId(),
                 Type = SVType.Inversion,
-                AnchorMapGlobalId = ((GLMap)glModel3.GLAnchors[0]).GlobalId,
+                AnchorMapGlobalId = glModel3.GLAnchors[0].GlobalId,
                 QryMapGlobalId = query.GlobalId,
                 QryMap2GlobalId = query.GlobalId,
                 GLQuad = glQuad,
@@ -726,7 +726,7 @@ namespace ViewModels
                 SVModelPair = SVModelPair,
                 SVGlobalId = glModel3.GetNextSvGlobalId(),
                 Type = SVType.Inversion,
-                AnchorMapGlobalId = ((GLMap)glModel3.GLAnchors[0]).GlobalId,
+                AnchorMapGlobalId = glModel3.GLAnchors[0].GlobalId,
                 QryMapGlobalId = query1.GlobalId,
                 QryMap2GlobalId = query2.GlobalId,
                 GLQuad = glQuad,
@@ -762,7 +762,7 @@ namespace ViewModels
                 SVModelPair = new SVModelPair() { Item1 = svModel, Item2 = svModel },
                 SVGlobalId = glModel3.GetNextSvGlobalId(),
                 Type = indelType,
-                AnchorMapGlobalId = ((GLMap)glModel3.GLAnchors[0]).GlobalId,
+                AnchorMapGlobalId = glModel3.GLAnchors[0].GlobalId,
                 QryMapGlobalId = qryMap.GlobalId,
                 GLQuad = glQuad
             };
