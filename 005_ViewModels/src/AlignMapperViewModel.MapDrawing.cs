@@ -756,7 +756,7 @@ namespace ViewModels
 
             // Coverage 100 fills the full map height. Coverage 50 reaches the centre line, and
             // values above 100 draw past the top.
-            float normalizeCoverage = 100;
+            float normalizeCoverage = CMap.MaxCoverage;
 
             double height = mVM.QryRefType == QueryReferenceType.Reference ? RefMapHeight / 2 : QryMapHeight / 2;  // y-ycoordinate for trace
 

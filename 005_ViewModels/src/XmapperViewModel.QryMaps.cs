@@ -538,7 +538,7 @@ namespace ViewModels
 
                     
                     // normalize coverage from 0 to 1 (0 based => 100% = 1)
-                    var coverage = coordinate.Coverage / 100f;
+                    var coverage = coordinate.Coverage / CMap.MaxCoverage;
                     
                     // Coverage 100 reaches twice the half-height above the baseline, e.g. 50 gives
                     // exactly half-height.
