@@ -39,9 +39,9 @@ namespace ViewModels
                 xmapperVerticesFactories.Add(xmapperVerticesFactory);
                 _xmap1 = xmap1;
             }
-            var error = (xmapperVerticesFactories[sampleId - 1]).ProcessXmap1(xmap1, selectedAnchorId, false,reloadXmap1);
+            var error = xmapperVerticesFactories[sampleId - 1].ProcessXmap1(xmap1, selectedAnchorId, false,reloadXmap1);
             if(!error)
-                glModel3 = (xmapperVerticesFactories[sampleId - 1]).GetMultiSamplesGLModel3(sampleId); // returns 0-based
+                glModel3 = xmapperVerticesFactories[sampleId - 1].GetMultiSamplesGLModel3(sampleId); // returns 0-based
             // On error this returns null, not the model from the previous successful load.
             return error ? null : glModel3;
         }

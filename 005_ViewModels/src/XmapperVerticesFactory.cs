@@ -43,7 +43,7 @@ namespace ViewModels
         public bool ShowVerticalLayout;
         public int SelectedAnchorMapId { get; set; }
 
-        public Models.GLModel3 GetMultiSamplesGLModel3(int sampleId)
+        public GLModel3 GetMultiSamplesGLModel3(int sampleId)
         {
             return xmapperVerticesModel.SetMultiSamplesGLViewModel3(sampleId); // returns 0-based
         }
