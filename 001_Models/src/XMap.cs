@@ -35,13 +35,13 @@ namespace Models
 
         public string RefCmapFile;
 
-        public List<MatchGroup> MatchGroups = new List<Models.MatchGroup>();
+        public List<MatchGroup> MatchGroups = new List<MatchGroup>();
 
         public List<string> SMapFiles = new List<string>();
 
         public DateTime Expiration;
 
-        public List<MatchGroup> UnFilteredMatchGroups = new List<Models.MatchGroup>();
+        public List<MatchGroup> UnFilteredMatchGroups = new List<MatchGroup>();
 
         #endregion 
 
