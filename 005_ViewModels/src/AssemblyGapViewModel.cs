@@ -31,14 +31,13 @@ namespace ViewModels {
         #endregion
         #region Method
         public override string ToString() {
-            string s = String.Format("{0}\t{1}\t{2}\t{3}\t{4}\t{5}",
+            return String.Format("{0}\t{1}\t{2}\t{3}\t{4}\t{5}",
                 GapId,
                 UpMapId,
                 DownMapId,
                 Size.ToString("N0", CultureInfo.InvariantCulture),
                 StartCoordinate.ToString("N0", CultureInfo.InvariantCulture),
                 EndCoordinate.ToString("N0", CultureInfo.InvariantCulture));
-            return s;
         }
         #endregion
     }

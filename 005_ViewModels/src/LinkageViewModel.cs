@@ -16,14 +16,13 @@ namespace ViewModels {
 
         #region Methods
         public override string ToString() {
-            string s = String.Format("{0}\t{1}\t{2}\t{3}\t{4}\t{5}",
+            return String.Format("{0}\t{1}\t{2}\t{3}\t{4}\t{5}",
                 Index,
                 MapId,
                 UpMapId,
                 UpDistance.ToString("N0", CultureInfo.InvariantCulture),
                 DownMapId,
                 DownDistance.ToString("N0", CultureInfo.InvariantCulture));
-            return s;
         }
         #endregion
     }

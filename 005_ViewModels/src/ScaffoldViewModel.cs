@@ -34,7 +34,7 @@ namespace ViewModels {
         #region Method
 
         public override string ToString() {
-            string s = String.Format("{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}\t{7}\t{8}",
+            return String.Format("{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}\t{7}\t{8}",
                 RefMapId,
                 QryMapId,
                 Orientation,
@@ -44,7 +44,6 @@ namespace ViewModels {
                 QryStartCoordinate.ToString("N0", CultureInfo.InvariantCulture),
                 QryEndCoordinate.ToString("N0", CultureInfo.InvariantCulture),
                 Confidences);
-            return s;
         }
 
         #endregion

@@ -31,7 +31,7 @@ namespace ViewModels {
         #region Method
 
         public override string ToString() {
-            string s = string.Format("{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}\t{7}", 
+            return string.Format("{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}\t{7}", 
                 XMapId, 
                 RefMapId,
                 QryMapId,
@@ -40,7 +40,6 @@ namespace ViewModels {
                 Interval.StartCoordinate,
                 Interval.EndCoordinate,
                 Range);
-            return s;
         }
 
         #endregion

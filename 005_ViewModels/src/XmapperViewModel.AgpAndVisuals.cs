@@ -91,8 +91,7 @@ namespace ViewModels
                 objColoredCoord = Math.Abs(blueMapNumBases - qryMatchPos);
             }
 
-            var start = refMatchPos - objColoredCoord;
-            return start;
+            return refMatchPos - objColoredCoord;
         }
 
         /// <summary>
