@@ -245,9 +245,7 @@ namespace Models
         /// <returns></returns>
         public object Clone()
         {
-            var copy = (MatchGroup)MemberwiseClone();
-
-            return copy;
+            return MemberwiseClone();
         }
     }
 }

@@ -40,14 +40,12 @@ namespace Models
         #region ICloneable Members
         public object Clone()
         {
-            ThreeTuple ThreeTupleClone = new ThreeTuple()
+            return new ThreeTuple()
             {
                 X = this.X,
                 Y = this.Y,
                 Z = this.Z
             };
-
-            return ThreeTupleClone;
         }
         #endregion
 
@@ -112,12 +110,10 @@ namespace Models
         #region ICloneable Members
         public object Clone()
         {
-            Pair PairClone = new Pair(){
+            return new Pair(){
             	QryPosition = this.QryPosition, 
             	RefPosition = this.RefPosition
             };
-
-            return PairClone;
         }
         #endregion
 
